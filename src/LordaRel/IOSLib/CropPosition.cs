@@ -1,0 +1,13 @@
+namespace LordaRel.IOSLib
+{
+	#region -= enums =-
+	/// <summary>
+	/// Alignment used when cropping: start, centre or end.
+	/// </summary>
+	public enum CropPosition {
+		Start,
+		Center,
+		End
+	}
+	#endregion
+}

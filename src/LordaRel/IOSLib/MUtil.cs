@@ -1,0 +1,10 @@
+using OpenTK;
+
+using CoreGraphics;
+using ObjCRuntime;
+using Foundation;
+using UIKit;
+
+namespace LordaRel.IOSLib
+{
+}

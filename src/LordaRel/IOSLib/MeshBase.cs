@@ -1,0 +1,10 @@
+using OpenTK;
+
+using CoreGraphics;
+using Foundation;
+using ObjCRuntime;
+using UIKit;
+
+namespace LordaRel.IOSLib
+{
+}

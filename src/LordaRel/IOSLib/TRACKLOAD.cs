@@ -1,0 +1,7 @@
+namespace LordaRel.IOSLib
+{
+	/// <summary>
+	/// Marks where track loading starts.
+	/// </summary>
+	public enum TRACKLOAD {FILESTART, N_TAIL, DATE_TAIL}
+}

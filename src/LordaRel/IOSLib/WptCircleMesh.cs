@@ -1,0 +1,11 @@
+using OpenTK;
+
+using CoreGraphics;
+using Foundation;
+using ObjCRuntime;
+using UIKit;
+
+
+namespace LordaRel.IOSLib
+{
+}

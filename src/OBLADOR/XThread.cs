@@ -1,0 +1,37 @@
+using System;
+
+using System.Threading;
+using Foundation;
+using OpenTK;
+using CoreAnimation;
+
+using UIKit;
+
+using CoreFoundation;
+
+
+namespace OBLADOR
+{
+	public class XThread
+	{
+		public XThread ()
+		{
+		}
+
+		/// <summary>
+		/// Queues cb on the main thread and blocks the caller, polling every millisecond, until cb
+		/// returns.
+		/// </summary>
+		static public	void		InvokeOnMainThread(Action cb)
+		{
+			bool	done = false;
+			MainSpace.AppDelegate.instance.BeginInvokeOnMainThread(() => { cb(); done = true;				});
+			while (!done) { Thread.Sleep(1); }
+		}
+		static public void Abort()
+		{
+			Thread.CurrentThread.Abort();
+		}
+	}
+
+}

@@ -1,0 +1,10 @@
+using OpenTK;
+
+using ObjCRuntime;
+using Foundation;
+using CoreGraphics;
+using UIKit;
+
+namespace Recognizer.NDollar
+{
+}
