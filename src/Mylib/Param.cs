@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 
 
-using System.Json;
 
 namespace Mylib
 {

@@ -12,7 +12,6 @@ using OpenTK;
 using CoreGraphics;
 using MessageUI;
 using System.Diagnostics;
-using MediaPlayer;
 using System.Text;
 using MainSpace;
 

@@ -1,9 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Collections.Generic;
-using MonoTouch.Foundation;
-using MonoTouch.UIKit;
-using MonoTouch.CoreLocation;
 using System.Linq;
 
 namespace OBLADOR {

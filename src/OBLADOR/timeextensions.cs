@@ -1,7 +1,4 @@
 using System;
-using MonoTouch.Foundation;
-using MonoTouch.ObjCRuntime;
-using MonoTouch.UIKit;
 
 namespace OBLADOR {
 public static class timeextensions {

@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 
 namespace LordaRel.CS
 {
-using QPointD = MIDA.QPointD;
 using QPointF = OpenTK.Vector2;
 
 public class CSApp

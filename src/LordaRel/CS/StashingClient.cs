@@ -5,8 +5,6 @@ using System.IO;
 using System.Xml.Serialization;
 using FenneRo.Extensions;
 using Newtonsoft.Json;
-using SharpCompress.Archive;
-using SharpCompress.Archive.Zip;
 using OBLADOR;
 
 namespace LordaRel.CS

@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.IO;
 using FenneRo;
 using FenneRo.Extensions;
-using FenneRo.AESCrypt.Delegates;
 using Newtonsoft.Json;
 using LordaRel.IOSLib;
 

@@ -3,11 +3,8 @@ using System.Linq;
 using System.Net.Sockets;
 
 using FenneRo;
-using WebClient;
-using CSApp;
 using Mylib;
 using TcpLib;
-using WebLib;
 using OBLADOR;
 
 namespace LordaRel.CS

@@ -4,7 +4,6 @@ using System;
 
 using CoreGraphics;
 using CoreAnimation;
-using Geo.pop;
 using UIKit;
 using OpenTK;
 using System.Collections.Generic;

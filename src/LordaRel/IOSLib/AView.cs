@@ -11,7 +11,6 @@ using UIKit;
 
 
 // --- temporarily copied here
-using Belrovel.LordaRel;
 
 namespace LordaRel.IOSLib
 {

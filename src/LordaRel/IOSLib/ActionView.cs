@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using OpenTK;
 using CoreGraphics;
 
-using LordaRel.CipherLib;
 using OBLADOR;
 using LordaRel;
 
@@ -26,13 +25,9 @@ using LordaRel;
 using System.Drawing;
 using MonoTouch.Dialog;
 using CoreAnimation;
-using MonoTouch.Dialog.Utilities;
 
-using DbInstruments;
 using LordaRel.XP;
 
-using PinLayer = LordaRel.CCV2.Meshing.MarkTypes.PinLayer;
-using IconLayer = LordaRel.CCV2.Meshing.MarkTypes.IconLayer;
 using CoreAnimation;
 
 

@@ -10,8 +10,6 @@ using CoreGraphics;
 using Foundation;
 using UIKit;
 
-using Shapes;
-using MapBitmap;
 
 using Log = OBLADOR.Log;
 

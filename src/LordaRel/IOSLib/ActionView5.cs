@@ -4,7 +4,6 @@ using CoreGraphics;
 using Foundation;
 using UIKit;
 using MonoTouch.Dialog;
-using LordaRel.IOS5Lib;
 using FenneRo;
 using OBLADOR;
 

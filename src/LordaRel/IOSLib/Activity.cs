@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 
-using System.Json;
 
 using Mylib;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Foundation;
 using UIKit;
 using CoreFoundation;
-using GraphicsX;
 using OBLADOR ;
 
 namespace LordaRel.IOSLib {

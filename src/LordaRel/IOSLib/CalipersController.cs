@@ -1,8 +1,5 @@
-using LordaRel.CipherLib;
 using OBLADOR;
 using LordaRel;
-using P = LordaRel.CCV2.Meshing.MarkTypes.PointLayer;
-using Poly = LordaRel.CCV2.Meshing.MarkTypes.PolyLayer;
 
 using LordaRel.C2D;
 using LordaRel.XP;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using LordaRel.CipherLib;
 using OBLADOR;
 using LordaRel;
 
@@ -14,8 +13,6 @@ using CoreAnimation;
 using LordaRel.C2D;
 using LordaRel.XP;
 
-using P = LordaRel.CCV2.Meshing.MarkTypes.PointLayer;
-using Poly = LordaRel.CCV2.Meshing.MarkTypes.PolyLayer;
 
 namespace LordaRel.IOSLib
     {

@@ -1,5 +1,4 @@
 using System;
-using mirror;
 using OpenTK;
 using System.Collections.Generic;
 using System.IO;

@@ -4,7 +4,6 @@ using OpenTK;
 
 using CoreGraphics;
 using System.Web;
-using MapKit;
 
 using Foundation;
 using UIKit;

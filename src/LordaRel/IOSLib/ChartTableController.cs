@@ -2,8 +2,6 @@ using System;
 using OpenTK;
 using LordaRel.XP;
 using FenneRo;
-using Lepton.Engine.Core;
-using Core = Lepton.Engine.Core.LetterboxingCore;
 
 namespace LordaRel.IOSLib {
 	public class ChartTableController {

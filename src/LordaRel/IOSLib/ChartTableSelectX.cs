@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Lepton.Engine.Core;
 using LordaRel.XP;
 using OpenTK;
-using Lepton.Core.Scripting;
 using FenneRo;
-using Lepton.Engine.Xamarin;
 using System.Diagnostics;
 using System.IO;
 using OBLADOR;

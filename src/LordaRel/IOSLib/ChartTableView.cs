@@ -1,9 +1,6 @@
 using System;
 using OpenTK;
 using System.Collections.Generic;
-using Lepton.Math;
-using Lepton.Core.Scripting;
-using Lepton.Engine.Scenes;
 using FenneRo;
 using System.Linq;
 

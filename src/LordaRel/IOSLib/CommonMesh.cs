@@ -10,9 +10,7 @@ using OpenTK.Platform.iPhoneOS;
 using Foundation;
 using UIKit;
 
-using Shapes;
 using LordaRel.XP.Dbg;
-using Basic;
 
 namespace LordaRel.IOSLib {
 	public class CommonMesh {

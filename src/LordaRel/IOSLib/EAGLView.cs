@@ -3,7 +3,6 @@ using System;
 
 using UIKit;
 using OpenGLES;
-using GLKit;
 using OpenTK.Platform.iPhoneOS;
 using OpenTK;
 using OpenTK.Graphics.ES11;
@@ -11,7 +10,6 @@ using CoreAnimation;
 using CoreGraphics;
 using System.Diagnostics;
 using ObjCRuntime;
-using CoreMotion;
 
 
 using OBLADOR;

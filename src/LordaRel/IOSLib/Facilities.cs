@@ -1,5 +1,4 @@
 using UIKit;
-using LordaRel.TouchGUI;
 using CoreGraphics;
 using OBLADOR;
 using MessageUI;

@@ -1,9 +1,7 @@
 using Foundation;
 using UIKit;
-using NetTools;
 using Recognizer;
 using Recognizer.NDollar;
-using KSWebPage;
 
 namespace LordaRel.IOSLib {
   public partial class FeaturesVC : UIViewController {

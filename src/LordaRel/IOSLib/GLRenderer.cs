@@ -4,7 +4,6 @@ using OpenTK.Graphics.ES20;
 using OpenTK;
 using CoreGraphics;
 using UIKit;
-using GLKit;
 using System.Diagnostics;
 using LordaRel.XP;
 using OBLADOR;

@@ -3,7 +3,6 @@ using System.IO;
 using CoreLocation;
 using Foundation;
 using FenneRo;
-using GPUGraph;
 using OBLADOR;
 
 namespace LordaRel.IOSLib

@@ -1,10 +1,8 @@
 using System;
 using Foundation;
 using UIKit;
-using NetTools;
 using Recognizer;
 using Recognizer.NDollar;
-using KSWebPage;
 
 
 namespace LordaRel.IOSLib {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Foundation;
 using UIKit;
-using NetTools;
 using Recognizer;
 using Recognizer.NDollar;
 

@@ -3,7 +3,6 @@ using UIKit;
 using Foundation;
 using CoreGraphics;
 using System.Collections.Generic;
-using GLKit;
 using OpenTK;
 using OpenGLES;
 using OBLADOR;

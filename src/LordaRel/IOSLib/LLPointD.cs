@@ -6,7 +6,6 @@ namespace LordaRel.IOSLib
 using System.Runtime.CompilerServices;//for CallerFilePath, etc and also ExtensionAttribute
 using OpenTK;
 using OBLADOR;
-using FenneRo_1.Nav_Calc;
 
 
 	public struct

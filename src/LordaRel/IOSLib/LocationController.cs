@@ -1,9 +1,6 @@
 using OpenTK;
-using Lepton.Xamarin.iOS;
 using LordaRel.XP;
 using FenneRo;
-using Lepton.Engine.Core;
-using Lepton.Engine.Scenes;
 
 namespace LordaRel.IOSLib {
 	public class LocationController {

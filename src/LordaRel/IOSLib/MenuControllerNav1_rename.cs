@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using LordaRel.SlideAwayLib;
-using LordaRel.MapMenus;
 using OpenTK;
 using Foundation;
 using UIKit;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using GPUGraph;
 using OpenTK;
 
 namespace LordaRel.IOSLib

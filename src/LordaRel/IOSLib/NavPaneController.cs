@@ -2,7 +2,6 @@ using Mylib;
 using UIKit;
 using Foundation;
 using OpenTK;
-using MapKit;
 using CoreLocation;
 using CoreGraphics;
 

@@ -3,7 +3,6 @@ using Mylib;
 using UIKit;
 using Foundation;
 using OpenTK;
-using MapKit;
 using CoreLocation;
 using CoreGraphics;
 using OBLADOR;

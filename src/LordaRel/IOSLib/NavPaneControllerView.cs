@@ -1,5 +1,3 @@
-using MonoTouch.Foundation;
-using MonoTouch.UIKit;
 using MonoTouch;
 
 namespace LordaRel.IOSLib {

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 
 using FenneRo;
-using GPUGraph;
 using OpenTK;
 using OBLADOR;
 
-using OP5Lib;
 
 namespace LordaRel.IOSLib
 {

@@ -5,8 +5,6 @@ namespace LordaRel.IOSLib
 {
 using OpenTK;
 using OBLADOR;
-using FenneRo_1;
-using FenneRo_1.Nav_Calc;
 
 
 	/// <summary>

@@ -4,7 +4,6 @@ using OpenTK;
 
 using CoreGraphics;
 using Foundation;
-using Geo.pop;
 
 
 namespace LordaRel.IOSLib

@@ -1,10 +1,7 @@
 using CoreAnimation;
 using CoreGraphics;
-using CoreVideo;
-using CoreMedia;
 using Foundation;
 using UIKit;
-using Geo.pop;
 
 using OpenTK;
 

@@ -1,5 +1,4 @@
 using System;
-using Geo.pop;
 using CoreGraphics;
 
 namespace LordaRel.IOSLib {

@@ -1,6 +1,5 @@
 using CoreGraphics;
 using CoreAnimation;
-using Geo.pop;
 using UIKit;
 using OpenTK;
 

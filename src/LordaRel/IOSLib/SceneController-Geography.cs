@@ -8,22 +8,17 @@ using OBLADOR; // logging
 
 using UIKit;
 using CoreGraphics;
-using CoreImage;
 using CoreFoundation;
 using CoreAnimation;
-using ImageIO;
-using Security;
 using Foundation;
 
 // currently not using this
-using SharpCompress.Archive;
 using SharpCompress.Common;
 
 using OpenTK;
 using OpenGLES;
 
 
-using Belrovel.LordaRel;
 
 using Newtonsoft.Json;
 using System.Xml.Linq;

@@ -12,9 +12,6 @@ using FenneRo;
 
 using LordaRel.XP;
 using LordaRel.CS;
-using LordaRel.CR;
-using LordaRel.SE;
-using LordaRel.RT;
 
 
 namespace LordaRel.IOSLib

@@ -13,10 +13,6 @@ using ObjCRuntime;
 using OpenGLES;
 using LordaRel.CS;
 using OBLADOR;
-using MIDB;
-using MIDC;
-using TreeNode = LordaRel.CS.Node;
-using QPointD = MIDA.QPointD;
 using QPointF = OpenTK.Vector2;
 
 namespace LordaRel.IOSLib

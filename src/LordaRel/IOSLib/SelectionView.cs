@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using CoreGraphics;
-using Xamarin.Utilities.DialogElements;
 using OpenTK;
 using UIKit;
 using Foundation;

@@ -6,7 +6,6 @@ using UIKit;
 using ObjCRuntime;
 using CoreAnimation;
 using OpenTK;
-using LordaRel.ChartCSLib;
 using FenneRo;
 using LordaRel.XP;
 using LordaRel.IOSLib;

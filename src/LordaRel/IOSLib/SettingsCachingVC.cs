@@ -7,12 +7,9 @@ using UIKit;
 
 using CoreGraphics;
 using FenneRo;
-using MIDALib;
-using MIDASpace;
 using LordaRel;
 using LordaRel.VeltaZa;
 using LordaRel.XP;
-using LordaRelLib;
 
 
 namespace LordaRel.IOSLib

@@ -7,7 +7,6 @@ using UIKit;
 using CoreGraphics;
 using FenneRo;
 using OBLADOR;
-using MIDASpace;
 using LordaRel.XP;
 
 

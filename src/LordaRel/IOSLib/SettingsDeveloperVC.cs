@@ -6,10 +6,7 @@ using UIKit;
 
 using CoreGraphics;
 using FenneRo;
-using MIDALib;
-using MIDASpace;
 
-using LordaRelLib;
 
 
 namespace LordaRel.IOSLib

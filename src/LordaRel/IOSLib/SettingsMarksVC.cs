@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Foundation;
 using UIKit;
 
-using LordaRel.Lib;
 
 namespace LordaRel.IOSLib {
     /// <summary>

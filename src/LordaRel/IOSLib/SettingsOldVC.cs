@@ -2,7 +2,6 @@ using OBLADOR;
 using System;
 using Foundation;
 using UIKit;
-using LordaRel.Lib;
 
 namespace LordaRel.IOSLib
 {

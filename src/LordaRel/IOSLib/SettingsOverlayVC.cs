@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using Foundation;
 using UIKit;
 
-using LordaRel.Lib;
 
-using Utilities;
 
 using OBLADOR;
 
-using ForeverEarth.IOSLib;
 
 namespace LordaRel.IOSLib {
     /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using NetMarineLib;
 using CoreGraphics;
 using Foundation;
 using UIKit;

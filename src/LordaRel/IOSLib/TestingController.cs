@@ -7,20 +7,14 @@ using CoreAnimation;
 using CoreGraphics;
 using Foundation;
 using ObjCRuntime;
-using GLKit;
-using Security;
 using UIKit;
 using CoreLocation;
 
-using BigTed;
 
-using POP;
 
 using OpenTK;
 using OpenTK.Graphics.ES20;
-using ProgressHUD;
 
-using SharpCompress.Archive;
 using SharpCompress.Common;
 
 

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using CoreGraphics;
-using MonoTouch.Dialog.Utilities;
 using Foundation;
-using POP;
 using LordaRel.C2D;
 
 using OBLADOR;

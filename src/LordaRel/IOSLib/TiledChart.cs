@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Foundation;
 using UIKit;
 using MonoTouch.Dialog;
-using System.Web.Services;
-using MobileCoreServices;
 using OBLADOR;
 using System.Web;
 using Newtonsoft.Json;

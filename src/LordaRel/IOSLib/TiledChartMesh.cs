@@ -5,8 +5,6 @@ using System.Linq;
 using Foundation;
 using UIKit;
 using MonoTouch.Dialog;
-using System.Web.Services;
-using MobileCoreServices;
 using System.Web;
 using System.IO;
 using Newtonsoft.Json;

@@ -1,13 +1,10 @@
 using Foundation;
 using UIKit;
 using MonoTouch.Dialog;
-using System.Web.Services;
-using MobileCoreServices;
 using OBLADOR;
 using System.Web;
 using OpenTK;
 using OpenGLES;
-using GLKit;
 using LordaRel.XP;
 using LordaRel.XP.Dbg;
 

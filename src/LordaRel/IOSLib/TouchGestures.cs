@@ -6,7 +6,6 @@ using OpenTK;
 using FenneRo.Extensions;
 using CoreGraphics;
 using UIKit;
-using AudioToolbox;
 using CoreAnimation;
 using OBLADOR;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using OpenTK;
-using MidaCore;
 using OBLADOR;
 using LordaRel.XP;
 

@@ -3,9 +3,6 @@ namespace LordaRel.IOSLib
 using OpenTK;
 using OpenTK.Graphics.ES20;
 using OBLADOR;
-using FenneRo_1;
-using FenneRo_1.Nav_Calc;
-using FenneRo_1.Chart;
 
 
 	public class

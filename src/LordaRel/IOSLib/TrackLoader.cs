@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using FenneRo;
-using LordaRel.ChartCSLib;
 using OBLADOR;
 
 namespace LordaRel.IOSLib

@@ -5,18 +5,13 @@ using System.Collections.Generic;
 using CoreGraphics;
 using Foundation;
 using ObjCRuntime;
-using GLKit;
-using Security;
 using UIKit;
 using CoreLocation;
 
-using BigTed;
 
 using OpenTK;
 using OpenTK.Graphics.ES20;
-using ProgressHUD;
 
-using SharpCompress.Archive;
 using SharpCompress.Common;
 
 
