@@ -1,0 +1,6 @@
+namespace LordaRel.C2D
+{
+	public class CCTouch
+	{
+	}
+}
