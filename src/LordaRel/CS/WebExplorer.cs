@@ -224,7 +224,7 @@ namespace LordaRel.CS
 				}
 				string tots = "";
 				if(tot_files>0)
-					tots = String.Format("{1} ({0} files) ", tot_files, tot_size.nice_int());
+					tots = String.Format("{1} ({0} files) ", tot_files, VeltaZa.veltaza.int_pretty(tot_size));
 
 				if(path!="/") {
 					Web.wp(w, @"<tr class=""rr""><td class=""tri""><a href=""{1}"" class=""link"" tabindex=""-1""><span class=""tri"">{0}</span> ..</a></td> <td>{2}</td> <td>&nbsp</td><td>&nbsp</td></tr>"+"\n", utf8_leftarrow,
@@ -283,7 +283,7 @@ namespace LordaRel.CS
 				Web.wp(w, @"<tr class=""rr""><td style="""+indent+@"""><span class=""tri"" tabindex=""-1"" style=""color:white;"">"+utf8_rightarrow+@"</span> <a href=""{0}"" class=""link"">{1}</a></td> <td style=""padding-left:5px;"">{2}</td> <td>{3} </td>"+"\n",
 				       urlbase+path+thefile.Name,
 				       thefile.Name,
-				       thefile.Length.nice_int(),
+				       VeltaZa.veltaza.int_pretty(thefile.Length),
 				       thefile.CreationTime
 				       );
 
@@ -468,7 +468,7 @@ function navigate_top()
 			}
 			
 			if(!andbody) { // the header form.
-				Web.any_header(w, fname.content_type(), "200 Ok", 0, false);
+				Web.any_header(w, Mime.content_type(fname), "200 Ok", 0, false);
 				
 				send_file_headers(w,ss);
 				
@@ -479,14 +479,14 @@ function navigate_top()
 			// Parse the If-Modified just one time, for the request.
 			
 			if(w.ifmodified==ss.lastmodified().ToHttpDate()){
-				Web.any_header(w, fname.content_type(), "304 Not modified",0, false);
+				Web.any_header(w, Mime.content_type(fname), "304 Not modified",0, false);
 				w.body_send();
 				return true;
 			}
 			
 			// HTTP/1.1 StatusLine = HTTP-Version SP Status-Code SP Reason-Phrase CRLF
 			
-			Web.any_header(w, fname.content_type(), "200 Ok",-1);
+			Web.any_header(w, Mime.content_type(fname), "200 Ok",-1);
 			
 			send_file_headers(w,ss);
 			

@@ -79,7 +79,7 @@ namespace LordaRel.IOSLib
             email_vc = new MFMailComposeViewController();
             email_vc.SetToRecipients(new string[] { "tracks@example.com" });
             email_vc.SetSubject("track");
-            email_vc.AddAttachmentData(data, clib.content_type(filepath), clib.fileonly(filepath));
+            email_vc.AddAttachmentData(data, Mime.content_type(filepath), clib.fileonly(filepath));
 
             // The mail controller is dismissed whatever the result, including cancel or failure.
             email_vc.Finished += (object s, MFComposeResultEventArgs args) =>
