@@ -18,6 +18,7 @@ using LordaRel.CS;
 using LordaRel.XP;
 using OBLADOR;
 using FenneRo;
+using FenneRo.Extensions;
 
 namespace LordaRel.IOSLib
 {

@@ -4,6 +4,7 @@ using Foundation;
 using OpenTK;
 
 using OBLADOR;
+using FenneRo.Extensions;
 
 namespace LordaRel.IOSLib
 {
