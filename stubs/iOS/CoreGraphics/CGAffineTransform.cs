@@ -21,6 +21,9 @@ namespace CoreGraphics
 			return new CGAffineTransform (c, s, -s, c, 0, 0);
 		}
 
+		// scales first, then this transform
+		public void Scale (nfloat sx, nfloat sy) { this = Multiply (MakeScale (sx, sy), this); }
+
 		public bool IsIdentity { get { return this == MakeIdentity (); } }
 
 		// a then b

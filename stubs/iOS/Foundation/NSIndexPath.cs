@@ -5,12 +5,11 @@ namespace Foundation
 {
 	public partial class NSIndexPath : NSObject
 	{
-		public nint Section { get; private set; }
-		public nint Row { get; private set; }
-		public nint Item { get { return Row; } }
+		// int, as every caller reads them
+		public int Section { get; private set; }
+		public int Row { get; private set; }
 
-		public static NSIndexPath FromRowSection (nint row, nint section) { return new NSIndexPath { Row = row, Section = section }; }
-		public static NSIndexPath FromItemSection (nint item, nint section) { return FromRowSection (item, section); }
+		public static NSIndexPath FromRowSection (nint row, nint section) { return new NSIndexPath { Row = (int)row, Section = (int)section }; }
 
 		public override bool Equals (object o) { return o is NSIndexPath p && p.Row == Row && p.Section == Section; }
 		public override int GetHashCode () { return HashCode.Combine (Row, Section); }

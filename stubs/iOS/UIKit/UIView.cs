@@ -45,7 +45,15 @@ namespace UIKit
 		public UIView (IntPtr handle) : base (handle) { }
 
 		// the layer behind the view: made on first use; the GL view gives its own kind
-		public CALayer Layer { get { return layer ?? (layer = host_make_layer ()); } }
+		public CALayer Layer {
+			get {
+				if (layer == null) {
+					layer = host_make_layer ();
+					host_sync_layer ();
+				}
+				return layer;
+			}
+		}
 		public virtual CALayer host_make_layer () { return new CALayer (); }
 
 		// what `views` shows of the view beside class and frame: a label's text, a button's title, ...
