@@ -31,13 +31,13 @@ namespace iOSHost
 			return d;
 		}
 
-		// makes the folders; the Personal folder (HOME on Linux) becomes Documents, the temp folder tmp
+		// makes the folders; HOME becomes the container, so that the Personal folder ($HOME/Documents on Linux) is its Documents
 		internal static void setup ()
 		{
-			var r = root;
 			foreach (var d in new [] { documents, library, Path.Combine (library, "Caches"), tmp })
 				Directory.CreateDirectory (d);
-			Environment.SetEnvironmentVariable ("HOME", documents);
+			Environment.SetEnvironmentVariable ("HOME", root);
+			Environment.SetEnvironmentVariable ("XDG_CONFIG_HOME", null);
 			Environment.SetEnvironmentVariable ("TMPDIR", tmp + "/");
 		}
 	}

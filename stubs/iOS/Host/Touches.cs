@@ -190,8 +190,7 @@ namespace iOSHost
 								if (o != r && o.State == UIGestureRecognizerState.Possible && !simultaneous (r, o))
 									o.host_force (UIGestureRecognizerState.Failed);
 							if (r.CancelsTouchesInView)
-								foreach (var t in r.host_touches.ToArray ())
-									cancel_in_view (t);
+								cancel_in_view (r.host_touches.ToArray ());
 						}
 						if (s == UIGestureRecognizerState.Failed) {
 							r.host_reported = s;
@@ -211,16 +210,21 @@ namespace iOSHost
 			}
 		}
 
-		// the view of a touch that a recogniser has taken gets TouchesCancelled, if it had begun
-		static void cancel_in_view (UITouch t)
+		// the views of touches that a recogniser has taken get TouchesCancelled, if they had begun
+		static void cancel_in_view (IEnumerable<UITouch> touches)
 		{
-			var info = infos [t];
-			if (info.view_done)
-				return;
-			info.view_done = true;
-			info.pending.Clear ();
-			if (info.view_began && info.view != null)
-				info.view.TouchesCancelled (new NSSet (t), new UIEvent { Timestamp = MainLoop.now, host_touches = down.ToArray () });
+			var begun = new List<UITouch> ();
+			foreach (var t in touches) {
+				var info = infos [t];
+				if (info.view_done)
+					continue;
+				info.view_done = true;
+				info.pending.Clear ();
+				if (info.view_began && info.view != null)
+					begun.Add (t);
+			}
+			foreach (var g in begun.GroupBy (t => infos [t].view))
+				g.Key.TouchesCancelled (new NSSet (g.ToArray ()), new UIEvent { Timestamp = MainLoop.now, host_touches = down.ToArray () });
 		}
 
 		static bool held (Info info, UITouchPhase phase, bool fingers_down)

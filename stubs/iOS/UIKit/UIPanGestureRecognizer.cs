@@ -58,7 +58,7 @@ namespace UIKit
 		public override void TouchesBegan (NSSet touches, UIEvent evt)
 		{
 			track ();
-			if (!active && down > (long)MaximumNumberOfTouches)
+			if (!active && (nuint)down > MaximumNumberOfTouches)
 				State = UIGestureRecognizerState.Failed;
 		}
 
@@ -67,7 +67,7 @@ namespace UIKit
 			var c = track ();
 			if (active)
 				State = UIGestureRecognizerState.Changed;
-			else if (State == UIGestureRecognizerState.Possible && host_may_begin (c) && down >= (long)MinimumNumberOfTouches && down <= (long)MaximumNumberOfTouches
+			else if (State == UIGestureRecognizerState.Possible && host_may_begin (c) && (nuint)down >= MinimumNumberOfTouches && (nuint)down <= MaximumNumberOfTouches
 				&& Math.Sqrt (Math.Pow (c.X - anchor.X, 2) + Math.Pow (c.Y - anchor.Y, 2)) > hysteresis)
 				State = UIGestureRecognizerState.Began;
 		}
@@ -78,7 +78,7 @@ namespace UIKit
 		{
 			int left = down;
 			last_count = left;
-			if (left > 0 && left >= (long)MinimumNumberOfTouches) {
+			if (left > 0 && (nuint)left >= MinimumNumberOfTouches) {
 				track ();	// re-anchor on the fingers still down
 				return;
 			}
