@@ -33,8 +33,9 @@ namespace OpenGLES
 		[ThreadStatic] static EAGLContext host_current;
 		IntPtr host_context;
 
-		// the last presented frame, bottom row first as GL reads it
-		static byte[] host_frame;
+		// the last presented frame, bottom row first as GL reads it, and a spare buffer for the next
+		static byte[] host_frame, host_spare;
+		static readonly object host_frame_gate = new object ();
 		static int host_frame_width, host_frame_height;
 
 		public EAGLContext (EAGLRenderingAPI api) : this (api, null)
@@ -108,10 +109,11 @@ namespace OpenGLES
 			GL.GetRenderbufferParameter ((RenderbufferTarget)(uint)target, RenderbufferParameterName.RenderbufferHeight, out h);
 			if (w <= 0 || h <= 0)
 				return false;
-			var px = new byte[w * h * 4];
-			GL.PixelStore (PixelStoreParameter.PackAlignment, 4);
-			GL.ReadPixels (0, 0, w, h, PixelFormat.Rgba, PixelType.UnsignedByte, px);
-			lock (host_gate) {
+			lock (host_frame_gate) {
+				var px = host_spare != null && host_spare.Length == w * h * 4 ? host_spare : new byte[w * h * 4];
+				GL.PixelStore (PixelStoreParameter.PackAlignment, 4);
+				GL.ReadPixels (0, 0, w, h, PixelFormat.Rgba, PixelType.UnsignedByte, px);
+				host_spare = host_frame;
 				host_frame = px;
 				host_frame_width = w;
 				host_frame_height = h;
@@ -122,20 +124,17 @@ namespace OpenGLES
 		// the host's `shot FILE.png`: writes the last presented frame, right side up
 		public static void host_shot (string file)
 		{
-			byte[] px;
-			int w, h;
-			lock (host_gate) {
-				px = host_frame;
-				w = host_frame_width;
-				h = host_frame_height;
-			}
-			if (px == null)
-				throw new InvalidOperationException ("shot: no frame has been presented");
-			var info = new SKImageInfo (w, h, SKColorType.Rgba8888, SKAlphaType.Unpremul);
-			using (var bmp = new SKBitmap (info)) {
+			SKBitmap bmp;
+			lock (host_frame_gate) {
+				if (host_frame == null)
+					throw new InvalidOperationException ("shot: no frame has been presented");
+				int w = host_frame_width, h = host_frame_height;
+				bmp = new SKBitmap (new SKImageInfo (w, h, SKColorType.Rgba8888, SKAlphaType.Unpremul));
 				var dst = bmp.GetPixels ();
 				for (int y = 0; y < h; y++)
-					Marshal.Copy (px, (h - 1 - y) * w * 4, dst + y * w * 4, w * 4);
+					Marshal.Copy (host_frame, (h - 1 - y) * w * 4, dst + y * w * 4, w * 4);
+			}
+			using (bmp) {
 				using (var data = bmp.Encode (SKEncodedImageFormat.Png, 100))
 				using (var f = File.Create (file))
 					data.SaveTo (f);
