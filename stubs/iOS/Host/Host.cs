@@ -13,11 +13,21 @@ namespace iOSHost
 	{
 		static Thread thread;
 		static Exception start_error;
+		static readonly object starting = new object ();
 
-		// starts the program on a new thread, which becomes the main thread; returns once it has launched
+		// starts the program on a new thread, which becomes the main thread; returns once it has launched (at once if it runs already)
 		public static void Start (string delegateName = "AppDelegate")
 		{
+			lock (starting) {
+				if (thread == null || !thread.IsAlive)
+					start (delegateName);
+			}
+		}
+
+		static void start (string delegateName)
+		{
 			UIApplication.host_in_process = true;
+			start_error = null;
 			using (var launched = new ManualResetEventSlim ()) {
 				UIApplication.host_launched = launched.Set;
 				thread = new Thread (() => {
@@ -38,6 +48,9 @@ namespace iOSHost
 		// runs one input command on the main thread; returns what it printed
 		public static string Command (string line)
 		{
+			var main = thread;
+			if (main == null || !main.IsAlive)
+				throw new InvalidOperationException ("The program is not running", MainLoop.crash);
 			var output = new StringWriter ();
 			Exception error = null;
 			using (var done = new ManualResetEventSlim ()) {
@@ -50,8 +63,11 @@ namespace iOSHost
 						done.Set ();
 					}
 				});
-				done.Wait ();
+				while (!done.Wait (100))
+					if (!main.IsAlive)
+						throw new InvalidOperationException ("The program ended", MainLoop.crash);
 			}
+			error = error ?? MainLoop.crash;
 			if (error != null)
 				throw new InvalidOperationException ("Command failed: " + line, error);
 			return output.ToString ();
@@ -89,11 +105,28 @@ namespace iOSHost
 			}) { IsBackground = true, Name = "input" }.Start ();
 		}
 
-		static double num (string s) { return double.Parse (s, CultureInfo.InvariantCulture); }
-		static CGPoint pt (string[] a, int i) { return new CGPoint (num (a [i]), num (a [i + 1])); }
+		class usage_error : Exception { }
+
+		static double num (string[] a, int i)
+		{
+			double v;
+			if (i >= a.Length || !double.TryParse (a [i], NumberStyles.Float, CultureInfo.InvariantCulture, out v))
+				throw new usage_error ();
+			return v;
+		}
+		static CGPoint pt (string[] a, int i) { return new CGPoint (num (a, i), num (a, i + 1)); }
 
 		// one command, on the main thread
 		static void run (string line, TextWriter output)
+		{
+			try {
+				run_command (line, output);
+			} catch (usage_error) {
+				output.WriteLine ("bad command: " + line.Trim ());
+			}
+		}
+
+		static void run_command (string line, TextWriter output)
 		{
 			var a = line.Trim ().Split ((char[])null, StringSplitOptions.RemoveEmptyEntries);
 			if (a.Length == 0 || a [0].StartsWith ("#"))
@@ -111,14 +144,16 @@ namespace iOSHost
 				stroke (new [] { pt (a, 1) }, new [] { pt (a, 1) }, 1, 0.8);
 				break;
 			case "drag":
-				int fingers = a.Length > 5 ? int.Parse (a [5]) : 1;
+				int fingers = a.Length > 5 ? (int)num (a, 5) : 1;
+				if (fingers < 1 || fingers > 5)
+					throw new usage_error ();
 				var from = Enumerable.Range (0, fingers).Select (i => offset (pt (a, 1), i, fingers)).ToArray ();
 				var to = Enumerable.Range (0, fingers).Select (i => offset (pt (a, 3), i, fingers)).ToArray ();
 				stroke (from, to, 12, 0.3);
 				break;
 			case "pinch":
 				var c = pt (a, 1);
-				double scale = num (a [3]), r0 = 60, r1 = r0 * scale;
+				double scale = num (a, 3), r0 = 60, r1 = r0 * scale;
 				stroke (new [] { new CGPoint (c.X - r0, c.Y), new CGPoint (c.X + r0, c.Y) },
 					new [] { new CGPoint (c.X - r1, c.Y), new CGPoint (c.X + r1, c.Y) }, 12, 0.3);
 				break;
@@ -131,7 +166,7 @@ namespace iOSHost
 					fr.host_type (text);
 				break;
 			case "gps":
-				CoreLocation.CLLocationManager.host_fix (num (a [1]), num (a [2]), a.Length > 3 ? num (a [3]) : -1, a.Length > 4 ? num (a [4]) : -1);
+				CoreLocation.CLLocationManager.host_fix (num (a, 1), num (a, 2), a.Length > 3 ? num (a, 3) : -1, a.Length > 4 ? num (a, 4) : -1);
 				break;
 			case "background":
 				UIApplication.SharedApplication.host_background ();
@@ -140,7 +175,7 @@ namespace iOSHost
 				UIApplication.SharedApplication.host_foreground ();
 				break;
 			case "wait":
-				MainLoop.pump (num (a [1]) / 1000);
+				MainLoop.pump (num (a, 1) / 1000);
 				break;
 			case "views":
 				UIView.host_layout_pass ();
@@ -148,6 +183,8 @@ namespace iOSHost
 					describe (w, 0, output);
 				break;
 			case "shot":
+				if (a.Length < 2)
+					throw new usage_error ();
 				OpenGLES.EAGLContext.host_shot (line.Trim ().Substring (4).TrimStart ());
 				break;
 			case "quit":

@@ -80,8 +80,14 @@ namespace iOSHost
 
 		internal static void attach (Thread t)
 		{
-			main_thread = t;
-			quitting = false;
+			lock (gate) {
+				main_thread = t;
+				quitting = false;
+				crash = null;
+				work.Clear ();
+				commands.Clear ();
+				timers.Clear ();
+			}
 		}
 
 		// the main loop: runs until quit
@@ -136,13 +142,17 @@ namespace iOSHost
 				run_guarded (due.host_fire_due);
 		}
 
+		// an exception that nothing catches ends the program, as on the device; in-process, the tests hear of it
+		public static Exception crash { get; private set; }
+
 		static void run_guarded (Action a)
 		{
 			try {
 				a ();
-			} catch (Exception e) {
+			} catch (Exception e) when (UIKit.UIApplication.host_in_process) {
 				Console.Error.WriteLine ("Unhandled exception on the main loop: " + e);
-				throw;
+				crash = e;
+				quit ();
 			}
 		}
 	}

@@ -138,7 +138,7 @@ namespace UIKit
 						by_name = t;
 				}
 				foreach (var r in asm.GetReferencedAssemblies ()) {
-					if (seen.Contains (r.FullName))
+					if (seen.Contains (r.FullName) || r.Name.StartsWith ("System") || r.Name.StartsWith ("Microsoft") || r.Name == "netstandard" || r.Name == "mscorlib")
 						continue;
 					try {
 						todo.Enqueue (Assembly.Load (r));
