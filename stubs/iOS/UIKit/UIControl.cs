@@ -66,6 +66,11 @@ namespace UIKit
 		{
 			if (!Enabled)
 				return;
+			// a control's own tap comes before a single-tap recogniser further up (which fails)
+			for (var v = Superview; v != null; v = v.Superview)
+				foreach (var r in v.GestureRecognizers)
+					if (r is UITapGestureRecognizer tap && tap.NumberOfTapsRequired == 1 && tap.NumberOfTouchesRequired == 1 && r.State == UIGestureRecognizerState.Possible)
+						r.State = UIGestureRecognizerState.Failed;
 			Highlighted = true;
 			SendActionForControlEvents (UIControlEvent.TouchDown);
 		}

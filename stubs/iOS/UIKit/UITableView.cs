@@ -127,7 +127,7 @@ namespace UIKit
 						cell = source.GetCell (this, ip);
 						visible [ip] = cell;
 						cell.Selected = ip.Equals (selected);
-						InsertSubview (cell, 0);
+						AddSubview (cell);
 						actions?.WillDisplay (this, cell, ip);
 					}
 					cell.Frame = f;
@@ -136,6 +136,8 @@ namespace UIKit
 			}
 			foreach (var ip in visible.Keys.Where (k => !shown.Contains (k)).ToArray ())
 				host_hide (ip);
+			foreach (var c in VisibleCells.Reverse ())
+				SendSubviewToBack (c);	// in row order, under the section headers
 			// a section's header stays at the top while its rows scroll under it
 			for (int s = 0; s < sections.Count; s++) {
 				var sec = sections [s];
