@@ -84,7 +84,7 @@ namespace MessageUI
 				sb.Append(Convert.ToBase64String(bytes.ToArray(), Base64FormattingOptions.InsertLineBreaks) + "\r\n");
 			}
 			sb.Append("\r\n--" + boundary + "--\r\n");
-			var outbox = Path.Combine(Path.GetDirectoryName(Environment.GetFolderPath(Environment.SpecialFolder.Personal)), "Library", "Outbox");
+			var outbox = Path.Combine(iOSHost.Container.library, "Outbox");
 			Directory.CreateDirectory(outbox);
 			File.WriteAllText(Path.Combine(outbox, DateTime.UtcNow.ToString("yyyyMMdd-HHmmss-fff") + ".eml"), sb.ToString());
 		}
