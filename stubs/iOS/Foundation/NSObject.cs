@@ -30,7 +30,7 @@ namespace Foundation
 		}
 		protected virtual void Dispose (bool disposing) { }
 
-		public bool Equals (NSObject o) { return ReferenceEquals (this, o); }
+		public bool Equals (NSObject o) { return Equals ((object)o); }
 		public override string ToString () { return Description; }
 	}
 }
