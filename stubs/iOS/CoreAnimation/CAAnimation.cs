@@ -11,7 +11,6 @@ namespace CoreAnimation
 		public static double CurrentMediaTime () { return MainLoop.now; }
 
 		public double Duration { get; set; }
-		public double BeginTime { get; set; }
 		public CAMediaTimingFunction TimingFunction { get; set; }
 		public bool RemovedOnCompletion { get; set; } = true;
 
@@ -39,27 +38,23 @@ namespace CoreAnimation
 	public partial class CABasicAnimation : CAPropertyAnimation
 	{
 		public NSObject From { get; set; }
-		public NSObject To { get; set; }
 
-		public static CABasicAnimation FromKeyPath (string path) { return new CABasicAnimation { KeyPath = path }; }
-
-		// from From (or the model value) to To (or the model value)
+		// from From (or the model value) to the model value
 		internal override void host_apply (CALayer model, CALayer presentation, double now)
 		{
 			double f = host_progress (now);
 			switch (KeyPath) {
 			case "opacity":
-				double a = From is NSNumber n0 ? n0.DoubleValue : model.Opacity, b = To is NSNumber n1 ? n1.DoubleValue : model.Opacity;
+				double a = From is NSNumber n0 ? n0.DoubleValue : model.Opacity, b = model.Opacity;
 				presentation.Opacity = (float)(a + (b - a) * f);
 				break;
 			case "transform":
 				var t0 = From is NSValue v0 ? v0.CATransform3DValue : model.Transform;
-				var t1 = To is NSValue v1 ? v1.CATransform3DValue : model.Transform;
-				presentation.Transform = CATransform3D.host_lerp (t0, t1, f);
+				presentation.Transform = CATransform3D.host_lerp (t0, model.Transform, f);
 				break;
 			case "position":
 				var p0 = From is NSValue w0 ? w0.CGPointValue : model.Position;
-				var p1 = To is NSValue w1 ? w1.CGPointValue : model.Position;
+				var p1 = model.Position;
 				presentation.Position = new CoreGraphics.CGPoint (p0.X + (p1.X - p0.X) * (nfloat)f, p0.Y + (p1.Y - p0.Y) * (nfloat)f);
 				break;
 			}

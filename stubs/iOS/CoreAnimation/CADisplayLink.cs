@@ -2,7 +2,6 @@
 using System;
 using Foundation;
 using ObjCRuntime;
-using iOSHost;
 
 namespace CoreAnimation
 {
@@ -25,7 +24,6 @@ namespace CoreAnimation
 		}
 
 		public bool Paused { get; set; }
-		public double Timestamp { get; private set; }
 		public double Duration { get { return host_refresh * frame_interval; } }
 
 		public nint FrameInterval {
@@ -45,17 +43,11 @@ namespace CoreAnimation
 				schedule ();
 		}
 
-		public void RemoveFromRunLoop (NSRunLoop runloop, NSString mode)
-		{
-			Invalidate ();
-		}
-
 		void schedule ()
 		{
 			timer = NSTimer.CreateRepeatingScheduledTimer (Duration, t => {
 				if (Paused)
 					return;
-				Timestamp = MainLoop.now;
 				action ();
 			});
 		}

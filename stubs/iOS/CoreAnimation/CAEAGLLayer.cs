@@ -1,12 +1,7 @@
-// Stand-in for CoreAnimation's CAEAGLLayer (iOS): the layer whose pixels OpenGL ES draws; its size and scale give the renderbuffer's.
-using Foundation;
-
+// Stand-in for CoreAnimation's CAEAGLLayer (iOS): the layer whose pixels OpenGL ES draws; its bounds and scale give the colour renderbuffer's size.
 namespace CoreAnimation
 {
 	public partial class CAEAGLLayer : CALayer
 	{
-		// what the drawable properties ask of the renderbuffer
-		internal NSString host_color_format = OpenGLES.EAGLColorFormat.RGBA8;
-		internal bool host_retained_backing;
 	}
 }

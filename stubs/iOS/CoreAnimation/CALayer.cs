@@ -18,9 +18,7 @@ namespace CoreAnimation
 		public virtual CGPoint Position { get; set; }
 		public virtual CGPoint AnchorPoint { get; set; } = new CGPoint (0.5f, 0.5f);
 		public virtual CATransform3D Transform { get; set; } = CATransform3D.Identity;
-		public virtual nfloat ZPosition { get; set; }
 		public virtual float Opacity { get; set; } = 1;
-		public virtual bool Hidden { get; set; }
 		public virtual bool Opaque { get; set; }
 		public virtual bool MasksToBounds { get; set; }
 		public virtual nfloat ContentsScale { get; set; } = 1;
@@ -31,14 +29,6 @@ namespace CoreAnimation
 		public virtual CGColor ShadowColor { get; set; }
 		public virtual float ShadowOpacity { get; set; }
 		public virtual nfloat ShadowRadius { get; set; } = 3;
-		public virtual CGSize ShadowOffset { get; set; } = new CGSize (0, -3);
-		public virtual CGImage Contents { get; set; }
-		public virtual string Name { get; set; }
-
-		public CGAffineTransform AffineTransform {
-			get { return Transform.host_affine; }
-			set { Transform = CATransform3D.MakeFromAffine (value); }
-		}
 
 		// the box in the superlayer that the transformed bounds take, about the anchor point at Position
 		public virtual CGRect Frame {
@@ -63,9 +53,6 @@ namespace CoreAnimation
 
 		// hierarchy
 		public CALayer SuperLayer { get; private set; }
-		public CALayer [] Sublayers { get { return sublayers.Count == 0 ? null : sublayers.ToArray (); } }
-
-		public void AddSublayer (CALayer layer) { InsertSublayer (layer, sublayers.Count); }
 
 		public void InsertSublayer (CALayer layer, int index)
 		{
@@ -86,7 +73,7 @@ namespace CoreAnimation
 		public void AddAnimation (CAAnimation animation, string key)
 		{
 			var a = animation.host_copy ();
-			a.host_start = a.BeginTime > 0 ? a.BeginTime : CAAnimation.CurrentMediaTime ();
+			a.host_start = CAAnimation.CurrentMediaTime ();
 			if (key != null)
 				RemoveAnimation (key);
 			animations.Add (new KeyValuePair<string, CAAnimation> (key, a));
@@ -94,19 +81,11 @@ namespace CoreAnimation
 		}
 
 		public void RemoveAnimation (string key) { animations.RemoveAll (e => e.Key == key); }
-		public void RemoveAllAnimations () { animations.Clear (); }
 
 		public CAAnimation AnimationForKey (string key)
 		{
 			host_prune ();
 			return animations.FirstOrDefault (e => e.Key == key).Value;
-		}
-
-		public string [] AnimationKeys {
-			get {
-				host_prune ();
-				return animations.Count == 0 ? null : animations.Where (e => e.Key != null).Select (e => e.Key).ToArray ();
-			}
 		}
 
 		// ended animations go, unless they asked to stay

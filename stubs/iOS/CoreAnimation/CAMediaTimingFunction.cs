@@ -20,11 +20,6 @@ namespace CoreAnimation
 			this.x1 = x1; this.y1 = y1; this.x2 = x2; this.y2 = y2;
 		}
 
-		public static CAMediaTimingFunction FromControlPoints (float c1x, float c1y, float c2x, float c2y)
-		{
-			return new CAMediaTimingFunction (c1x, c1y, c2x, c2y);
-		}
-
 		public static CAMediaTimingFunction FromName (NSString name)
 		{
 			if (name == null || name.ToString () == Linear.ToString ())

@@ -18,8 +18,6 @@ namespace CoreGraphics
 		}
 
 		public nfloat [] Components { get { return (nfloat [])components.Clone (); } }
-		public nfloat Alpha { get { return components [3]; } }
-		public nint NumberOfComponents { get { return 4; } }
 
 		internal SKColor host_sk { get { return host_color (components [0], components [1], components [2], components [3]); } }
 

@@ -48,7 +48,6 @@ namespace CoreGraphics
 		// the CTM and the graphics state
 		public void TranslateCTM (nfloat tx, nfloat ty) { canvas.Translate ((float)tx, (float)ty); }
 		public void ScaleCTM (nfloat sx, nfloat sy) { canvas.Scale ((float)sx, (float)sy); }
-		public void RotateCTM (nfloat angle) { canvas.RotateRadians ((float)angle); }
 
 		public void SaveState ()
 		{
@@ -66,7 +65,6 @@ namespace CoreGraphics
 
 		public void SetFillColor (nfloat red, nfloat green, nfloat blue, nfloat alpha) { st.fill = CGColor.host_color (red, green, blue, alpha); }
 		public void SetFillColor (CGColor color) { st.fill = color.host_sk; }
-		public void SetStrokeColor (nfloat red, nfloat green, nfloat blue, nfloat alpha) { st.stroke = CGColor.host_color (red, green, blue, alpha); }
 		public void SetStrokeColor (CGColor color) { st.stroke = color.host_sk; }
 		public void SetLineWidth (nfloat w) { st.line_width = (float)w; }
 		public void SetBlendMode (CGBlendMode mode) { st.blend = mode; }
@@ -128,11 +126,6 @@ namespace CoreGraphics
 		}
 
 		// paths
-		public void BeginPath () { path.Reset (); }
-		public void MoveTo (nfloat x, nfloat y) { var p = canvas.TotalMatrix.MapPoint ((float)x, (float)y); path.MoveTo (p); }
-		public void AddLineToPoint (nfloat x, nfloat y) { var p = canvas.TotalMatrix.MapPoint ((float)x, (float)y); path.LineTo (p); }
-		public void ClosePath () { path.Close (); }
-
 		public void AddRect (CGRect rect)
 		{
 			using (var p = new SKPath ()) {
@@ -167,7 +160,6 @@ namespace CoreGraphics
 		}
 
 		public void FillPath () { DrawPath (CGPathDrawingMode.Fill); }
-		public void StrokePath () { DrawPath (CGPathDrawingMode.Stroke); }
 
 		// the path becomes the outline of its stroke at the line width
 		public void ReplacePathWithStrokedPath ()
@@ -201,8 +193,6 @@ namespace CoreGraphics
 				canvas.ClipPath (up, SKClipOperation.Intersect, true);
 			path.Reset ();
 		}
-
-		public void ClipToRect (CGRect rect) { canvas.ClipRect (host_rect (rect)); }
 
 		public void ClipToMask (CGRect rect, CGImage mask)
 		{

@@ -6,6 +6,5 @@ namespace OpenGLES
 	public static partial class EAGLColorFormat
 	{
 		public static readonly NSString RGBA8 = new NSString ("EAGLColorFormatRGBA8");
-		public static readonly NSString RGB565 = new NSString ("EAGLColorFormatRGB565");
 	}
 }

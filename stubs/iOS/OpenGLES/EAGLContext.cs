@@ -66,8 +66,6 @@ namespace OpenGLES
 		public EAGLRenderingAPI API { get; private set; }
 		public EAGLSharegroup ShareGroup { get; private set; }
 
-		public static EAGLContext CurrentContext { get { return host_current; } }
-
 		// current on the calling thread only, as each thread has its own current context
 		public static bool SetCurrentContext (EAGLContext context)
 		{
@@ -96,8 +94,7 @@ namespace OpenGLES
 			var b = drawable.Bounds;
 			nfloat s = drawable.ContentsScale;
 			int w = (int)Math.Round ((double)(b.Width * s)), h = (int)Math.Round ((double)(b.Height * s));
-			var format = drawable.host_color_format == EAGLColorFormat.RGB565 ? RenderbufferInternalFormat.Rgb565 : host_rgba8;
-			GL.RenderbufferStorage ((RenderbufferTarget)(uint)target, format, w, h);
+			GL.RenderbufferStorage ((RenderbufferTarget)(uint)target, host_rgba8, w, h);
 			return GL.GetError () == ErrorCode.NoError;
 		}
 

@@ -29,8 +29,6 @@ namespace OpenTK.Platform.iPhoneOS
 		public bool LayerRetainsBacking { get; set; } = true;
 		public NSString LayerColorFormat { get; set; } = EAGLColorFormat.RGBA8;
 		public EAGLContext EAGLContext { get; set; }
-		public int Framebuffer { get { return framebuffer; } }
-		public int Renderbuffer { get { return renderbuffer; } }
 
 		// in points, as the view's bounds
 		public System.Drawing.Size Size { get { var b = Bounds; return new System.Drawing.Size ((int)b.Width, (int)b.Height); } }
@@ -53,8 +51,6 @@ namespace OpenTK.Platform.iPhoneOS
 			var layer = (CAEAGLLayer)Layer;
 			layer.Bounds = new CGRect (CGPoint.Empty, Bounds.Size);
 			layer.ContentsScale = ContentScaleFactor;
-			layer.host_color_format = LayerColorFormat;
-			layer.host_retained_backing = LayerRetainsBacking;
 			ConfigureLayer (layer);
 			MakeCurrent ();
 			GL.GenFramebuffers (1, out framebuffer);
@@ -93,8 +89,6 @@ namespace OpenTK.Platform.iPhoneOS
 			EAGLContext.PresentRenderBuffer ((nuint)(uint)RenderbufferTarget.Renderbuffer);
 		}
 
-		public void Run () { Run (0); }
-
 		// frames at the given rate (0: every refresh) from the display link; the first run makes the context and framebuffer and loads
 		public void Run (double updatesPerSecond)
 		{
@@ -113,12 +107,6 @@ namespace OpenTK.Platform.iPhoneOS
 				last_update = last_render = 0;
 			} else
 				link.FrameInterval = interval;
-		}
-
-		public void Stop ()
-		{
-			link?.Invalidate ();
-			link = null;
 		}
 
 		void host_frame ()
@@ -141,7 +129,8 @@ namespace OpenTK.Platform.iPhoneOS
 		protected override void Dispose (bool disposing)
 		{
 			if (disposing && loaded) {
-				Stop ();
+				link?.Invalidate ();
+				link = null;
 				OnUnload (EventArgs.Empty);
 				DestroyFrameBuffer ();
 				loaded = false;

@@ -60,7 +60,6 @@ namespace UIKit
 		}
 
 		public CGImage CGImage { get { return image; } }
-		public nfloat CurrentScale { get { return scale; } }
 		public CGSize Size { get { return new CGSize (image.Width / scale, image.Height / scale); } }
 
 		public UIEdgeInsets CapInsets { get; private set; }
