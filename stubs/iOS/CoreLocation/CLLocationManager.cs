@@ -8,7 +8,7 @@ namespace CoreLocation
 	public partial class CLLocationManager : NSObject
 	{
 		// Managers that are updating their location, in the order they started.
-		static List<CLLocationManager> host_updating = new List<CLLocationManager>();
+		static List<CLLocationManager> updating = new List<CLLocationManager>();
 
 		CLLocation last;
 
@@ -30,13 +30,13 @@ namespace CoreLocation
 
 		public void StartUpdatingLocation()
 		{
-			if (!host_updating.Contains(this))
-				host_updating.Add(this);
+			if (!updating.Contains(this))
+				updating.Add(this);
 		}
 
 		public void StopUpdatingLocation()
 		{
-			host_updating.Remove(this);
+			updating.Remove(this);
 		}
 
 		public void StartUpdatingHeading()
@@ -49,13 +49,13 @@ namespace CoreLocation
 		/// </summary>
 		public static void host_fix(double lat, double lon, double course, double speed)
 		{
-			foreach (var m in host_updating.ToArray()) {
-				var loc = new CLLocation(new CLLocationCoordinate2D(lat, lon), 5, course, speed);
-				m.host_deliver(loc);
-			}
+			// The stand-in device reports its fixes as 5 m accurate.
+			var loc = new CLLocation(new CLLocationCoordinate2D(lat, lon), 5, course, speed);
+			foreach (var m in updating.ToArray())
+				m.deliver(loc);
 		}
 
-		void host_deliver(CLLocation loc)
+		void deliver(CLLocation loc)
 		{
 			var old = last;
 			last = loc;

@@ -38,8 +38,8 @@ namespace MessageUI
 			base.ViewDidLoad();
 			var w = View.Bounds.Width;
 			View.BackgroundColor = UIColor.White;
-			host_button("Cancel", new CGRect(8, 20, 80, 44), UIViewAutoresizing.None, MFMailComposeResult.Cancelled);
-			host_button("Send", new CGRect(w - 88, 20, 80, 44), UIViewAutoresizing.FlexibleLeftMargin, MFMailComposeResult.Sent);
+			add_button("Cancel", new CGRect(8, 20, 80, 44), UIViewAutoresizing.None, MFMailComposeResult.Cancelled);
+			add_button("Send", new CGRect(w - 88, 20, 80, 44), UIViewAutoresizing.FlexibleLeftMargin, MFMailComposeResult.Sent);
 			var lines = new List<string> { "To: " + string.Join(", ", recipients), "Subject: " + subject };
 			foreach (var a in attachments)
 				lines.Add(a.Item3 + " (" + a.Item1.Length + " bytes)");
@@ -51,21 +51,21 @@ namespace MessageUI
 			}
 		}
 
-		void host_button(string title, CGRect frame, UIViewAutoresizing resizing, MFMailComposeResult result)
+		void add_button(string title, CGRect frame, UIViewAutoresizing resizing, MFMailComposeResult result)
 		{
 			var button = new UIButton(frame);
 			button.AutoresizingMask = resizing;
 			button.SetTitle(title, UIControlState.Normal);
 			button.TouchUpInside += (s, e) => {
 				if (result == MFMailComposeResult.Sent)
-					host_send();
+					send();
 				Finished?.Invoke(this, new MFComposeResultEventArgs(this, result));
 			};
 			View.AddSubview(button);
 		}
 
 		// The mail as a MIME message, one file a mail, in <container>/Library/Outbox/.
-		void host_send()
+		void send()
 		{
 			var boundary = "=_" + Guid.NewGuid().ToString("N");
 			var sb = new StringBuilder();
