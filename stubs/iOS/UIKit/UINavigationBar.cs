@@ -31,7 +31,7 @@ namespace UIKit
 			if (stack.Length > 1) {
 				var below = stack [stack.Length - 2];
 				var back = new UIButton (UIButtonType.System) { Frame = new CGRect (8, 6, 120, 32) };
-				back.SetTitle ("< " + (below.NavigationItem.Title ?? below.Title ?? "Back"), UIControlState.Normal);
+				back.SetTitle ("< " + (below.Title ?? below.NavigationItem.Title ?? "Back"), UIControlState.Normal);
 				back.TouchUpInside += (s, e) => nav.PopViewController (true);
 				AddSubview (back);
 			}
@@ -50,7 +50,7 @@ namespace UIKit
 		public override string host_describe ()
 		{
 			var top = nav.TopViewController;
-			var title = top == null ? null : top.NavigationItem.Title ?? top.Title;
+			var title = top == null ? null : top.Title ?? top.NavigationItem.Title;
 			return title == null ? "" : "\"" + title + "\"";
 		}
 	}
