@@ -1,6 +1,5 @@
-// Stand-in for UIKit's UIView (iOS), its layer part: the view's layer follows its bounds, centre and transform.
+// Stand-in for UIKit's UIView (iOS), its layer part: the view's layer follows its bounds, centre, transform and scale.
 using CoreAnimation;
-using CoreGraphics;
 
 namespace UIKit
 {
@@ -11,9 +10,9 @@ namespace UIKit
 			if (layer == null)
 				return;
 			layer.Bounds = bounds;
-			layer.AnchorPoint = new CGPoint (0.5f, 0.5f);
 			layer.Position = center;
 			layer.Transform = CATransform3D.MakeFromAffine (transform);
+			layer.ContentsScale = ContentScaleFactor;
 		}
 	}
 }
