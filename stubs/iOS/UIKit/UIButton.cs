@@ -17,9 +17,8 @@ namespace UIKit
 		public UIButton () { }
 		public UIButton (CGRect frame) : base (frame) { }
 		public UIButton (IntPtr handle) : base (handle) { }
-		public UIButton (UIButtonType type) { ButtonType = type; }
+		public UIButton (UIButtonType type) { }
 
-		public UIButtonType ButtonType { get; private set; }
 		public virtual UIFont Font { get; set; } = UIFont.SystemFontOfSize (15);
 		public virtual bool ShowsTouchWhenHighlighted { get; set; }
 
@@ -35,11 +34,10 @@ namespace UIKit
 		}
 
 		public string CurrentTitle { get { return for_state (titles, State); } }
-		public UIImage CurrentImage { get { return for_state (images, State); } }
 
 		public override string host_describe ()
 		{
-			var s = CurrentTitle != null ? "\"" + CurrentTitle + "\"" : CurrentImage != null ? "[image]" : "";
+			var s = CurrentTitle != null ? "\"" + CurrentTitle + "\"" : for_state (images, State) != null ? "[image]" : "";
 			if (!Enabled) s += " disabled";
 			if (Selected) s += " selected";
 			return s.Trim ();

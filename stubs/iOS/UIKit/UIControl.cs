@@ -10,18 +10,13 @@ namespace UIKit
 	public enum UIControlState : ulong { Normal = 0, Highlighted = 1, Disabled = 2, Selected = 4 }
 
 	[Flags]
-	public enum UIControlEvent : ulong
-	{
-		TouchDown = 1, TouchUpInside = 1 << 6, TouchUpOutside = 1 << 7, TouchCancel = 1 << 8,
-		ValueChanged = 1 << 12, EditingDidBegin = 1 << 16, EditingChanged = 1 << 17, EditingDidEnd = 1 << 18,
-	}
+	public enum UIControlEvent : ulong { TouchUpInside = 1 << 6, ValueChanged = 1 << 12 }
 
 	public enum UIControlContentHorizontalAlignment : long { Center, Left, Right, Fill }
 
 	public partial class UIControl : UIView
 	{
 		readonly List<(EventHandler handler, UIControlEvent events)> targets = new List<(EventHandler, UIControlEvent)> ();
-		bool highlighted;
 
 		public UIControl () { }
 		public UIControl (CGRect frame) : base (frame) { }
@@ -29,7 +24,7 @@ namespace UIKit
 
 		public virtual bool Enabled { get; set; } = true;
 		public virtual bool Selected { get; set; }
-		public virtual bool Highlighted { get { return highlighted; } set { highlighted = value; } }
+		public virtual bool Highlighted { get; set; }
 		public virtual UIControlContentHorizontalAlignment HorizontalAlignment { get; set; }
 
 		public UIControlState State {
@@ -72,7 +67,6 @@ namespace UIKit
 					if (r is UITapGestureRecognizer tap && tap.NumberOfTapsRequired == 1 && tap.NumberOfTouchesRequired == 1 && r.State == UIGestureRecognizerState.Possible)
 						r.State = UIGestureRecognizerState.Failed;
 			Highlighted = true;
-			SendActionForControlEvents (UIControlEvent.TouchDown);
 		}
 
 		public override void TouchesMoved (NSSet touches, UIEvent evt)
@@ -89,15 +83,10 @@ namespace UIKit
 			if (host_inside (touches)) {
 				host_tapped (touches.AnyObject as UITouch);
 				SendActionForControlEvents (UIControlEvent.TouchUpInside);
-			} else
-				SendActionForControlEvents (UIControlEvent.TouchUpOutside);
+			}
 		}
 
-		public override void TouchesCancelled (NSSet touches, UIEvent evt)
-		{
-			Highlighted = false;
-			SendActionForControlEvents (UIControlEvent.TouchCancel);
-		}
+		public override void TouchesCancelled (NSSet touches, UIEvent evt) { Highlighted = false; }
 
 		// what a tap does to the control itself (a switch flips, a segment is chosen), before TouchUpInside
 		internal virtual void host_tapped (UITouch touch) { }

@@ -12,6 +12,7 @@ namespace UIKit
 	public partial class UITableView : UIScrollView
 	{
 		class host_section { public nfloat y, header; public string title; public nfloat[] rows; }
+		const float header_height = 28;
 
 		NSObject data, dlg;
 		bool loaded;
@@ -32,7 +33,6 @@ namespace UIKit
 		public UITableViewSource Source { get { return data as UITableViewSource; } set { data = dlg = value; host_unload (); } }
 
 		public nfloat RowHeight { get; set; } = 44;
-		public nfloat SectionHeaderHeight { get; set; } = 28;
 		public UIColor SeparatorColor { get; set; }
 		public UITableViewCellSeparatorStyle SeparatorStyle { get; set; } = UITableViewCellSeparatorStyle.SingleLine;
 
@@ -70,7 +70,7 @@ namespace UIKit
 			nint n = source?.NumberOfSections (this) ?? 0;
 			for (nint s = 0; s < n; s++) {
 				var sec = new host_section { y = y, title = source.TitleForHeader (this, s) };
-				sec.header = sec.title != null ? SectionHeaderHeight : 0;
+				sec.header = sec.title != null ? header_height : 0;
 				sec.rows = new nfloat [(int)source.RowsInSection (this, s)];
 				for (int r = 0; r < sec.rows.Length; r++)
 					sec.rows [r] = actions?.GetHeightForRow (this, NSIndexPath.FromRowSection (r, s)) ?? RowHeight;

@@ -19,32 +19,9 @@ namespace UIKit
 
 		public override bool CanBecomeFirstResponder { get { return Enabled; } }
 
-		public override bool BecomeFirstResponder ()
-		{
-			bool was = IsFirstResponder;
-			if (!base.BecomeFirstResponder ())
-				return false;
-			if (!was)
-				SendActionForControlEvents (UIControlEvent.EditingDidBegin);
-			return true;
-		}
-
-		public override bool ResignFirstResponder ()
-		{
-			bool was = IsFirstResponder;
-			base.ResignFirstResponder ();
-			if (was)
-				SendActionForControlEvents (UIControlEvent.EditingDidEnd);
-			return true;
-		}
-
 		internal override void host_tapped (UITouch touch) { BecomeFirstResponder (); }
 
-		public override void host_type (string text)
-		{
-			Text = (Text ?? "") + text;
-			SendActionForControlEvents (UIControlEvent.EditingChanged);
-		}
+		public override void host_type (string text) { Text = (Text ?? "") + text; }
 
 		public override string host_describe () { return "\"" + Text + "\"" + (IsFirstResponder ? " focused" : ""); }
 	}
