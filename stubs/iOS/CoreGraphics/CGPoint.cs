@@ -15,8 +15,6 @@ namespace CoreGraphics
 		public CGPoint (float x, float y) { X = x; Y = y; }
 		public CGPoint (CGPoint p) { X = p.X; Y = p.Y; }
 
-		public bool IsEmpty { get { return X == 0 && Y == 0; } }
-
 		public static CGPoint operator + (CGPoint p, CGSize s) { return new CGPoint (p.X + s.Width, p.Y + s.Height); }
 		public static CGPoint operator - (CGPoint p, CGSize s) { return new CGPoint (p.X - s.Width, p.Y - s.Height); }
 		public static bool operator == (CGPoint a, CGPoint b) { return a.X == b.X && a.Y == b.Y; }

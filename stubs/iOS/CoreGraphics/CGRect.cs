@@ -23,7 +23,6 @@ namespace CoreGraphics
 		public nfloat Top { get { return Y; } }
 		public nfloat Right { get { return X + Width; } }
 		public nfloat Bottom { get { return Y + Height; } }
-		public bool IsEmpty { get { return Width <= 0 || Height <= 0; } }
 
 		public nfloat GetMinX () { return Width < 0 ? X + Width : X; }
 		public nfloat GetMinY () { return Height < 0 ? Y + Height : Y; }
@@ -35,24 +34,10 @@ namespace CoreGraphics
 		public bool Contains (CGPoint p) { return p.X >= GetMinX () && p.X < GetMaxX () && p.Y >= GetMinY () && p.Y < GetMaxY (); }
 		public bool Contains (nfloat x, nfloat y) { return Contains (new CGPoint (x, y)); }
 		public bool Contains (CGRect r) { return r.GetMinX () >= GetMinX () && r.GetMaxX () <= GetMaxX () && r.GetMinY () >= GetMinY () && r.GetMaxY () <= GetMaxY (); }
-		public bool IntersectsWith (CGRect r) { return r.GetMinX () < GetMaxX () && GetMinX () < r.GetMaxX () && r.GetMinY () < GetMaxY () && GetMinY () < r.GetMaxY (); }
 
 		public void Offset (nfloat dx, nfloat dy) { X += dx; Y += dy; }
 		public void Offset (CGPoint p) { Offset (p.X, p.Y); }
 		public CGRect Inset (nfloat dx, nfloat dy) { return new CGRect (X + dx, Y + dy, Width - 2 * dx, Height - 2 * dy); }
-		public void Inflate (nfloat dx, nfloat dy) { X -= dx; Y -= dy; Width += 2 * dx; Height += 2 * dy; }
-		public static CGRect Intersect (CGRect a, CGRect b)
-		{
-			if (!a.IntersectsWith (b))
-				return Empty;
-			nfloat x = (nfloat)Math.Max (a.GetMinX (), b.GetMinX ()), y = (nfloat)Math.Max (a.GetMinY (), b.GetMinY ());
-			return new CGRect (x, y, (nfloat)Math.Min (a.GetMaxX (), b.GetMaxX ()) - x, (nfloat)Math.Min (a.GetMaxY (), b.GetMaxY ()) - y);
-		}
-		public static CGRect Union (CGRect a, CGRect b)
-		{
-			nfloat x = (nfloat)Math.Min (a.GetMinX (), b.GetMinX ()), y = (nfloat)Math.Min (a.GetMinY (), b.GetMinY ());
-			return new CGRect (x, y, (nfloat)Math.Max (a.GetMaxX (), b.GetMaxX ()) - x, (nfloat)Math.Max (a.GetMaxY (), b.GetMaxY ()) - y);
-		}
 
 		public static bool operator == (CGRect a, CGRect b) { return a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height; }
 		public static bool operator != (CGRect a, CGRect b) { return !(a == b); }

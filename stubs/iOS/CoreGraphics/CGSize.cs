@@ -15,8 +15,6 @@ namespace CoreGraphics
 		public CGSize (float width, float height) { Width = width; Height = height; }
 		public CGSize (CGSize s) { Width = s.Width; Height = s.Height; }
 
-		public bool IsEmpty { get { return Width == 0 && Height == 0; } }
-
 		public static CGSize operator + (CGSize a, CGSize b) { return new CGSize (a.Width + b.Width, a.Height + b.Height); }
 		public static CGSize operator - (CGSize a, CGSize b) { return new CGSize (a.Width - b.Width, a.Height - b.Height); }
 		public static bool operator == (CGSize a, CGSize b) { return a.Width == b.Width && a.Height == b.Height; }

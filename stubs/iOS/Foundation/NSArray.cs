@@ -10,16 +10,10 @@ namespace Foundation
 	{
 		internal readonly List<NSObject> host_items;
 
-		public NSArray () { host_items = new List<NSObject> (); }
 		internal NSArray (IEnumerable<NSObject> items) { host_items = items.ToList (); }
-
-		public static NSArray FromObjects (params NSObject[] items) { return new NSArray (items); }
-		public static NSArray FromNSObjects (params NSObject[] items) { return new NSArray (items); }
-		public static NSArray FromStrings (params string[] items) { return new NSArray (items.Select (s => (NSObject)new NSString (s))); }
 
 		public nuint Count { get { return (nuint)host_items.Count; } }
 		public NSObject this [nint index] { get { return host_items [(int)index]; } }
-		public T GetItem<T> (nuint index) where T : NSObject { return (T)host_items [(int)index]; }
 
 		public IEnumerator<NSObject> GetEnumerator () { return host_items.GetEnumerator (); }
 		IEnumerator IEnumerable.GetEnumerator () { return host_items.GetEnumerator (); }

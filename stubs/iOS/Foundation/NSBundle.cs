@@ -18,7 +18,6 @@ namespace Foundation
 		public static NSBundle MainBundle { get { return main ?? (main = new NSBundle (Container.bundle)); } }
 		public string BundlePath { get; private set; }
 		public string ResourcePath { get { return BundlePath; } }
-		public string BundleIdentifier { get { return (ObjectForInfoDictionary ("CFBundleIdentifier") as NSString)?.ToString (); } }
 
 		// the file's path, or null when the bundle has no such file
 		public string PathForResource (string name, string ofType)
@@ -28,7 +27,7 @@ namespace Foundation
 			return File.Exists (path) || Directory.Exists (path) ? path : null;
 		}
 
-		public NSDictionary InfoDictionary {
+		NSDictionary InfoDictionary {
 			get {
 				if (info == null) {
 					var file = Path.Combine (BundlePath, "Info.plist");
@@ -52,10 +51,10 @@ namespace Foundation
 					d.host_items [new NSString (items [i].Value)] = plist (items [i + 1]);
 				return d;
 			case "array": return new NSArray (e.Elements ().Select (plist));
-			case "integer": return NSNumber.FromInt64 (long.Parse (e.Value, CultureInfo.InvariantCulture));
-			case "real": return NSNumber.FromDouble (double.Parse (e.Value, CultureInfo.InvariantCulture));
-			case "true": return NSNumber.FromBoolean (true);
-			case "false": return NSNumber.FromBoolean (false);
+			case "integer": return new NSNumber (long.Parse (e.Value, CultureInfo.InvariantCulture));
+			case "real": return new NSNumber (double.Parse (e.Value, CultureInfo.InvariantCulture));
+			case "true": return new NSNumber (true);
+			case "false": return new NSNumber (false);
 			default: return new NSString (e.Value);
 			}
 		}

@@ -13,13 +13,6 @@ namespace Foundation
 
 		public static NSData FromArray (byte[] buffer) { return new NSData { host_bytes = (byte[])buffer.Clone () }; }
 		public static NSData FromString (string s) { return new NSData { host_bytes = Encoding.UTF8.GetBytes (s) }; }
-		public static NSData FromStream (Stream s)
-		{
-			using (var m = new MemoryStream ()) {
-				s.CopyTo (m);
-				return new NSData { host_bytes = m.ToArray () };
-			}
-		}
 
 		// null when the file cannot be read
 		public static NSData FromFile (string path)
@@ -34,7 +27,6 @@ namespace Foundation
 		public nuint Length { get { return (nuint)host_bytes.Length; } }
 		public byte[] ToArray () { return (byte[])host_bytes.Clone (); }
 		public Stream AsStream () { return new MemoryStream (host_bytes, false); }
-		public byte this [nint index] { get { return host_bytes [index]; } }
 
 		public bool Save (string file, bool auxiliaryFile, out NSError error)
 		{

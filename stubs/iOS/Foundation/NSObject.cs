@@ -21,7 +21,6 @@ namespace Foundation
 
 		public void InvokeOnMainThread (Action action) { MainLoop.invoke (action); }
 		public void BeginInvokeOnMainThread (Action action) { MainLoop.post (action); }
-		public static void InvokeInBackground (Action action) { ThreadPool.QueueUserWorkItem (_ => action ()); }
 
 		public void Dispose ()
 		{

@@ -12,14 +12,12 @@ namespace Foundation
 
 		public NSSet () { }
 		public NSSet (params NSObject[] objs) { foreach (var o in objs) if (!items.Contains (o)) items.Add (o); }
-		public NSSet (IEnumerable<NSObject> objs) : this (objs.ToArray ()) { }
 
 		public nuint Count { get { return (nuint)items.Count; } }
 		public NSObject AnyObject { get { return items.Count > 0 ? items [0] : null; } }
 		public bool Contains (NSObject o) { return items.Contains (o); }
 		public NSObject[] ToArray () { return items.ToArray (); }
 		public T[] ToArray<T> () where T : NSObject { return items.OfType<T> ().ToArray (); }
-		public static NSSet MakeNSObjectSet<T> (T[] objs) where T : NSObject { return new NSSet (objs); }
 
 		public IEnumerator<NSObject> GetEnumerator () { return items.GetEnumerator (); }
 		IEnumerator IEnumerable.GetEnumerator () { return items.GetEnumerator (); }

@@ -17,18 +17,15 @@ namespace Foundation
 			this.repeats = repeats;
 			this.action = action;
 			host_fire_at = MainLoop.now + interval;
-			IsValid = true;
+			valid = true;
 		}
 
-		public bool IsValid { get; private set; }
-		public double TimeInterval { get { return interval; } }
+		bool valid;
 
 		public static NSTimer CreateScheduledTimer (double seconds, Action<NSTimer> action) { return schedule (new NSTimer (seconds, false, action)); }
 		public static NSTimer CreateScheduledTimer (TimeSpan when, Action<NSTimer> action) { return CreateScheduledTimer (when.TotalSeconds, action); }
 		public static NSTimer CreateRepeatingScheduledTimer (double seconds, Action<NSTimer> action) { return schedule (new NSTimer (seconds, true, action)); }
 		public static NSTimer CreateRepeatingScheduledTimer (TimeSpan when, Action<NSTimer> action) { return CreateRepeatingScheduledTimer (when.TotalSeconds, action); }
-		public static NSTimer CreateTimer (double seconds, Action<NSTimer> action) { return new NSTimer (seconds, false, action); }
-		public static NSTimer CreateRepeatingTimer (double seconds, Action<NSTimer> action) { return new NSTimer (seconds, true, action); }
 
 		static NSTimer schedule (NSTimer t)
 		{
@@ -40,7 +37,7 @@ namespace Foundation
 
 		public void Fire ()
 		{
-			if (!IsValid)
+			if (!valid)
 				return;
 			action?.Invoke (this);
 			if (!repeats)
@@ -61,7 +58,7 @@ namespace Foundation
 
 		public void Invalidate ()
 		{
-			IsValid = false;
+			valid = false;
 			MainLoop.remove_timer (this);
 		}
 

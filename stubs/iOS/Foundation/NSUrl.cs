@@ -9,14 +9,9 @@ namespace Foundation
 
 		public NSUrl (string urlString) { uri = new Uri (urlString, UriKind.RelativeOrAbsolute); }
 		public static NSUrl FromFilename (string path) { return new NSUrl (new Uri (System.IO.Path.GetFullPath (path)).AbsoluteUri); }
-		public static NSUrl FromString (string s) { return Uri.TryCreate (s, UriKind.Absolute, out _) ? new NSUrl (s) : null; }
 
 		public string AbsoluteString { get { return uri.IsAbsoluteUri ? uri.AbsoluteUri : uri.OriginalString; } }
-		public string Scheme { get { return uri.IsAbsoluteUri ? uri.Scheme : null; } }
-		public string Host { get { return uri.IsAbsoluteUri ? uri.Host : null; } }
-		public bool IsFileUrl { get { return uri.IsAbsoluteUri && uri.IsFile; } }
 		public string Path { get { return !uri.IsAbsoluteUri ? uri.OriginalString : uri.IsFile ? uri.LocalPath.TrimEnd ('/') : Uri.UnescapeDataString (uri.AbsolutePath); } }
-		public string Query { get { return uri.IsAbsoluteUri ? uri.Query.TrimStart ('?') : null; } }
 
 		internal Uri host_uri { get { return uri; } }
 		public override string Description { get { return AbsoluteString; } }

@@ -24,13 +24,6 @@ namespace Foundation
 	public partial class NSUrlResponse : NSObject
 	{
 		public NSUrl Url { get; internal set; }
-		public string MimeType { get; internal set; }
-		public long ExpectedContentLength { get; internal set; }
-	}
-
-	public partial class NSHttpUrlResponse : NSUrlResponse
-	{
-		public nint StatusCode { get; internal set; }
 	}
 
 	public partial class NSUrlConnection : NSObject
@@ -44,10 +37,7 @@ namespace Foundation
 				using (var client = new HttpClient { Timeout = TimeSpan.FromSeconds (request.TimeoutInterval > 0 ? request.TimeoutInterval : 60) })
 				using (var answer = client.GetAsync (request.Url.host_uri).GetAwaiter ().GetResult ()) {
 					var bytes = answer.Content.ReadAsByteArrayAsync ().GetAwaiter ().GetResult ();
-					response = new NSHttpUrlResponse {
-						Url = request.Url, StatusCode = (int)answer.StatusCode,
-						MimeType = answer.Content.Headers.ContentType?.MediaType, ExpectedContentLength = bytes.Length,
-					};
+					response = new NSUrlResponse { Url = request.Url };
 					return NSData.FromArray (bytes);
 				}
 			} catch (Exception e) {

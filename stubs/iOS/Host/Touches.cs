@@ -22,9 +22,6 @@ namespace iOSHost
 		static readonly List<UIGestureRecognizer> active = new List<UIGestureRecognizer> ();
 		static readonly List<UITouch> down = new List<UITouch> ();
 		static bool settling, dispatching;
-		static double last_tap_t = -1;
-		static CGPoint last_tap_p;
-		static nint last_tap_count;
 
 		public static bool busy { get { return down.Count > 0 || active.Any (r => r.host_waiting); } }
 
@@ -44,13 +41,11 @@ namespace iOSHost
 			foreach (var p in points) {
 				var t = new UITouch { Window = window, Timestamp = evt.Timestamp, Phase = UITouchPhase.Began };
 				t.host_location = t.host_previous = t.host_start = p;
-				bool again = evt.Timestamp - last_tap_t < UITapGestureRecognizer.host_tap_gap && Math.Abs (p.X - last_tap_p.X) < 45 && Math.Abs (p.Y - last_tap_p.Y) < 45;
-				t.TapCount = again ? last_tap_count + 1 : 1;
 				var info = new Info ();
 				infos [t] = info;
 				down.Add (t);
 				touches.Add (t);
-				info.view = window?.HitTest (window.ConvertPointFromView (p, null), evt);
+				info.view = window?.HitTest (p, evt);
 				t.View = info.view;
 				for (var v = info.view; v != null; v = v.Superview)
 					foreach (var r in v.GestureRecognizers) {
@@ -90,11 +85,6 @@ namespace iOSHost
 				t.Timestamp = evt.Timestamp;
 				t.Phase = phase;
 			}
-			if (!cancelled && touches.Length > 0) {
-				last_tap_t = evt.Timestamp;
-				last_tap_p = touches [0].host_location;
-				last_tap_count = touches [0].TapCount;
-			}
 			dispatch (phase, touches.ToList (), evt);
 			foreach (var t in touches) {
 				down.Remove (t);
@@ -109,7 +99,6 @@ namespace iOSHost
 			foreach (var t in down)
 				if (!touches.Contains (t))
 					t.Phase = UITouchPhase.Stationary;
-			evt.host_touches = down.ToArray ();
 			// the recognisers first
 			dispatching = true;
 			try {
@@ -180,8 +169,7 @@ namespace iOSHost
 						var s = r.State;
 						bool recognized = s == UIGestureRecognizerState.Began || s == UIGestureRecognizerState.Ended;
 						if (recognized && r.host_reported == UIGestureRecognizerState.Possible) {
-							if ((r.Delegate != null && !r.Delegate.ShouldBegin (r))
-								|| active.Any (o => o != r && (o.State == UIGestureRecognizerState.Began || o.State == UIGestureRecognizerState.Changed) && !simultaneous (r, o))) {
+							if (active.Any (o => o != r && (o.State == UIGestureRecognizerState.Began || o.State == UIGestureRecognizerState.Changed) && !simultaneous (r, o))) {
 								r.host_force (UIGestureRecognizerState.Failed);
 								r.host_reported = UIGestureRecognizerState.Failed;
 								continue;
@@ -224,7 +212,7 @@ namespace iOSHost
 					begun.Add (t);
 			}
 			foreach (var g in begun.GroupBy (t => infos [t].view))
-				g.Key.TouchesCancelled (new NSSet (g.ToArray ()), new UIEvent { Timestamp = MainLoop.now, host_touches = down.ToArray () });
+				g.Key.TouchesCancelled (new NSSet (g.ToArray ()), new UIEvent { Timestamp = MainLoop.now });
 		}
 
 		static bool held (Info info, UITouchPhase phase, bool fingers_down)

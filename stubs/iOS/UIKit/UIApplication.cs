@@ -11,7 +11,7 @@ using iOSHost;
 namespace UIKit
 {
 	public enum UIStatusBarStyle : long { Default, LightContent, BlackOpaque = 2 }
-	public enum UIApplicationState : long { Active, Inactive, Background }
+	enum UIApplicationState { Active, Inactive, Background }
 
 	public partial class UIApplication : UIResponder
 	{
@@ -21,18 +21,13 @@ namespace UIKit
 		nint next_task;
 		internal UIWindow host_key_window;
 
-		public const double BackgroundFetchIntervalMinimum = 0;
-		public static readonly nint BackgroundTaskInvalid = 0;
-
 		public static UIApplication SharedApplication { get { return shared ?? (shared = new UIApplication ()); } }
 
 		public UIApplicationDelegate Delegate { get; set; }
-		public UIApplicationState ApplicationState { get; private set; } = UIApplicationState.Inactive;
+		internal UIApplicationState ApplicationState { get; private set; } = UIApplicationState.Inactive;
 		public bool IdleTimerDisabled { get; set; }
 		public UIStatusBarStyle StatusBarStyle { get; set; }
-		public bool StatusBarHidden { get; set; }
 		public void SetStatusBarStyle (UIStatusBarStyle style, bool animated) { StatusBarStyle = style; }
-		public void SetStatusBarHidden (bool hidden, bool animated) { StatusBarHidden = hidden; }
 
 		public UIWindow KeyWindow { get { return host_key_window; } }
 		public UIWindow[] Windows { get { return windows.ToArray (); } }
@@ -51,7 +46,6 @@ namespace UIKit
 		}
 
 		public void EndBackgroundTask (nint taskId) { tasks.Remove (taskId); }
-		public double BackgroundTimeRemaining { get { return ApplicationState == UIApplicationState.Background ? host_background_seconds : double.MaxValue; } }
 
 		void host_expire_later (nint id)
 		{

@@ -22,25 +22,16 @@ namespace UIKit
 		public static UIColor FromRGBA (int red, int green, int blue, int alpha) { return new UIColor (red / 255f, green / 255f, blue / 255f, alpha / 255f); }
 		public static UIColor FromRGB (nfloat red, nfloat green, nfloat blue) { return new UIColor (red, green, blue, 1); }
 		public static UIColor FromRGB (int red, int green, int blue) { return FromRGBA (red, green, blue, 255); }
-		public static UIColor FromWhiteAlpha (nfloat white, nfloat alpha) { return new UIColor (white, white, white, alpha); }
 
 		public static UIColor Black { get { return new UIColor (0, 0, 0, 1); } }
 		public static UIColor White { get { return new UIColor (1, 1, 1, 1); } }
 		public static UIColor Clear { get { return new UIColor (0, 0, 0, 0); } }
 		public static UIColor Red { get { return new UIColor (1, 0, 0, 1); } }
 		public static UIColor Green { get { return new UIColor (0, 1, 0, 1); } }
-		public static UIColor Blue { get { return new UIColor (0, 0, 1, 1); } }
 		public static UIColor Gray { get { return new UIColor (0.5f, 0.5f, 0.5f, 1); } }
 		public static UIColor DarkGray { get { return new UIColor (1 / 3f, 1 / 3f, 1 / 3f, 1); } }
 		public static UIColor LightGray { get { return new UIColor (2 / 3f, 2 / 3f, 2 / 3f, 1); } }
 		public static UIColor Orange { get { return new UIColor (1, 0.5f, 0, 1); } }
-
-		public UIColor ColorWithAlpha (nfloat alpha) { return new UIColor (R, G, B, alpha); }
-
-		public void GetRGBA (out nfloat red, out nfloat green, out nfloat blue, out nfloat alpha)
-		{
-			red = R; green = G; blue = B; alpha = A;
-		}
 
 		public override bool Equals (object o) { return o is UIColor c && c.R == R && c.G == G && c.B == B && c.A == A; }
 		public override int GetHashCode () { return HashCode.Combine (R, G, B, A); }

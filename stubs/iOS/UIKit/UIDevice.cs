@@ -21,8 +21,6 @@ namespace UIKit
 
 		public static UIDevice CurrentDevice { get { return current ?? (current = new UIDevice ()); } }
 		public string Name { get { return Environment.MachineName; } }
-		public string Model { get { return "iPad"; } }
-		public string SystemName { get { return "iOS"; } }
 		public string SystemVersion { get { return "12.4"; } }
 		public UIUserInterfaceIdiom UserInterfaceIdiom { get { return UIUserInterfaceIdiom.Pad; } }
 

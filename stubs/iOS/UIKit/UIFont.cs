@@ -16,7 +16,6 @@ namespace UIKit
 		public static UIFont SystemFontOfSize (nfloat size) { return new UIFont (".SFUI-Regular", size); }
 		public static UIFont BoldSystemFontOfSize (nfloat size) { return new UIFont (".SFUI-Bold", size); }
 		public static UIFont FromName (string name, nfloat size) { return new UIFont (name, size); }
-		public UIFont WithSize (nfloat size) { return new UIFont (Name, size); }
 
 		public override string Description { get { return Name + " " + PointSize + "pt"; } }
 	}

@@ -77,7 +77,7 @@ namespace UIKit
 		public virtual CGPoint LocationInView (UIView view)
 		{
 			var p = host_centroid ();
-			return view == null ? p : view.ConvertPointFromView (p, null);
+			return view == null ? p : view.host_from_window (p);
 		}
 
 		public virtual CGPoint LocationOfTouch (nint touchIndex, UIView view)
@@ -99,13 +99,10 @@ namespace UIKit
 		public virtual void TouchesEnded (NSSet touches, UIEvent evt) { }
 		public virtual void TouchesCancelled (NSSet touches, UIEvent evt) { }
 
-		public virtual bool CanPreventGestureRecognizer (UIGestureRecognizer other) { return true; }
-		public virtual bool CanBePreventedByGestureRecognizer (UIGestureRecognizer other) { return true; }
 	}
 
 	public partial class UIGestureRecognizerDelegate : NSObject
 	{
-		public virtual bool ShouldBegin (UIGestureRecognizer recognizer) { return true; }
 		public virtual bool ShouldReceiveTouch (UIGestureRecognizer recognizer, UITouch touch) { return true; }
 		public virtual bool ShouldRecognizeSimultaneously (UIGestureRecognizer gestureRecognizer, UIGestureRecognizer otherGestureRecognizer) { return false; }
 	}

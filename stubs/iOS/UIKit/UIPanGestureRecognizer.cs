@@ -101,8 +101,8 @@ namespace UIKit
 		static CGPoint vector_in (UIView view, CGPoint from, CGPoint to)
 		{
 			if (view != null) {
-				from = view.ConvertPointFromView (from, null);
-				to = view.ConvertPointFromView (to, null);
+				from = view.host_from_window (from);
+				to = view.host_from_window (to);
 			}
 			return new CGPoint (to.X - from.X, to.Y - from.Y);
 		}
@@ -112,9 +112,9 @@ namespace UIKit
 
 		public virtual void SetTranslation (CGPoint translation, UIView view)
 		{
-			var c = view == null ? last_centroid : view.ConvertPointFromView (last_centroid, null);
+			var c = view == null ? last_centroid : view.host_from_window (last_centroid);
 			var a = new CGPoint (c.X - translation.X, c.Y - translation.Y);
-			anchor = view == null ? a : view.ConvertPointToView (a, null);
+			anchor = view == null ? a : view.host_to_window (a);
 		}
 	}
 }

@@ -14,7 +14,6 @@ namespace UIKit
 		public virtual UIResponder NextResponder { get { return null; } }
 
 		public virtual bool CanBecomeFirstResponder { get { return false; } }
-		public virtual bool CanResignFirstResponder { get { return true; } }
 		public virtual bool IsFirstResponder { get { return first_responder == this; } }
 		public static UIResponder host_first_responder { get { return first_responder; } }
 

@@ -12,9 +12,6 @@ namespace UIKit
 
 		public static UIScreen MainScreen { get { return main ?? (main = new UIScreen ()); } }
 		public CGRect Bounds { get { return new CGRect (0, 0, 1024, 768); } }
-		public CGRect ApplicationFrame { get { return Bounds; } }
 		public nfloat Scale { get { return host_scale; } }
-		public nfloat NativeScale { get { return host_scale; } }
-		public virtual nfloat Brightness { get; set; } = 0.5f;
 	}
 }

@@ -15,9 +15,8 @@ namespace UIKit
 		public UIWindow Window { get; internal set; }
 		public double Timestamp { get; internal set; }
 		public UITouchPhase Phase { get; internal set; }
-		public nint TapCount { get; internal set; }
 
-		public CGPoint LocationInView (UIView view) { return view == null ? host_location : view.ConvertPointFromView (host_location, null); }
-		public CGPoint PreviousLocationInView (UIView view) { return view == null ? host_previous : view.ConvertPointFromView (host_previous, null); }
+		public CGPoint LocationInView (UIView view) { return view == null ? host_location : view.host_from_window (host_location); }
+		public CGPoint PreviousLocationInView (UIView view) { return view == null ? host_previous : view.host_from_window (host_previous); }
 	}
 }

@@ -19,15 +19,6 @@ namespace UIKit
 		All = FlexibleMargins | FlexibleDimensions,
 	}
 
-	[Flags]
-	public enum UIViewAnimationOptions : ulong
-	{
-		LayoutSubviews = 1, AllowUserInteraction = 2, BeginFromCurrentState = 4, Repeat = 8, Autoreverse = 16,
-		CurveEaseInOut = 0, CurveEaseIn = 1 << 16, CurveEaseOut = 2 << 16, CurveLinear = 3 << 16,
-	}
-
-	public enum UIViewContentMode : long { ScaleToFill, ScaleAspectFit, ScaleAspectFill, Redraw, Center, Top, Bottom, Left, Right, TopLeft, TopRight, BottomLeft, BottomRight }
-
 	public partial class UIView : UIResponder
 	{
 		CGPoint center;
@@ -111,9 +102,8 @@ namespace UIKit
 			bounds.Size = size;
 			if (old == size)
 				return;
-			if (AutoresizesSubviews)
-				foreach (var v in subviews)
-					v.host_autoresize (old, size);
+			foreach (var v in subviews)
+				v.host_autoresize (old, size);
 			SetNeedsLayout ();
 		}
 
@@ -187,8 +177,6 @@ namespace UIKit
 				view.host_appearance (true, true);
 		}
 
-		public void InsertSubviewAbove (UIView view, UIView sibling) { InsertSubview (view, subviews.IndexOf (sibling) + 1); }
-		public void InsertSubviewBelow (UIView view, UIView sibling) { InsertSubview (view, Math.Max (0, subviews.IndexOf (sibling))); }
 		public void BringSubviewToFront (UIView view) { if (subviews.Remove (view)) subviews.Add (view); }
 		public void SendSubviewToBack (UIView view) { if (subviews.Remove (view)) subviews.Insert (0, view); }
 
@@ -216,26 +204,6 @@ namespace UIKit
 
 		bool host_any (Func<UIView, bool> f) { return subviews.Any (v => f (v) || v.host_any (f)); }
 
-		public bool IsDescendantOfView (UIView view)
-		{
-			for (var v = this; v != null; v = v.Superview)
-				if (v == view)
-					return true;
-			return false;
-		}
-
-		public UIView ViewWithTag (nint tag)
-		{
-			if (Tag == tag)
-				return this;
-			foreach (var v in subviews) {
-				var r = v.ViewWithTag (tag);
-				if (r != null)
-					return r;
-			}
-			return null;
-		}
-
 		// in a visible window: the view controllers of views that come and go get their appearance calls
 		internal bool host_on_screen { get { var w = Window; return w != null && w.host_visible; } }
 
@@ -244,9 +212,8 @@ namespace UIKit
 			var c = host_controller;
 			if (c != null) {
 				if (appearing && !done) c.ViewWillAppear (false);
-				else if (appearing) c.ViewDidAppear (false);
-				else if (!done) c.ViewWillDisappear (false);
-				else c.ViewDidDisappear (false);
+				else if (!appearing && !done) c.ViewWillDisappear (false);
+				else if (!appearing) c.ViewDidDisappear (false);
 			}
 			foreach (var v in subviews.ToArray ())
 				v.host_appearance (appearing, done);
@@ -260,21 +227,15 @@ namespace UIKit
 		public virtual UIColor TintColor { get; set; }
 		public virtual bool UserInteractionEnabled { get; set; } = true;
 		public virtual bool MultipleTouchEnabled { get; set; }
-		public virtual bool ExclusiveTouch { get; set; }
 		public virtual bool ClipsToBounds { get; set; }
 		public virtual bool Opaque { get; set; } = true;
-		public virtual bool AutoresizesSubviews { get; set; } = true;
 		public virtual UIViewAutoresizing AutoresizingMask { get; set; }
-		public virtual UIViewContentMode ContentMode { get; set; }
 		public virtual nfloat ContentScaleFactor { get; set; } = UIScreen.host_scale;
 
 		// layout and drawing (views keep state only; a layout pass runs on the main loop)
 		public virtual void LayoutSubviews () { }
 		public virtual void Draw (CGRect rect) { }
 		public virtual void SetNeedsDisplay () { }
-		public virtual void SetNeedsDisplayInRect (CGRect rect) { }
-		public virtual CGSize SizeThatFits (CGSize size) { return Bounds.Size; }
-		public virtual void SizeToFit () { var f = Frame; f.Size = SizeThatFits (f.Size); Frame = f; }
 
 		static bool layout_posted;
 
@@ -287,7 +248,7 @@ namespace UIKit
 			}
 		}
 
-		public virtual void LayoutIfNeeded ()
+		internal void host_layout ()
 		{
 			if (needs_layout) {
 				needs_layout = false;
@@ -296,7 +257,7 @@ namespace UIKit
 				host_controller?.ViewDidLayoutSubviews ();
 			}
 			foreach (var v in subviews.ToArray ())
-				v.LayoutIfNeeded ();
+				v.host_layout ();
 		}
 
 		// lays out every window's views that need it
@@ -304,7 +265,7 @@ namespace UIKit
 		{
 			layout_posted = false;
 			foreach (var w in UIApplication.SharedApplication.Windows)
-				w.LayoutIfNeeded ();
+				w.host_layout ();
 		}
 
 		// hit testing and coordinates
@@ -353,26 +314,19 @@ namespace UIKit
 			return p;
 		}
 
-		public CGPoint ConvertPointToView (CGPoint point, UIView toView)
-		{
-			var p = host_to_root (point);
-			return toView == null ? p : toView.host_from_root (p);
-		}
-
-		public CGPoint ConvertPointFromView (CGPoint point, UIView fromView)
-		{
-			var p = fromView == null ? point : fromView.host_to_root (point);
-			return host_from_root (p);
-		}
+		// between the view's points and its window's
+		internal CGPoint host_to_window (CGPoint point) { return host_to_root (point); }
+		internal CGPoint host_from_window (CGPoint point) { return host_from_root (point); }
 
 		public CGRect ConvertRectToView (CGRect rect, UIView toView)
 		{
-			return host_box (ConvertPointToView (rect.Location, toView), ConvertPointToView (new CGPoint (rect.Right, rect.Bottom), toView));
-		}
-
-		public CGRect ConvertRectFromView (CGRect rect, UIView fromView)
-		{
-			return host_box (ConvertPointFromView (rect.Location, fromView), ConvertPointFromView (new CGPoint (rect.Right, rect.Bottom), fromView));
+			var a = host_to_root (rect.Location);
+			var b = host_to_root (new CGPoint (rect.Right, rect.Bottom));
+			if (toView != null) {
+				a = toView.host_from_root (a);
+				b = toView.host_from_root (b);
+			}
+			return host_box (a, b);
 		}
 
 		static CGRect host_box (CGPoint a, CGPoint b)
@@ -385,33 +339,19 @@ namespace UIKit
 
 		public virtual void AddGestureRecognizer (UIGestureRecognizer recognizer)
 		{
-			recognizer.View?.RemoveGestureRecognizer (recognizer);
+			recognizer.View?.recognizers.Remove (recognizer);
 			recognizers.Add (recognizer);
 			recognizer.host_set_view (this);
 		}
 
-		public virtual void RemoveGestureRecognizer (UIGestureRecognizer recognizer)
-		{
-			if (recognizers.Remove (recognizer))
-				recognizer.host_set_view (null);
-		}
-
 		// animation: views are not drawn, so the changes take effect at once; the completion comes after the duration
-		public static void Animate (double duration, Action animation) { Animate (duration, 0, UIViewAnimationOptions.CurveEaseInOut, animation, null); }
-		public static void Animate (double duration, Action animation, Action completion) { Animate (duration, 0, UIViewAnimationOptions.CurveEaseInOut, animation, completion); }
-		public static void Animate (double duration, double delay, UIViewAnimationOptions options, Action animation, Action completion)
+		public static void Animate (double duration, Action animation) { Animate (duration, animation, null); }
+		public static void Animate (double duration, Action animation, Action completion)
 		{
-			if (delay > 0)
-				NSTimer.CreateScheduledTimer (delay, t => Animate (duration, 0, options, animation, completion));
-			else {
-				animation?.Invoke ();
-				if (completion != null)
-					NSTimer.CreateScheduledTimer (duration, t => completion ());
-			}
+			animation?.Invoke ();
+			if (completion != null)
+				NSTimer.CreateScheduledTimer (duration, t => completion ());
 		}
-		public static void AnimateNotify (double duration, Action animation, Action<bool> completion) { Animate (duration, animation, () => completion?.Invoke (true)); }
-		public static void AnimateNotify (double duration, double delay, UIViewAnimationOptions options, Action animation, Action<bool> completion) { Animate (duration, delay, options, animation, () => completion?.Invoke (true)); }
-		public static void PerformWithoutAnimation (Action action) { action (); }
 
 		public override string Description { get { return GetType ().Name + " " + Frame; } }
 	}

@@ -16,8 +16,6 @@ namespace UIKit
 
 	public enum UIInterfaceOrientation : long { Unknown, Portrait, PortraitUpsideDown, LandscapeRight, LandscapeLeft }
 
-	public enum UIModalPresentationStyle : long { FullScreen, PageSheet, FormSheet, CurrentContext, Custom, OverFullScreen, OverCurrentContext, Popover, None = -1 }
-
 	public partial class UIViewController : UIResponder
 	{
 		UIView view;
@@ -35,7 +33,6 @@ namespace UIKit
 		public NSBundle NibBundle { get; private set; }
 		public virtual string Title { get; set; }
 		public virtual CGSize PreferredContentSize { get; set; }
-		public virtual UIModalPresentationStyle ModalPresentationStyle { get; set; }
 
 		// the view: loaded on first use (a nib of the controller's name when the bundle has one), then ViewDidLoad
 		public virtual UIView View {
@@ -73,7 +70,6 @@ namespace UIKit
 
 		public virtual void ViewDidLoad () { }
 		public virtual void ViewWillAppear (bool animated) { }
-		public virtual void ViewDidAppear (bool animated) { }
 		public virtual void ViewWillDisappear (bool animated) { }
 		public virtual void ViewDidDisappear (bool animated) { }
 		public virtual void ViewWillLayoutSubviews () { }
@@ -86,14 +82,10 @@ namespace UIKit
 		public virtual UIInterfaceOrientationMask GetSupportedInterfaceOrientations () { return UIInterfaceOrientationMask.All; }
 		public virtual bool ShouldAutorotate () { return true; }
 		public virtual bool ShouldAutorotateToInterfaceOrientation (UIInterfaceOrientation toInterfaceOrientation) { return true; }
-		public virtual void WillRotate (UIInterfaceOrientation toInterfaceOrientation, double duration) { }
 		public virtual void DidRotate (UIInterfaceOrientation fromInterfaceOrientation) { }
-		public virtual UIStatusBarStyle PreferredStatusBarStyle () { return UIStatusBarStyle.Default; }
-		public virtual bool PrefersStatusBarHidden () { return false; }
 
 		// child controllers
 		public UIViewController ParentViewController { get; private set; }
-		public UIViewController[] ChildViewControllers { get { return children.ToArray (); } }
 
 		public virtual void AddChildViewController (UIViewController child)
 		{
@@ -130,17 +122,16 @@ namespace UIKit
 		public virtual UINavigationItem NavigationItem { get { return navigation_item ?? (navigation_item = new UINavigationItem (Title)); } }
 
 		// presentation: the presented controller's view covers the window until dismissed
-		public UIViewController PresentedViewController { get; private set; }
-		public UIViewController PresentingViewController { get; private set; }
+		UIViewController presented, presenting;
 
 		public virtual void PresentViewController (UIViewController controller, bool animated, Action completion)
 		{
 			var window = View.Window ?? UIApplication.SharedApplication.KeyWindow;
 			var top = this;
-			while (top.PresentedViewController != null)
-				top = top.PresentedViewController;
-			top.PresentedViewController = controller;
-			controller.PresentingViewController = top;
+			while (top.presented != null)
+				top = top.presented;
+			top.presented = controller;
+			controller.presenting = top;
 			var v = controller.View;
 			v.Frame = window != null ? window.Bounds : UIScreen.MainScreen.Bounds;
 			v.AutoresizingMask = UIViewAutoresizing.FlexibleDimensions;
@@ -151,17 +142,17 @@ namespace UIKit
 		public virtual void DismissViewController (bool animated, Action completion)
 		{
 			// called on the presented controller or on its presenter, it dismisses the presented one
-			var presented = PresentedViewController ?? this;
-			var presenter = presented.PresentingViewController;
+			var shown = presented ?? this;
+			var presenter = shown.presenting;
 			if (presenter == null) {
 				host_after (animated, completion);
 				return;
 			}
-			if (presented.PresentedViewController != null)
-				presented.DismissViewController (false, null);
-			presenter.PresentedViewController = null;
-			presented.PresentingViewController = null;
-			presented.View.RemoveFromSuperview ();
+			if (shown.presented != null)
+				shown.DismissViewController (false, null);
+			presenter.presented = null;
+			shown.presenting = null;
+			shown.View.RemoveFromSuperview ();
 			host_after (animated, completion);
 		}
 

@@ -46,14 +46,9 @@ namespace UIKit
 			}
 		}
 
-		public bool IsKeyWindow { get { return UIApplication.SharedApplication.KeyWindow == this; } }
-		public UIScreen Screen { get { return UIScreen.MainScreen; } }
-		public virtual nfloat WindowLevel { get; set; }
-
-		public virtual void MakeKeyWindow () { UIApplication.SharedApplication.host_key_window = this; }
 		public virtual void MakeKeyAndVisible ()
 		{
-			MakeKeyWindow ();
+			UIApplication.SharedApplication.host_key_window = this;
 			Hidden = false;
 			SetNeedsLayout ();
 		}
