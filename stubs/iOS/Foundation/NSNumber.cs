@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace Foundation
 {
-	public partial class NSNumber : NSValue, IComparable<NSNumber>
+	public partial class NSNumber : NSValue
 	{
 		NSNumber (object v) { host_value = v; }
 		internal NSNumber (double v) : this ((object)v) { }
@@ -14,9 +14,7 @@ namespace Foundation
 		public static NSNumber FromDouble (double v) { return new NSNumber (v); }
 
 		public double DoubleValue { get { return Convert.ToDouble (host_value, CultureInfo.InvariantCulture); } }
-		public int Int32Value { get { return Convert.ToInt32 (host_value, CultureInfo.InvariantCulture); } }
 
-		public int CompareTo (NSNumber o) { return DoubleValue.CompareTo (o.DoubleValue); }
 		public override bool Equals (object o) { return o is NSNumber n && Equals (n.host_value, host_value); }
 		public override int GetHashCode () { return host_value.GetHashCode (); }
 	}

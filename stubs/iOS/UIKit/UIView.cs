@@ -297,14 +297,14 @@ namespace UIKit
 		}
 
 		// to the coordinates of the top of this view's tree (the window); a window's own points pass through
-		CGPoint host_to_root (CGPoint p)
+		internal CGPoint host_to_window (CGPoint p)
 		{
 			for (var v = this; v.Superview != null; v = v.Superview)
 				p = v.host_to_superview (p);
 			return p;
 		}
 
-		CGPoint host_from_root (CGPoint p)
+		internal CGPoint host_from_window (CGPoint p)
 		{
 			var chain = new List<UIView> ();
 			for (var v = this; v.Superview != null; v = v.Superview)
@@ -314,17 +314,13 @@ namespace UIKit
 			return p;
 		}
 
-		// between the view's points and its window's
-		internal CGPoint host_to_window (CGPoint point) { return host_to_root (point); }
-		internal CGPoint host_from_window (CGPoint point) { return host_from_root (point); }
-
 		public CGRect ConvertRectToView (CGRect rect, UIView toView)
 		{
-			var a = host_to_root (rect.Location);
-			var b = host_to_root (new CGPoint (rect.Right, rect.Bottom));
+			var a = host_to_window (rect.Location);
+			var b = host_to_window (new CGPoint (rect.Right, rect.Bottom));
 			if (toView != null) {
-				a = toView.host_from_root (a);
-				b = toView.host_from_root (b);
+				a = toView.host_from_window (a);
+				b = toView.host_from_window (b);
 			}
 			return host_box (a, b);
 		}

@@ -22,7 +22,6 @@ namespace UIKit
 		readonly List<UIViewController> children = new List<UIViewController> ();
 
 		public UIViewController () { }
-		public UIViewController (IntPtr handle) : base (handle) { }
 		public UIViewController (string nibName, NSBundle bundle)
 		{
 			NibName = nibName;
