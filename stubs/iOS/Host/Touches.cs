@@ -75,17 +75,16 @@ namespace iOSHost
 			dispatch (UITouchPhase.Moved, touches.ToList (), evt);
 		}
 
-		// the fingers lift (or are cancelled)
-		public static void end (UITouch[] touches, bool cancelled = false)
+		// the fingers lift
+		public static void end (UITouch[] touches)
 		{
 			var evt = new UIEvent { Timestamp = MainLoop.now };
-			var phase = cancelled ? UITouchPhase.Cancelled : UITouchPhase.Ended;
 			foreach (var t in touches) {
 				t.host_previous = t.host_location;
 				t.Timestamp = evt.Timestamp;
-				t.Phase = phase;
+				t.Phase = UITouchPhase.Ended;
 			}
-			dispatch (phase, touches.ToList (), evt);
+			dispatch (UITouchPhase.Ended, touches.ToList (), evt);
 			foreach (var t in touches) {
 				down.Remove (t);
 				foreach (var r in active)
