@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CoreGraphics;
 using Foundation;
-using ObjCRuntime;
 using iOSHost;
 
 namespace UIKit
@@ -24,10 +23,8 @@ namespace UIKit
 
 		public UIGestureRecognizer () { }
 		public UIGestureRecognizer (Action action) { AddTarget (action); }
-		public UIGestureRecognizer (NSObject target, Selector action) { AddTarget (target, action); }
 
 		public void AddTarget (Action action) { targets.Add (action); }
-		public void AddTarget (NSObject target, Selector action) { targets.Add (() => action.host_invoke (target, this)); }
 
 		public UIView View { get; private set; }
 		internal void host_set_view (UIView v) { View = v; }

@@ -1,7 +1,6 @@
 // Stand-in for UIKit's UILongPressGestureRecognizer (iOS): fingers held still for the minimum duration, then followed until lifted.
 using System;
 using Foundation;
-using ObjCRuntime;
 
 namespace UIKit
 {
@@ -12,7 +11,6 @@ namespace UIKit
 		public UILongPressGestureRecognizer () { }
 		public UILongPressGestureRecognizer (Action action) : base (action) { }
 		public UILongPressGestureRecognizer (Action<UILongPressGestureRecognizer> action) { AddTarget (() => action (this)); }
-		public UILongPressGestureRecognizer (NSObject target, Selector action) : base (target, action) { }
 
 		public double MinimumPressDuration { get; set; } = 0.5;
 		public nfloat AllowableMovement { get; set; } = 10;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CoreGraphics;
 using Foundation;
-using ObjCRuntime;
 using iOSHost;
 
 namespace UIKit
@@ -19,7 +18,6 @@ namespace UIKit
 		public UIPanGestureRecognizer () { }
 		public UIPanGestureRecognizer (Action action) : base (action) { }
 		public UIPanGestureRecognizer (Action<UIPanGestureRecognizer> action) { AddTarget (() => action (this)); }
-		public UIPanGestureRecognizer (NSObject target, Selector action) : base (target, action) { }
 
 		public nuint MinimumNumberOfTouches { get; set; } = 1;
 		public nuint MaximumNumberOfTouches { get; set; } = nuint.MaxValue;

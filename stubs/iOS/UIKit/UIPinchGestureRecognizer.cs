@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using CoreGraphics;
 using Foundation;
-using ObjCRuntime;
 using iOSHost;
 
 namespace UIKit
@@ -17,7 +16,6 @@ namespace UIKit
 		public UIPinchGestureRecognizer () { }
 		public UIPinchGestureRecognizer (Action action) : base (action) { }
 		public UIPinchGestureRecognizer (Action<UIPinchGestureRecognizer> action) { AddTarget (() => action (this)); }
-		public UIPinchGestureRecognizer (NSObject target, Selector action) : base (target, action) { }
 
 		// setting the scale makes the present spread of the fingers count as that scale
 		public nfloat Scale {

@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using CoreGraphics;
 using Foundation;
-using ObjCRuntime;
 using iOSHost;
 
 namespace UIKit
@@ -17,7 +16,6 @@ namespace UIKit
 		public UIRotationGestureRecognizer () { }
 		public UIRotationGestureRecognizer (Action action) : base (action) { }
 		public UIRotationGestureRecognizer (Action<UIRotationGestureRecognizer> action) { AddTarget (() => action (this)); }
-		public UIRotationGestureRecognizer (NSObject target, Selector action) : base (target, action) { }
 
 		public nfloat Rotation {
 			get { return rotation; }

@@ -2,7 +2,6 @@
 using System;
 using CoreGraphics;
 using Foundation;
-using ObjCRuntime;
 
 namespace UIKit
 {
@@ -16,7 +15,6 @@ namespace UIKit
 
 		public UIScreenEdgePanGestureRecognizer () { }
 		public UIScreenEdgePanGestureRecognizer (Action action) : base (action) { }
-		public UIScreenEdgePanGestureRecognizer (NSObject target, Selector action) : base (target, action) { }
 
 		public UIRectEdge Edges { get; set; }
 

@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using CoreGraphics;
 using Foundation;
-using ObjCRuntime;
 using iOSHost;
 
 namespace UIKit
@@ -20,7 +19,6 @@ namespace UIKit
 		public UISwipeGestureRecognizer () { }
 		public UISwipeGestureRecognizer (Action action) : base (action) { }
 		public UISwipeGestureRecognizer (Action<UISwipeGestureRecognizer> action) { AddTarget (() => action (this)); }
-		public UISwipeGestureRecognizer (NSObject target, Selector action) : base (target, action) { }
 
 		public UISwipeGestureRecognizerDirection Direction { get; set; } = UISwipeGestureRecognizerDirection.Right;
 		public nuint NumberOfTouchesRequired { get; set; } = 1;

@@ -2,7 +2,6 @@
 using System;
 using CoreGraphics;
 using Foundation;
-using ObjCRuntime;
 
 namespace UIKit
 {
@@ -17,7 +16,6 @@ namespace UIKit
 		public UITapGestureRecognizer () { }
 		public UITapGestureRecognizer (Action action) : base (action) { }
 		public UITapGestureRecognizer (Action<UITapGestureRecognizer> action) { AddTarget (() => action (this)); }
-		public UITapGestureRecognizer (NSObject target, Selector action) : base (target, action) { }
 
 		public nuint NumberOfTapsRequired { get; set; } = 1;
 		public nuint NumberOfTouchesRequired { get; set; } = 1;
