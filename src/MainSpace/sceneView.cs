@@ -179,8 +179,7 @@ public class SceneViewUI : UIView
     } 
     Log.imsg ("TouchesEnded OUTER - " + touch_desc (touches));
     base.TouchesEnded (touches, evt);
-    // Gestures are told the touches were cancelled, not ended.
-    gestures.TouchesCancelled (touches, evt);
+    gestures.TouchesEnded (touches, evt);
   }
 
   public override void TouchesCancelled (NSSet touches, UIEvent evt) {

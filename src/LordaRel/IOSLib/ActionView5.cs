@@ -150,7 +150,7 @@ namespace LordaRel.IOSLib
 			               () => { }
 			               );			
 		}
-		override public void animate_out() {
+		public void animate_out() {
 			animating_out = true;
 			UIView.Animate(0.2, 
 			               () => { 
@@ -160,7 +160,7 @@ namespace LordaRel.IOSLib
 			               () => { animate_out_done(); }
 			               );			
 		}
-		override public void animate_out_done() {
+		public void animate_out_done() {
 			if(nv == null) return;
 			nv.RemoveFromSuperview();			
 		}

@@ -289,7 +289,7 @@ namespace LordaRel.IOSLib
 			}
 
 			anim.duration = duration;
-			anim.toValue = Foundation.NSValue.FromCGPoint(new CoreGraphics.CGPoint (val, val));
+			anim.toValue = new POPValue (val);
 			if (cb != null)
 				anim.Delegate = new AniDoneDelegate (cb);
 			mesh.pop_addAnimation (anim, key);	

@@ -215,13 +215,13 @@ namespace LordaRel.IOSLib {
 		public void ani_run_resize(GLMesh mesh, string name, int cur, int want) {
 			switch(want) {
 			case 2:
-				AnimateSelected(mesh, name);
+				AnimateSelected(mesh, name, null);
 				break;
 			case 1:
-				AnimateSemiSelected(mesh, name);
+				AnimateSemiSelected(mesh, name, null);
 				break;
 			case 0:
-				AnimateUnselected(mesh, name);
+				AnimateUnselected(mesh, name, null);
 				break;
 			}
 		}

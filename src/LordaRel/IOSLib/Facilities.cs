@@ -24,7 +24,7 @@ namespace LordaRel.IOSLib {
 					MainSpace.AppDelegate.instance.state_persist();
 					Log.imsg("Aborting in 200ms");
 					Log.flush();
-					Dispatch.Timer(XThread.Abort, total_ms: 200);
+					Dispatch.Timer(XThread.Abort, ms: 200);
 				}
 				if (val == 1) {
 					Log.imsg("Sendlog");
@@ -35,7 +35,7 @@ namespace LordaRel.IOSLib {
 					MainSpace.AppDelegate.instance.state_persist();
 					Log.imsg("Aborting in 200ms");
 					Log.flush();
-					Dispatch.Timer(XThread.Abort, total_ms: 200);
+					Dispatch.Timer(XThread.Abort, ms: 200);
 				}
 			});
 		}
@@ -50,10 +50,10 @@ namespace LordaRel.IOSLib {
 			NSData data = null;
 			// data is set on the background side and read on the foreground side, so fg must run
 			// only after bg finishes.
-			Dispatch.Pool(bg: (bg) => {
+			Dispatch.Pool(cb1: (bg) => {
 				data = (NSData)Log.read_all();
 			}, 
-			fg: (fg) => {
+			cb2: (fg) => {
 				email_vc = new MFMailComposeViewController ();
 				email_vc.SetToRecipients(new[]{"devlog@mail.example"});
 				email_vc.SetSubject(string.Format("imsg filesize={0}", data.Length));

@@ -215,7 +215,7 @@ namespace LordaRel.IOSLib
 
 	    public override void ViewDidLayoutSubviews()
 	    {
-		    base.ViewWillLayoutSubviews ();
+		    base.ViewDidLayoutSubviews ();
 
 		    // tb and tbc exist only after apply_overlay has run with frosty set; otherwise this
 		    // access throws.

@@ -70,14 +70,14 @@ namespace LordaRel.IOSLib
 
       // chart menu button in the MIDDLE
       buttonChart = new MButton (true); // no background by default
-      buttonChart.foreground_images ("edit.png", null, 0.7f);
+      buttonChart.foreground_images ("edit.png", null, 0.7f, 0f);
       buttonChart.scene_update ();
       buttonChart.TouchUpInside = (MButton o) => {
         wasPressed = o;
         reset_timer(TIMEOUT_HIDE);
         ExtraUI.instance.show_chart_menu();
       };
-      buttonChart.AnimatePopIn (buttonChart.main_mesh, "btnCh");
+      buttonChart.AnimatePopIn (buttonChart.main_mesh, "btnCh", 1f, null);
       normalView.AddSubview (buttonChart);
 
       top_y = 22 + inset + (sz + inset) * 0;
@@ -106,13 +106,13 @@ namespace LordaRel.IOSLib
       // to centre x 47.
       ypos = 22 + inset + (sz + inset) * i; // one below
       i++;
-      buttonTL1.AnimateSlideIn (-sz + sz / 2, inset + sz / 2, ypos + sz / 2, wave_delay (ypos));
+      buttonTL1.AnimateSlideIn (-sz + sz / 2, inset + sz / 2, ypos + sz / 2, wave_delay (ypos), null);
       normalView.AddSubview (buttonTL1);
 
       if (buttonTL2 != null)
         buttonTL2.RemoveFromSuperview(); // cleanup?
       buttonTL2 = new MButton (new CGRect(0, 0, sz, sz)); // the calipers button
-      buttonTL2.foreground_images ("Calipers.png", null, 0.9f); 
+      buttonTL2.foreground_images ("Calipers.png", null, 0.9f, 0f); 
       buttonTL2.scene_update ();
   
       buttonTL2.TouchUpInside = (MButton o) => {
@@ -124,26 +124,26 @@ namespace LordaRel.IOSLib
       buttonTL2.main_mesh.align_mask = 5; // 1 | 4;
       ypos = 22 + inset + (sz + inset) * i; // one below
       i++;
-      buttonTL2.AnimateSlideIn (-sz + sz / 2, inset + sz / 2, ypos + sz / 2, wave_delay (ypos));
+      buttonTL2.AnimateSlideIn (-sz + sz / 2, inset + sz / 2, ypos + sz / 2, wave_delay (ypos), null);
       normalView.AddSubview (buttonTL2);
   
       // route finding
       if (buttonTL3 != null)
         buttonTL3.RemoveFromSuperview(); // cleanup?
       buttonTL3 = new MButton (new CGRect (0, 0, sz, sz)); // the route button
-      buttonTL3.foreground_images ("Route.png", null, 0.9f); 
+      buttonTL3.foreground_images ("Route.png", null, 0.9f, 0f); 
       buttonTL3.scene_update ();
   
       buttonTL3.TouchUpInside = o => {
         wasPressed = o;
         reset_timer(TIMEOUT_HIDE);
-        Dlg.Alert ("Route implementation incomplete");
+        Dlg.Alert ("Route implementation incomplete", "", null);
       };
       
       buttonTL3.main_mesh.align_mask = 5; // 1 | 4;
       ypos = 22 + inset + (sz + inset) * i; // one below
       i++;
-      buttonTL3.AnimateSlideIn (-sz + sz / 2, inset + sz / 2, ypos + sz / 2, wave_delay (ypos));
+      buttonTL3.AnimateSlideIn (-sz + sz / 2, inset + sz / 2, ypos + sz / 2, wave_delay (ypos), null);
       normalView.AddSubview (buttonTL3);
       
       // restart from bottom going up
@@ -162,13 +162,13 @@ namespace LordaRel.IOSLib
       buttonBL1.TouchUpInside = (MButton o) => {
         wasPressed = o;
         reset_timer(TIMEOUT_HIDE);
-        Dlg.Alert("Data sources and sharing implementation incomplete");
+        Dlg.Alert("Data sources and sharing implementation incomplete", "", null);
       };
 
       buttonBL1.main_mesh.align_mask = 8 | 4;
       ypos = deviceSize.Y - (sz + inset) * i; // one above
       i++;
-      buttonBL1.AnimateSlideIn (-sz + sz / 2, inset + sz / 2 + (sz + inset) * 0, ypos + sz / 2, wave_delay (ypos));
+      buttonBL1.AnimateSlideIn (-sz + sz / 2, inset + sz / 2 + (sz + inset) * 0, ypos + sz / 2, wave_delay (ypos), null);
       normalView.AddSubview (buttonBL1);
       
       if (buttonBL2 != null)
@@ -188,7 +188,7 @@ namespace LordaRel.IOSLib
       buttonBL2.main_mesh.align_mask = 8 | 4;
       ypos = deviceSize.Y - (sz + inset) * i; // one above
       i++;
-      buttonBL2.AnimateSlideIn (-sz + sz / 2, inset + sz / 2 + (sz + inset) * 0, ypos + sz / 2, wave_delay (ypos));
+      buttonBL2.AnimateSlideIn (-sz + sz / 2, inset + sz / 2 + (sz + inset) * 0, ypos + sz / 2, wave_delay (ypos), null);
       normalView.AddSubview (buttonBL2);
       buttonBL2.gesture.track_horiz = true; // buttons are sensitive to slide toward bottom
       buttonBL2.gesture.track_only = true; // ignore normal touches (which will still handle track_horiz)
@@ -213,7 +213,7 @@ namespace LordaRel.IOSLib
       buttonBL3.main_mesh.align_mask = 8 | 4;
       ypos = deviceSize.Y - (sz + inset) * i; // one above
       i++;
-      buttonBL3.AnimateSlideIn (-sz + sz / 2, inset + sz / 2 + (sz + inset) * 0, ypos + sz / 2, wave_delay (ypos));
+      buttonBL3.AnimateSlideIn (-sz + sz / 2, inset + sz / 2 + (sz + inset) * 0, ypos + sz / 2, wave_delay (ypos), null);
       normalView.AddSubview (buttonBL3);
       buttonBL3.gesture.track_horiz = true; // buttons are sensitive to slide toward bottom
       buttonBL3.gesture.track_only = true; // ignore normal touches (which will still handle track_horiz)
@@ -224,7 +224,7 @@ namespace LordaRel.IOSLib
       if (buttonBR1 != null)
         buttonBR1.RemoveFromSuperview(); // cleanup?
       buttonBR1 = new MButton (new CGRect (0, 0, sz, sz)); // the settings button
-      buttonBR1.foreground_images ("settings.png", null, 0.9f);
+      buttonBR1.foreground_images ("settings.png", null, 0.9f, 0f);
       buttonBR1.scene_update ();
 	  
       buttonBR1.TouchUpInside = (MButton o) => {
@@ -238,14 +238,14 @@ namespace LordaRel.IOSLib
       i++;
       // Right-hand buttons start with centre x at width + 22, off screen, and land at width + 22 -
       // 69, which puts their right edge inset points from the edge.
-      buttonBR1.AnimateSlideIn (deviceSize.X + sz / 2, deviceSize.X + sz / 2 - (sz + inset), ypos + sz / 2, wave_delay (ypos));
+      buttonBR1.AnimateSlideIn (deviceSize.X + sz / 2, deviceSize.X + sz / 2 - (sz + inset), ypos + sz / 2, wave_delay (ypos), null);
       normalView.AddSubview (buttonBR1);
       
       // favourites button
       if (buttonBR2 != null)
         buttonBR2.RemoveFromSuperview(); // cleanup?
       buttonBR2 = new MButton (new CGRect (0, 0, sz, sz)); // the favourites button
-      buttonBR2.foreground_images("favs.png", null, 1f);
+      buttonBR2.foreground_images("favs.png", null, 1f, 0f);
       buttonBR2.scene_update ();
 
       buttonBR2.TouchUpInside = (MButton o) => {
@@ -256,7 +256,7 @@ namespace LordaRel.IOSLib
       buttonBR2.main_mesh.align_mask = 8 | 4;
       ypos = deviceSize.Y - (sz + inset) * i; // one above
       i++;
-      buttonBR2.AnimateSlideIn (deviceSize.X + sz / 2, deviceSize.X + sz / 2 - (sz + inset), ypos + sz / 2, wave_delay (ypos));
+      buttonBR2.AnimateSlideIn (deviceSize.X + sz / 2, deviceSize.X + sz / 2 - (sz + inset), ypos + sz / 2, wave_delay (ypos), null);
       normalView.AddSubview (buttonBR2);
       buttonBR2.gesture.track_horiz = true; // buttons are sensitive to slide toward bottom
       buttonBR2.gesture.track_only = true; // ignore normal touches (which will still handle track_horiz)
@@ -265,7 +265,7 @@ namespace LordaRel.IOSLib
       if (buttonBR3 != null)
         buttonBR3.RemoveFromSuperview(); // cleanup?
       buttonBR3 = new MButton (new CGRect (0, 0, sz, sz)); // the status button
-      buttonBR3.foreground_images ("questionmark.png", null, 0.7f);
+      buttonBR3.foreground_images ("questionmark.png", null, 0.7f, 0f);
       buttonBR3.scene_update ();
 	  
       buttonBR3.TouchUpInside = (MButton o) => {
@@ -277,7 +277,7 @@ namespace LordaRel.IOSLib
       buttonBR3.main_mesh.align_mask = 8 | 2;
       ypos = deviceSize.Y - (sz + inset) * i; // one above
       i++;
-      buttonBR3.AnimateSlideIn (deviceSize.X + sz / 2, deviceSize.X + sz / 2 - (sz + inset), ypos + sz / 2, wave_delay (ypos));
+      buttonBR3.AnimateSlideIn (deviceSize.X + sz / 2, deviceSize.X + sz / 2 - (sz + inset), ypos + sz / 2, wave_delay (ypos), null);
       normalView.AddSubview (buttonBR3);
       
       // set up initial timeout
@@ -598,7 +598,7 @@ namespace LordaRel.IOSLib
     public void AnimateMenuButton(float delta, Action cb)
     {
       var btn = menuButton;
-      MMesh mesh = btn.main_mesh;
+      GLMesh mesh = btn.main_mesh;
       CGPoint fr = mesh.layer_Position;
       // This moves the menu button by delta points in y from its current position over 0.3 s with
       // ease-out, then runs cb. cb must not be null.

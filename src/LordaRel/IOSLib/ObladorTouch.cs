@@ -817,7 +817,7 @@ namespace LordaRel.IOSLib
 					// the redrawn bitmap.
 					if (from_file_as_well) {
 						byte[] clean_upload;
-						OBLADOR.XImage.GetImagaDataFromPath (XEnv.PathForResource (filename, null), out clean_upload, w, h);
+						OBLADOR.XImage.GetImagaDataFromPath (XEnv.PathForResource (filename, null), out clean_upload, h, w);
 						// specify a 2D texture image, providing the a pointer to the image data in memory
 						GL.TexImage2D<byte> (OpenTK.Graphics.ES20.TextureTarget.Texture2D, 0, OpenTK.Graphics.ES20.PixelInternalFormat.Rgba, w, h, 0, OpenTK.Graphics.ES20.PixelFormat.Rgba, OpenTK.Graphics.ES20.PixelType.UnsignedByte,  clean_upload);						
 					} else {

@@ -65,7 +65,7 @@ namespace LordaRel.IOSLib {
 				LLPointD first = pta [0];
 				LLPointD last2 = pta [pta.Count - 1];
 
-				LLBounds bd = NavCalc.calc_bd (first, last2);
+				BEARING_DIST bd = NavCalc.calc_bd (first, last2);
 
 				// Converts metres over the window to knots, assuming the span covers three seconds
 				// (one fix per second): 3 s at 5 m/s gives 15 m, so 15*3600/1852/3 ≈ 9.7 kn.

@@ -81,7 +81,7 @@ namespace LordaRel.IOSLib {
                 // Row is read from indexPath here because this section has only one row and does
                 // not go through next.
                 if(indexPath.Row == 0) {
-                    cell = BoolCell.GetCell(tv).update("Rapid Labels", "Test mode to quicky define multiple marks (not saved)", get_testmode(), set_testmode);
+                    cell = BoolCell.GetCell(tv).update("Rapid Labels", "Test mode to quicky define multiple marks (not saved)", get_testmode(), set_testmode, null);
                 }
             }
 

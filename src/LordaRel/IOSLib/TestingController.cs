@@ -332,7 +332,7 @@ namespace LordaRel.IOSLib
 				m.fromValue = m.currentValue;
 			}
 
-			m.toValue = NSValue.FromCGPoint(new CGPoint(scale, scale));
+			m.toValue = new POPValue(new CGPoint(scale, scale));
 			Layer.pop_addAnimation(m, key);
 
 		}
@@ -353,7 +353,7 @@ namespace LordaRel.IOSLib
 			else {
 				m.fromValue = m.currentValue;
 			}
-			m.toValue = NSValue.FromCGRect(rect);
+			m.toValue = new POPValue(rect);
 			this.pop_addAnimation(m, key);
 		}
 		/// <summary>

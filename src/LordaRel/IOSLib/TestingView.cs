@@ -12,6 +12,8 @@ namespace LordaRel.IOSLib
 {
 	public class TestingView : MView {
 		public static int rType = 2;
+		// Values of rType that TestingController tests: 0 makes the button an OvAnyView.
+		public static class RUN_TYPE { public const int NATIVE = 0, INLABELSCROLL = 2; }
 		private MPanGesture g1; 
 		private MTapGesture g2;
 		private MLongTapGesture g3;
@@ -122,10 +124,10 @@ namespace LordaRel.IOSLib
 			OvAnyView oao = gv as OvAnyView;
 			if (oao != null) {
 				oao.Frame = r1;
-				AnimateQQQ(gv.mesh, "meshFrame", new POPValue(r2), "ani_rect2");
+				AnimateQQQ(gv.mesh, "meshFrame", new POPValue(r2), "ani_rect2", null);
 			} else {
 				main_mesh.layer_Frame = r1;
-				AnimateQQQ(main_mesh, "meshFrame", new POPValue(r2), "ani_rect2");
+				AnimateQQQ(main_mesh, "meshFrame", new POPValue(r2), "ani_rect2", null);
 			}
 		}
 
@@ -159,7 +161,7 @@ namespace LordaRel.IOSLib
 				ani.fromValue = ani.currentValue;
 			}
 
-			ani.toValue = NSValue.FromCGRect(rect);
+			ani.toValue = new POPValue(rect);
 			gv.mesh.pop_addAnimation(ani, key);
 		}
 
@@ -200,7 +202,7 @@ namespace LordaRel.IOSLib
 				ani.fromValue = ani.currentValue;
 			}
 
-			ani.toValue = NSValue.FromCGPoint(new CGPoint(scale,scale));
+			ani.toValue = new POPValue(new CGPoint(scale,scale));
 			gv.mesh.pop_addAnimation(ani, key);
 		}
 

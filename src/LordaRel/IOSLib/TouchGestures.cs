@@ -54,7 +54,7 @@ namespace LordaRel.IOSLib {
 		public void setup_gestures() {
 			if (View == null) return;
 			
-			var gd = new GestureDelegate (View as SceneViewUI);
+			var gd = new GestureDelegate (vc.View as SceneViewUI);
 			
 			//tap
 	

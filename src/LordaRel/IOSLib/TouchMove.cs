@@ -876,7 +876,7 @@ Console.WriteLine ("HitObject();");
         }
 
         // Screen position floats (0-1.0?)
-        private Vector3d unproject(Vector2 touch, float Z)
+        public Vector3d unproject(Vector2 touch, float Z)
         {
             Vector4d position;
 
