@@ -132,7 +132,7 @@ namespace LordaRel.IOSLib {
 
 		public void add_drawable(GLMesh drawable) {
 			if (drawable.debug) {
-				Log.imsg ("DBG ADD");
+				OBLADOR.Log.imsg ("DBG ADD");
 			}
 			Type t = drawable.GetType ();
 			if (drawable.type == MeshType.CHART_TILE) {

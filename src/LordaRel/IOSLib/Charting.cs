@@ -468,9 +468,9 @@ namespace LordaRel.IOSLib
                 {
                     // On a processing reset, pending flags are cleared so these nodes can be
                     // queued again by a later retile.
-                    foreach(TiledChartNode node in retile_queue)
+                    foreach(TiledChartNode pending in retile_queue)
                     {
-                        node.image_pending = false;
+                        pending.image_pending = false;
                     }
                     retile_queue.Clear();
                     break;

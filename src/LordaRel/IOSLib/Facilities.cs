@@ -51,7 +51,7 @@ namespace LordaRel.IOSLib {
 			// data is set on the background side and read on the foreground side, so fg must run
 			// only after bg finishes.
 			Dispatch.Pool(cb1: (bg) => {
-				data = (NSData)Log.read_all();
+				data = NSData.FromArray(Log.read_all());
 			}, 
 			cb2: (fg) => {
 				email_vc = new MFMailComposeViewController ();
