@@ -237,7 +237,7 @@ namespace LordaRel.IOSLib
       int offsety = (int)(((float)tile.tile_y) / tile.tot_tiles * Chart.top_size);
 
 
-      gl_texture = new GLTexture(null);
+      gl_texture = new GLTexture((string)null);
       StopWatch sw1 = new StopWatch();
       Console.WriteLine("FILENAME={0} {1} {2} {3} {4}", fname, tile_reduction, tile_size, offsetx, offsety);
       // Native code renders the tile and writes it to outfile, while the returned texture stays

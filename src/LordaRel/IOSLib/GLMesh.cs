@@ -334,7 +334,7 @@ namespace LordaRel.IOSLib
 		private static BufferTarget GLBT_ElementArrayBuffer = BufferTarget.ElementArrayBuffer;
 		private static BufferUsage GLBU_StaticDraw = BufferUsage.StaticDraw;
 		private static DrawElementsType GLDET_UnsignedShort = DrawElementsType.UnsignedShort;
-		private static DrawElementsType GLDET_UnsignedInt = DrawElementsType.UnsignedInt;
+		private static DrawElementsType GLDET_UnsignedInt = (DrawElementsType)All.UnsignedInt;
 
 		public struct combined_vertex {
 			public Vector3 vertex;

@@ -91,7 +91,7 @@ namespace LordaRel.IOSLib
 			// must be done after OpenGL context is valid
 			Log.imsg("STATUS INIT START "+GL.GetError().ToString());
 
-			GL.GetInteger(GLGPN_MaxTextureSize, ref maxSize);
+			GL.GetInteger(GLGPN_MaxTextureSize, out maxSize);
 			Log.imsg("*** Max texture size={0}", maxSize);
 
 			//create and compile program
@@ -313,7 +313,7 @@ namespace LordaRel.IOSLib
 					else {
 						// Rotate about the anchor: move the anchor to the origin, apply
 						// view_Transform, then move it back.
-						var mc = Matrix4d.CreateTranslation ((double)((nfloat)AP.X * bounds.Width),(double)((nfloat)-AP.Y * bounds.Height), 0);
+						var mc = Matrix4d.CreateTranslation ((double)((nfloat)AP.X * bounds.Width),(double)((nfloat)(-AP.Y) * bounds.Height), 0);
 						Matrix4d mcv = mc;
 						mcv.Invert ();
 						var rt = mcv * tracked_parent.view_Transform.ToMatrix4d() * mc;

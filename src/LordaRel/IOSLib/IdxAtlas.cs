@@ -25,7 +25,7 @@ namespace LordaRel.IOSLib
 		static OpenTK.Graphics.ES20.BufferTarget GLBT_ElementArrayBuffer = BufferTarget.ElementArrayBuffer;
 		static OpenTK.Graphics.ES20.BufferUsage GLBU_StaticDraw = BufferUsage.StaticDraw;
 		static OpenTK.Graphics.ES20.DrawElementsType GLDET_UnsignedShort = DrawElementsType.UnsignedShort;
-		static OpenTK.Graphics.ES20.DrawElementsType GLDET_UnsignedInt = DrawElementsType.UnsignedInt;
+		static OpenTK.Graphics.ES20.DrawElementsType GLDET_UnsignedInt = (DrawElementsType)All.UnsignedInt;
 
 		/// <summary>
 		/// The capacity is fixed at construction; init sizes the GPU buffer to ATLAS_SZ 4-byte

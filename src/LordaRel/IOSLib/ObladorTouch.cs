@@ -733,6 +733,8 @@ namespace LordaRel.IOSLib
 			this.is_tile = is_tile;
 			init (null, img, null);
 		}
+		public GLTexture(UIImage img) : this(img, false) {
+		}
 		public GLTexture(UIImage img, bool test) {
 			this.test = test;
 			init (null, img, null);

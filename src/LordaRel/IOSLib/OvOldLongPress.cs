@@ -31,7 +31,7 @@ OvOldLongPress
 	GLMesh mesh = Meshing.sprite_mesh();
 
 	mesh.texture = new GLTexture( generate_image(),
-		generateMips: false );
+		false );
 
 	// The sprite is 150 x 75, and its offset of (-7.5, -56.25) shifts the label up and slightly
 	// left of the point.

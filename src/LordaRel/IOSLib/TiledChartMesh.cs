@@ -41,7 +41,7 @@ namespace LordaRel.IOSLib {
             is_chart = true;
             source_projection = SOURCE_PROJECTION.MERCATOR;
             screen_projection = SceneController.screen_projection;
-            animation_type = ANIMATION_TYPE.OVERLAY;
+            animation_type = (int)ANIMATION_TYPE.OVERLAY;
             faster_draw = true;
         }
 

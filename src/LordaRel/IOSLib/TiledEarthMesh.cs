@@ -35,7 +35,7 @@ namespace LordaRel.IOSLib {
             source_projection = SOURCE_PROJECTION.MERCATOR;
             this.screen_projection = SceneController.screen_projection;
             disable_depth = true;
-            animation_type = ANIMATION_TYPE.OVERLAY;
+            animation_type = (int)ANIMATION_TYPE.OVERLAY;
         }
 
         public void build_mesh(bool test) {

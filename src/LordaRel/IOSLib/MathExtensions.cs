@@ -1,0 +1,9 @@
+using System;
+
+namespace LordaRel.IOSLib
+{
+	public static class MathExtensions
+	{
+		public const double PI = Math.PI;
+	}
+}
