@@ -30,10 +30,12 @@ namespace LordaRel.IOSLib
 		/// <summary>
 		/// The timing curve is the cubic Bezier from (0,0) to (1,1) with control points
 		/// (vec[0],vec[1]) and (vec[2],vec[3]). Finds the curve parameter whose x is t (Newton steps,
-		/// then bisection when they do not settle) and returns the curve's y there.
+		/// then bisection when they do not settle) and returns the curve's y there; t is taken
+		/// within 0..1.
 		/// </summary>
 		public static double timing_function_solve (double[] vec, double t, double eps)
 		{
+			t = Math.Max (0, Math.Min (1, t));
 			double cx = 3 * vec [0], bx = 3 * (vec [2] - vec [0]) - cx, ax = 1 - cx - bx;
 			double cy = 3 * vec [1], by = 3 * (vec [3] - vec [1]) - cy, ay = 1 - cy - by;
 			Func<double, double> x_at = s => ((ax * s + bx) * s + cx) * s;
@@ -55,7 +57,7 @@ namespace LordaRel.IOSLib
 			if (!found) {
 				// x rises from 0 to 1 over the curve, so halve the interval that holds t.
 				double lo = 0, hi = 1;
-				u = Math.Max (lo, Math.Min (hi, t));
+				u = t;
 				while (lo < hi) {
 					double x = x_at (u);
 					if (Math.Abs (x - t) < eps)
