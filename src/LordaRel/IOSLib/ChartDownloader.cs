@@ -12,6 +12,7 @@ using Foundation;
 using System.IO;
 using MonoTouch.Dialog;
 using Mylib;
+using MainSpace;
 
 namespace LordaRel.IOSLib
 {
@@ -64,7 +65,7 @@ namespace LordaRel.IOSLib
       } else {
 				string url = "http://www.charts.noaa.gov/RNCs/RNCProdCat.xml";
         string url_ = null;
-				state = WebLib.get_web_cmd (url, out url_, false);
+				state = WebLib.get_web_cmd (WebHosts.url (url), out url_, false);
         sw.consoleLog ("Catalog downloaded sz={0} {1}ms", state.Length, sw.ElapsedMilliseconds);
 
         // write to file
@@ -113,7 +114,7 @@ namespace LordaRel.IOSLib
         int code;
         string msg;
 
-        WebHelpers.get_file_sync (ckid, outdest, out code, out msg, null);
+        WebHelpers.get_file_sync (WebHosts.url (ckid), outdest, out code, out msg, null);
         sw.consoleLog ("Chart downloaded sz={0} {1}ms", state.Length, sw.ElapsedMilliseconds);
       }
 
@@ -143,7 +144,7 @@ namespace LordaRel.IOSLib
 			string url = string.Format ("http://charts.example/navapp/chartsets/nz/BSB_ROOT/{0}/{1}", name2, name3);
 
 
-			WebHelpers.get_file_async (url, destpath, status_cb, complete_cb, error_cb);
+			WebHelpers.get_file_async (WebHosts.url (url), destpath, status_cb, complete_cb, error_cb);
 
 
     }

@@ -247,7 +247,7 @@ namespace LordaRel.IOSLib {
 		public bool match_projection(GLMesh drawable) {
 			switch (drawable.screen_projection) {
 			case SCREEN_PROJECTION.ALL:
-			case SCREEN_PROJECTION.NA:
+			case SCREEN_PROJECTION.NONE:
 				return true;
 			case SCREEN_PROJECTION.MERCATOR:
 				if (!SceneController.spherical) {

@@ -195,7 +195,7 @@ public float variation=0;
 	LLBearing( float true_bearing, LLPointD location )
 	{
 	true_value = normalise( true_bearing );
-	variation = FenneRo_1.Chart.Chart.variation( location );
+	variation = Chart.variation( location );
 	// Magnetic bearing is true minus variation, so a true bearing of 10 with a variation of 15
 	// gives 355.
 	magnetic_value = normalise( true_value - variation );

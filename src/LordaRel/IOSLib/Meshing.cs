@@ -107,7 +107,7 @@ namespace LordaRel.IOSLib
 
             // map vertex vertices to the original resource
             //
-            if ( type == SOURCE_PROJECTION.EQUIDECLATED  )
+            if ( type == SOURCE_PROJECTION.EQUIDISTANT  )
             {
                 // Adds one texture point per vertex in the same row-major order as createTile, so
                 // texpts[i] matches vertices[i].
@@ -165,7 +165,7 @@ namespace LordaRel.IOSLib
         private static void applyProjection( GLMesh mesh, LLPointD org1, LLPointD org2, LLPointD mid,
             SCREEN_PROJECTION screen_projection )
         {
-            if ( screen_projection == SCREEN_PROJECTION.FLAT )
+            if ( screen_projection == SCREEN_PROJECTION.NONE )
             {
                 //vertices have been initialized
                 return;
@@ -506,7 +506,7 @@ namespace LordaRel.IOSLib
             int   num_points      = 0;
             float[] pts_in        = built_in;
 
-            if ( type == SEGMENT_TYPE.SEG_SIMPLE ) {
+            if ( type == SEGMENT_TYPE.SEG_TEST ) {
                 // Only the first 4 lat/lon pairs of built_in are used.
                 num_points  = 4;
                 pts_in      = built_in;

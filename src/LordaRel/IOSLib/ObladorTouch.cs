@@ -379,7 +379,7 @@ namespace LordaRel.IOSLib
 						File.Delete(inname);
 					}
 
-					string web_root = "http://192.168.0.100:7777";
+					string web_root = WebHosts.url ("http://192.168.0.100:7777");
 					string url = web_root + line + "?raw";
 					string reason;
 					string data = my_web_request (url, out reason);

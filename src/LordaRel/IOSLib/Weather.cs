@@ -11,7 +11,7 @@ using UIKit;
 
 namespace LordaRel.IOSLib
 {
-	public class Weather
+	public partial class Weather
 	{
 		/// <summary>
 		/// Returns the body text on success. On any exception it returns "ERROR: " plus the
@@ -52,7 +52,7 @@ namespace LordaRel.IOSLib
 			reason = "";
 			try {
 				using (var client = new WebClient ()) {
-					result = client.DownloadData (url);
+					result = client.DownloadData (WebHosts.url (url));
 				}
 			} catch (Exception exception) {
 				OBLADOR.Log.imsg ("download error: " + exception.ToString ());
