@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CoreGraphics;
 using Foundation;
-using ObjCRuntime;
 using iOSHost;
 
 namespace UIKit
@@ -24,10 +23,8 @@ namespace UIKit
 
 		public UIGestureRecognizer () { }
 		public UIGestureRecognizer (Action action) { AddTarget (action); }
-		public UIGestureRecognizer (NSObject target, Selector action) { AddTarget (target, action); }
 
 		public void AddTarget (Action action) { targets.Add (action); }
-		public void AddTarget (NSObject target, Selector action) { targets.Add (() => action.host_invoke (target, this)); }
 
 		public UIView View { get; private set; }
 		internal void host_set_view (UIView v) { View = v; }
@@ -77,7 +74,7 @@ namespace UIKit
 		public virtual CGPoint LocationInView (UIView view)
 		{
 			var p = host_centroid ();
-			return view == null ? p : view.ConvertPointFromView (p, null);
+			return view == null ? p : view.host_from_window (p);
 		}
 
 		public virtual CGPoint LocationOfTouch (nint touchIndex, UIView view)
@@ -99,13 +96,10 @@ namespace UIKit
 		public virtual void TouchesEnded (NSSet touches, UIEvent evt) { }
 		public virtual void TouchesCancelled (NSSet touches, UIEvent evt) { }
 
-		public virtual bool CanPreventGestureRecognizer (UIGestureRecognizer other) { return true; }
-		public virtual bool CanBePreventedByGestureRecognizer (UIGestureRecognizer other) { return true; }
 	}
 
 	public partial class UIGestureRecognizerDelegate : NSObject
 	{
-		public virtual bool ShouldBegin (UIGestureRecognizer recognizer) { return true; }
 		public virtual bool ShouldReceiveTouch (UIGestureRecognizer recognizer, UITouch touch) { return true; }
 		public virtual bool ShouldRecognizeSimultaneously (UIGestureRecognizer gestureRecognizer, UIGestureRecognizer otherGestureRecognizer) { return false; }
 	}
