@@ -5,9 +5,10 @@ using LordaRel.C2D;
 namespace LordaRel.IOSLib
 {
 	/// <summary>
-	/// A view point (in points) to latitude and longitude through the current camera: on the globe
-	/// where the touch ray meets the sphere (NaN when it misses), on the flat map where it meets
-	/// the map plane z = 0.
+	/// A point of the scene's root view (in points) to latitude and longitude through the current
+	/// camera: on the globe where the touch ray meets the sphere (NaN when it misses), on the flat
+	/// map where it meets the map plane z = 0. The GL view is a square centred on the root view,
+	/// so the point is first moved into the GL view.
 	/// </summary>
 	public static class Coord
 	{
@@ -23,7 +24,8 @@ namespace LordaRel.IOSLib
 
 		public static LLPointD View2D_to_LL (float x, float y)
 		{
-			Vector2 px = new Vector2 (x, y) * SceneController.ScreenScale;
+			CGRect gl = SceneVC.instance.glView.Frame;
+			Vector2 px = new Vector2 (x - (float)gl.X, y - (float)gl.Y) * SceneController.ScreenScale;
 			if (SceneController.spherical)
 				return TouchMove.calc_llpoint (px);
 			Vector3d near = TouchMove.instance.unproject (px, 0f);
