@@ -26,7 +26,7 @@ namespace LordaRel.CS
 		private string stash_url = "/stash";
 		private string default_url = "/default";
 		public string stash_base = CSApp.stash_root + "/stash";
-		public string tpl_base = CSApp.stash_root + "/web";
+		public string tpl_base = CSApp.resource("web");
 		private SimpleStream putstream;
 		public string api_path;
 		public string module_url;
@@ -142,6 +142,7 @@ namespace LordaRel.CS
 			modules.Add(name, db);
 			String url = "/"+name;
 			urls.Add(name, url);
+			stash_dirs(CSApp.stash_root + "/stash" + url);
 		}
 		public static void imsg(string format, params object[] args)												// IMSG
 		{
@@ -235,7 +236,7 @@ namespace LordaRel.CS
 		{
 			if(as_api)
 			{
-				stash_files.deleteall();
+				new StashFiles(stash_base, module_url).deleteall();
 				Web.any_header(w, "application/json", "200 Ok", -1, true);
 				w.body_send();
 				return true;

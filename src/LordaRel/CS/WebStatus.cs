@@ -52,7 +52,7 @@ namespace LordaRel.CS
 			if(path.StartsWith("/status"))
 				return true;
 
-    	    return true;
+    	    return false;
 		}
 		public override void dropconnection(WebSvc w)
 		{

@@ -334,6 +334,8 @@ namespace LordaRel.IOSLib
 			LordaRel.CS.WebWorkshop.data_root = ss;
 			LordaRel.CS.WebExplorer.register(MainSpace.App.data_path, XPL.DeviceName ());
 			LordaRel.CS.WebSvc.modlist = new WebModule[] { new LordaRel.CS.WebStash(), new LordaRel.CS.WebExplorer(), new LordaRel.CS.WebStatus(), new LordaRel.CS.WebWorkshop(), new LordaRel.CS.WebStatic() };
+			foreach (string m in new string[] { "default", "photos", "charts", "stash" })
+				WebStash.register_module (m, new StashPlugin ());
 			stash_server = new Server();
 			stash_server.listen ();
 		}
