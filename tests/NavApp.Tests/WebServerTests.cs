@@ -1,0 +1,195 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using FenneRo;
+using LordaRel.CS;
+using Newtonsoft.Json.Linq;
+using SkiaSharp;
+using Xunit;
+
+// The program keeps its state in statics (logs, folders, the server), so test classes take turns.
+[assembly: CollectionBehavior (DisableTestParallelization = true)]
+
+namespace NavApp.Tests
+{
+	// The web server on port 7777 (WEB-1..6), started as Background.stash_svrstart starts it, on a
+	// free loopback port, in a temporary app container; asked over HTTP.
+	public class WebServerTests
+	{
+		static readonly HttpClient http;
+		static readonly string data, site;
+
+		static WebServerTests ()
+		{
+			// the app container as the host lays it out (HOME is its root), a new one unless NAVAPP_HOME names it
+			if (Environment.GetEnvironmentVariable ("NAVAPP_HOME") == null)
+				Environment.SetEnvironmentVariable ("NAVAPP_HOME", Path.Combine (Path.GetTempPath (), "navapp-web-" + Guid.NewGuid ().ToString ("N")));
+			string home = iOSHost.Container.root;
+			foreach (string d in new string[] { "/Documents", "/Library", "/.config" })
+				Directory.CreateDirectory (home + d);
+			Environment.SetEnvironmentVariable ("HOME", home);
+			Environment.SetEnvironmentVariable ("XDG_CONFIG_HOME", null);
+			data = MainSpace.App.data_path;
+			Assert.Equal (home, data);
+
+			string ss = Environment.GetFolderPath (Environment.SpecialFolder.ApplicationData) + "/cs";
+			WebWorkshop.data_root = ss;
+			WebExplorer.register (MainSpace.App.data_path, "tester");
+			WebSvc.modlist = new WebModule[] { new WebStash (), new WebExplorer (), new WebStatus (), new WebWorkshop (), new WebStatic () };
+			foreach (string m in new string[] { "default", "photos", "charts", "stash" })
+				WebStash.register_module (m, new StashPlugin ());
+			var free = new TcpListener (IPAddress.Loopback, 0);
+			free.Start ();
+			Server.port = ((IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop ();
+			new Server ().listen ();
+
+			site = ss + "/mida/web";
+			http = new HttpClient { BaseAddress = new Uri ("http://127.0.0.1:" + Server.port) };
+		}
+
+		static HttpResponseMessage get (string url, string header = null, string value = null)
+		{
+			var rq = new HttpRequestMessage (HttpMethod.Get, url);
+			if (header != null)
+				rq.Headers.TryAddWithoutValidation (header, value);
+			return http.Send (rq);
+		}
+
+		static string text (HttpResponseMessage r)
+		{
+			return r.Content.ReadAsStringAsync ().Result;
+		}
+
+		// the status line of a request sent as it stands (HttpClient would tidy the "..")
+		static string raw (string url)
+		{
+			using (var c = new TcpClient ("127.0.0.1", Server.port)) {
+				var s = c.GetStream ();
+				byte[] rq = Encoding.ASCII.GetBytes ("GET " + url + " HTTP/1.1\r\nHost: x\r\n\r\n");
+				s.Write (rq, 0, rq.Length);
+				return new StreamReader (s).ReadToEnd ();
+			}
+		}
+
+		[Fact]
+		public void explorer_lists_a_folder_and_sends_a_file_once ()
+		{
+			Directory.CreateDirectory (data + "/Documents/notes");
+			File.WriteAllText (data + "/Documents/notes/leg 1.txt", "Auckland to Opua");
+
+			string page = text (get ("/explorer/Documents/notes/?sort=size"));
+			Assert.Contains ("APP: " + clib.Product_Name (), page);
+			Assert.Contains ("href=\"/explorer/Documents/notes/leg 1.txt\"", page);
+
+			var r = get ("/explorer/Documents/notes/leg%201.txt");
+			Assert.Equal (HttpStatusCode.OK, r.StatusCode);
+			Assert.Equal ("Auckland to Opua", text (r));
+			Assert.Equal ("leg 1.txt", r.Content.Headers.ContentDisposition.FileName.Trim ('"'));
+			string date = string.Join ("", r.Content.Headers.GetValues ("Last-Modified"));
+			Assert.Equal (HttpStatusCode.NotModified, get ("/explorer/Documents/notes/leg%201.txt", "If-Modified-Since", date).StatusCode);
+		}
+
+		[Fact]
+		public void status_shows_the_status_values_and_the_log_tail ()
+		{
+			WebStatus.log_status ("FPS", "59.8");
+			clib.imsg ("chart pass done {0}", 42);
+
+			string page = text (get ("/status"));
+			Assert.Contains (" - FPS : 59.8", page);
+			Assert.Contains ("Loaded Web Modules: WebStash WebExplorer WebStatus WebWorkshop WebStatic", page);
+			Assert.Contains ("chart pass done 42", page);
+		}
+
+		[Fact]
+		public void stash_stores_a_put_lists_it_and_makes_its_thumbnail ()
+		{
+			byte[] png;
+			using (var bmp = new SKBitmap (300, 200)) {
+				bmp.Erase (SKColors.Teal);
+				png = bmp.Encode (SKEncodedImageFormat.Png, 100).ToArray ();
+			}
+			var put = new HttpRequestMessage (HttpMethod.Put, "/photos/bay.png") { Content = new ByteArrayContent (png) };
+			put.Headers.Add ("XTimestamp", "1466000000");
+			Assert.Equal (HttpStatusCode.OK, http.Send (put).StatusCode);
+
+			var list = JArray.Parse (text (get ("/photos/api")));
+			Assert.Single (list);
+			Assert.Equal ("/photos/bay.png", (string)list [0] ["res_url"]);
+			Assert.Equal (png.Length, (long)list [0] ["size"]);
+			Assert.Equal (1466000000L, (long)list [0] ["time"]);
+			Assert.Equal (png, get ("/photos/bay.png").Content.ReadAsByteArrayAsync ().Result);
+			using (var icon = SKBitmap.Decode (get ("/photos/bay.png/icon").Content.ReadAsByteArrayAsync ().Result)) {
+				Assert.Equal (120, icon.Width);
+				Assert.Equal (120, icon.Height);
+			}
+			Assert.Contains ("bay.png added", text (get ("/stash/photos/meta/stash.log")));
+			Assert.Contains ("fetch('/photos/api')", text (get ("/photos/")));
+			Assert.Contains ("'/photos/' + encodeURIComponent(f.name)", text (get ("/photos/upload")));
+		}
+
+		[Fact]
+		public void site_files_come_from_the_workshop_folder_then_the_bundle ()
+		{
+			Directory.CreateDirectory (site + "/guide");
+			File.WriteAllText (site + "/guide/index.htm", "<h1>Passage guide</h1>");
+
+			Assert.Equal ("<h1>Passage guide</h1>\n", text (get ("/guide/")));
+			var ico = get ("/oak_nut.ico");
+			Assert.Equal (HttpStatusCode.OK, ico.StatusCode);
+			Assert.Equal (1150, ico.Content.ReadAsByteArrayAsync ().Result.Length);
+			Assert.Equal (HttpStatusCode.NotFound, get ("/nowhere.htm").StatusCode);
+		}
+
+		[Fact]
+		public void paths_that_climb_out_are_refused ()
+		{
+			foreach (string url in new string[] { "/../../../etc/passwd", "/explorer/../../../../etc/passwd", "/default/../../etc/passwd" }) {
+				string answer = raw (url);
+				Assert.StartsWith ("HTTP/1.1 403", answer);
+				Assert.DoesNotContain ("root:", answer);
+			}
+		}
+
+		[Fact]
+		public void wrong_credentials_get_401 ()
+		{
+			WebSvc.login = "skipper:ketch";
+			try {
+				var r = get ("/default/api", "Authorization", "Basic " + Convert.ToBase64String (Encoding.UTF8.GetBytes ("skipper:sloop")));
+				Assert.Equal (HttpStatusCode.Unauthorized, r.StatusCode);
+				Assert.Equal ("Basic", r.Headers.WwwAuthenticate.ToString ().Split (' ') [0]);
+				r = get ("/default/api", "Authorization", "Basic " + Convert.ToBase64String (Encoding.UTF8.GetBytes ("skipper:ketch")));
+				Assert.Equal (HttpStatusCode.OK, r.StatusCode);
+			} finally {
+				WebSvc.login = null;
+			}
+		}
+
+		[Fact]
+		public void chart_download_gets_a_file_or_the_404_text ()
+		{
+			string dest = data + "/Library/chart_source/NZ/nut.ico";
+			clib.create_path_if (dest);
+			string err = null;
+			using (var done = new ManualResetEventSlim ()) {
+				Mylib.WebHelpers.get_file_async (http.BaseAddress + "oak_nut.ico", dest, pct => { }, ok => done.Set (), e => { err = e; done.Set (); });
+				Assert.True (done.Wait (10000));
+			}
+			Assert.Null (err);
+			Assert.Equal (1150, new FileInfo (dest).Length);
+
+			using (var done = new ManualResetEventSlim ()) {
+				Mylib.WebHelpers.get_file_async (http.BaseAddress + "NZ5101.KAP", dest + "2", pct => { }, ok => done.Set (), e => { err = e; done.Set (); });
+				Assert.True (done.Wait (10000));
+			}
+			Assert.StartsWith ("The remote server returned an error: (404) Not Found.", err);
+			Assert.False (File.Exists (dest + "2"));
+		}
+	}
+}
