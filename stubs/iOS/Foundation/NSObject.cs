@@ -21,7 +21,6 @@ namespace Foundation
 
 		public void InvokeOnMainThread (Action action) { MainLoop.invoke (action); }
 		public void BeginInvokeOnMainThread (Action action) { MainLoop.post (action); }
-		public static void InvokeInBackground (Action action) { ThreadPool.QueueUserWorkItem (_ => action ()); }
 
 		public void Dispose ()
 		{
@@ -30,7 +29,7 @@ namespace Foundation
 		}
 		protected virtual void Dispose (bool disposing) { }
 
-		public bool Equals (NSObject o) { return ReferenceEquals (this, o); }
+		public bool Equals (NSObject o) { return Equals ((object)o); }
 		public override string ToString () { return Description; }
 	}
 }

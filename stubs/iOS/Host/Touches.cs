@@ -22,9 +22,6 @@ namespace iOSHost
 		static readonly List<UIGestureRecognizer> active = new List<UIGestureRecognizer> ();
 		static readonly List<UITouch> down = new List<UITouch> ();
 		static bool settling, dispatching;
-		static double last_tap_t = -1;
-		static CGPoint last_tap_p;
-		static nint last_tap_count;
 
 		public static bool busy { get { return down.Count > 0 || active.Any (r => r.host_waiting); } }
 
@@ -44,13 +41,11 @@ namespace iOSHost
 			foreach (var p in points) {
 				var t = new UITouch { Window = window, Timestamp = evt.Timestamp, Phase = UITouchPhase.Began };
 				t.host_location = t.host_previous = t.host_start = p;
-				bool again = evt.Timestamp - last_tap_t < UITapGestureRecognizer.host_tap_gap && Math.Abs (p.X - last_tap_p.X) < 45 && Math.Abs (p.Y - last_tap_p.Y) < 45;
-				t.TapCount = again ? last_tap_count + 1 : 1;
 				var info = new Info ();
 				infos [t] = info;
 				down.Add (t);
 				touches.Add (t);
-				info.view = window?.HitTest (window.ConvertPointFromView (p, null), evt);
+				info.view = window?.HitTest (p, evt);
 				t.View = info.view;
 				for (var v = info.view; v != null; v = v.Superview)
 					foreach (var r in v.GestureRecognizers) {
@@ -80,22 +75,16 @@ namespace iOSHost
 			dispatch (UITouchPhase.Moved, touches.ToList (), evt);
 		}
 
-		// the fingers lift (or are cancelled)
-		public static void end (UITouch[] touches, bool cancelled = false)
+		// the fingers lift
+		public static void end (UITouch[] touches)
 		{
 			var evt = new UIEvent { Timestamp = MainLoop.now };
-			var phase = cancelled ? UITouchPhase.Cancelled : UITouchPhase.Ended;
 			foreach (var t in touches) {
 				t.host_previous = t.host_location;
 				t.Timestamp = evt.Timestamp;
-				t.Phase = phase;
+				t.Phase = UITouchPhase.Ended;
 			}
-			if (!cancelled && touches.Length > 0) {
-				last_tap_t = evt.Timestamp;
-				last_tap_p = touches [0].host_location;
-				last_tap_count = touches [0].TapCount;
-			}
-			dispatch (phase, touches.ToList (), evt);
+			dispatch (UITouchPhase.Ended, touches.ToList (), evt);
 			foreach (var t in touches) {
 				down.Remove (t);
 				foreach (var r in active)
@@ -109,7 +98,6 @@ namespace iOSHost
 			foreach (var t in down)
 				if (!touches.Contains (t))
 					t.Phase = UITouchPhase.Stationary;
-			evt.host_touches = down.ToArray ();
 			// the recognisers first
 			dispatching = true;
 			try {
@@ -180,8 +168,7 @@ namespace iOSHost
 						var s = r.State;
 						bool recognized = s == UIGestureRecognizerState.Began || s == UIGestureRecognizerState.Ended;
 						if (recognized && r.host_reported == UIGestureRecognizerState.Possible) {
-							if ((r.Delegate != null && !r.Delegate.ShouldBegin (r))
-								|| active.Any (o => o != r && (o.State == UIGestureRecognizerState.Began || o.State == UIGestureRecognizerState.Changed) && !simultaneous (r, o))) {
+							if (active.Any (o => o != r && (o.State == UIGestureRecognizerState.Began || o.State == UIGestureRecognizerState.Changed) && !simultaneous (r, o))) {
 								r.host_force (UIGestureRecognizerState.Failed);
 								r.host_reported = UIGestureRecognizerState.Failed;
 								continue;
@@ -190,8 +177,7 @@ namespace iOSHost
 								if (o != r && o.State == UIGestureRecognizerState.Possible && !simultaneous (r, o))
 									o.host_force (UIGestureRecognizerState.Failed);
 							if (r.CancelsTouchesInView)
-								foreach (var t in r.host_touches.ToArray ())
-									cancel_in_view (t);
+								cancel_in_view (r.host_touches.ToArray ());
 						}
 						if (s == UIGestureRecognizerState.Failed) {
 							r.host_reported = s;
@@ -211,16 +197,21 @@ namespace iOSHost
 			}
 		}
 
-		// the view of a touch that a recogniser has taken gets TouchesCancelled, if it had begun
-		static void cancel_in_view (UITouch t)
+		// the views of touches that a recogniser has taken get TouchesCancelled, if they had begun
+		static void cancel_in_view (IEnumerable<UITouch> touches)
 		{
-			var info = infos [t];
-			if (info.view_done)
-				return;
-			info.view_done = true;
-			info.pending.Clear ();
-			if (info.view_began && info.view != null)
-				info.view.TouchesCancelled (new NSSet (t), new UIEvent { Timestamp = MainLoop.now, host_touches = down.ToArray () });
+			var begun = new List<UITouch> ();
+			foreach (var t in touches) {
+				var info = infos [t];
+				if (info.view_done)
+					continue;
+				info.view_done = true;
+				info.pending.Clear ();
+				if (info.view_began && info.view != null)
+					begun.Add (t);
+			}
+			foreach (var g in begun.GroupBy (t => infos [t].view))
+				g.Key.TouchesCancelled (new NSSet (g.ToArray ()), new UIEvent { Timestamp = MainLoop.now });
 		}
 
 		static bool held (Info info, UITouchPhase phase, bool fingers_down)

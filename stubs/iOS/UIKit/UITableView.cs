@@ -12,6 +12,7 @@ namespace UIKit
 	public partial class UITableView : UIScrollView
 	{
 		class host_section { public nfloat y, header; public string title; public nfloat[] rows; }
+		const float header_height = 28;
 
 		NSObject data, dlg;
 		bool loaded;
@@ -32,7 +33,6 @@ namespace UIKit
 		public UITableViewSource Source { get { return data as UITableViewSource; } set { data = dlg = value; host_unload (); } }
 
 		public nfloat RowHeight { get; set; } = 44;
-		public nfloat SectionHeaderHeight { get; set; } = 28;
 		public UIColor SeparatorColor { get; set; }
 		public UITableViewCellSeparatorStyle SeparatorStyle { get; set; } = UITableViewCellSeparatorStyle.SingleLine;
 
@@ -70,7 +70,7 @@ namespace UIKit
 			nint n = source?.NumberOfSections (this) ?? 0;
 			for (nint s = 0; s < n; s++) {
 				var sec = new host_section { y = y, title = source.TitleForHeader (this, s) };
-				sec.header = sec.title != null ? SectionHeaderHeight : 0;
+				sec.header = sec.title != null ? header_height : 0;
 				sec.rows = new nfloat [(int)source.RowsInSection (this, s)];
 				for (int r = 0; r < sec.rows.Length; r++)
 					sec.rows [r] = actions?.GetHeightForRow (this, NSIndexPath.FromRowSection (r, s)) ?? RowHeight;
@@ -127,7 +127,7 @@ namespace UIKit
 						cell = source.GetCell (this, ip);
 						visible [ip] = cell;
 						cell.Selected = ip.Equals (selected);
-						InsertSubview (cell, 0);
+						AddSubview (cell);
 						actions?.WillDisplay (this, cell, ip);
 					}
 					cell.Frame = f;
@@ -136,6 +136,8 @@ namespace UIKit
 			}
 			foreach (var ip in visible.Keys.Where (k => !shown.Contains (k)).ToArray ())
 				host_hide (ip);
+			foreach (var c in VisibleCells.Reverse ())
+				SendSubviewToBack (c);	// in row order, under the section headers
 			// a section's header stays at the top while its rows scroll under it
 			for (int s = 0; s < sections.Count; s++) {
 				var sec = sections [s];
