@@ -65,7 +65,7 @@ namespace NavApp.Tests
 			return r.Content.ReadAsStringAsync ().Result;
 		}
 
-		// the status line of a request sent as it stands (HttpClient would tidy the "..")
+		// the answer to a request sent as it stands (HttpClient would tidy the "..")
 		static string raw (string url)
 		{
 			using (var c = new TcpClient ("127.0.0.1", Server.port)) {
