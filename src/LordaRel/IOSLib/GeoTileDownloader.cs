@@ -12,12 +12,11 @@ using FenneRo;
 
 namespace LordaRel.IOSLib
 {
-	// Fetches map tiles over HTTP into their cache files. One download runs per file; everyone who
-	// asked for it meanwhile is told when it ends, whether it brought a file, a 404 or nothing.
+	// Fetches map tiles over HTTP into their cache files; the asker is told when a download ends,
+	// whether it brought a file, a 404 or nothing.
 	public static class GeoTileDownloader
 	{
 		static HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds (30) };
-		static Dictionary<string, List<IImageUpdated>> downloading = new Dictionary<string, List<IImageUpdated>> ();
 		static HashSet<string> not_found = new HashSet<string> ();
 
 		// The cached image at once, or null while it is fetched (not at all after a 404).
@@ -33,14 +32,7 @@ namespace LordaRel.IOSLib
 
 		public static void DefaultRetrieveImage (tile_spec spec, IImageUpdated notify)
 		{
-			lock (downloading) {
-				if (downloading.ContainsKey (spec.file)) {
-					downloading [spec.file].Add (notify);
-					return;
-				}
-				downloading [spec.file] = new List<IImageUpdated> { notify };
-			}
-			Task.Run (() => download (spec));
+			Task.Run (() => download (spec, notify));
 		}
 
 		public static bool req_was_404 (tile_spec spec)
@@ -56,7 +48,7 @@ namespace LordaRel.IOSLib
 		}
 
 		// Nothing is fetched in offline mode: the tile is then filled from the cache.
-		static async Task download (tile_spec spec)
+		static async Task download (tile_spec spec, IImageUpdated notify)
 		{
 			try {
 				if (!SceneController.offline_mode) {
@@ -68,8 +60,9 @@ namespace LordaRel.IOSLib
 							byte[] data = await response.Content.ReadAsByteArrayAsync ();
 							Directory.CreateDirectory (Path.GetDirectoryName (spec.file));
 							// written whole before it takes the cache name, so no reader sees half a tile
-							File.WriteAllBytes (spec.file + ".part", data);
-							File.Move (spec.file + ".part", spec.file, true);
+							string part = spec.file + "." + Guid.NewGuid ().ToString ("N");
+							File.WriteAllBytes (part, data);
+							File.Move (part, spec.file, true);
 							spec.filesize = (uint)data.Length;
 						} else {
 							Log.imsg ("GEOTILE {0} {1}", (int)response.StatusCode, spec.url);
@@ -79,13 +72,7 @@ namespace LordaRel.IOSLib
 			} catch (Exception e) {
 				Log.imsg ("GEOTILE download failed {0} {1}", spec.url, e.Message);
 			}
-			List<IImageUpdated> waiting;
-			lock (downloading) {
-				waiting = downloading [spec.file];
-				downloading.Remove (spec.file);
-			}
-			foreach (IImageUpdated notify in waiting)
-				notify.UpdatedImage (spec);
+			notify.UpdatedImage (spec);
 		}
 	}
 }
