@@ -21,9 +21,8 @@ namespace LordaRel.IOSLib
 		public static void POPLayerSetScaleXY (CALayer layer, CGPoint scale)
 		{
 			var t = layer.Transform;
-			double r = Math.Atan2 (t.m12, t.m11);
-			t.m11 = (nfloat)(scale.X * Math.Cos (r)); t.m12 = (nfloat)(scale.X * Math.Sin (r));
-			t.m21 = (nfloat)(-scale.Y * Math.Sin (r)); t.m22 = (nfloat)(scale.Y * Math.Cos (r));
+			var a = axes (scale.X, scale.Y, Math.Atan2 (t.m12, t.m11));
+			t.m11 = (nfloat)a [0]; t.m12 = (nfloat)a [1]; t.m21 = (nfloat)a [2]; t.m22 = (nfloat)a [3];
 			layer.Transform = t;
 		}
 
@@ -37,8 +36,8 @@ namespace LordaRel.IOSLib
 		{
 			var t = layer.Transform;
 			var s = scale_of (t.m11, t.m12, t.m21, t.m22);
-			t.m11 = (nfloat)(s.X * Math.Cos (angle)); t.m12 = (nfloat)(s.X * Math.Sin (angle));
-			t.m21 = (nfloat)(-s.Y * Math.Sin (angle)); t.m22 = (nfloat)(s.Y * Math.Cos (angle));
+			var a = axes (s.X, s.Y, angle);
+			t.m11 = (nfloat)a [0]; t.m12 = (nfloat)a [1]; t.m21 = (nfloat)a [2]; t.m22 = (nfloat)a [3];
 			layer.Transform = t;
 		}
 
@@ -51,9 +50,8 @@ namespace LordaRel.IOSLib
 		public static void POPMeshSetScaleXY (GLMesh mesh, CGPoint scale)
 		{
 			var m = mesh.view_Transform;
-			double r = Math.Atan2 (m.M12, m.M11);
-			m.M11 = (float)(scale.X * Math.Cos (r)); m.M12 = (float)(scale.X * Math.Sin (r));
-			m.M21 = (float)(-scale.Y * Math.Sin (r)); m.M22 = (float)(scale.Y * Math.Cos (r));
+			var a = axes (scale.X, scale.Y, Math.Atan2 (m.M12, m.M11));
+			m.M11 = (float)a [0]; m.M12 = (float)a [1]; m.M21 = (float)a [2]; m.M22 = (float)a [3];
 			mesh.view_Transform = m;
 		}
 
@@ -67,8 +65,8 @@ namespace LordaRel.IOSLib
 		{
 			var m = mesh.view_Transform;
 			var s = scale_of (m.M11, m.M12, m.M21, m.M22);
-			m.M11 = (float)(s.X * Math.Cos (angle)); m.M12 = (float)(s.X * Math.Sin (angle));
-			m.M21 = (float)(-s.Y * Math.Sin (angle)); m.M22 = (float)(s.Y * Math.Cos (angle));
+			var a = axes (s.X, s.Y, angle);
+			m.M11 = (float)a [0]; m.M12 = (float)a [1]; m.M21 = (float)a [2]; m.M22 = (float)a [3];
 			mesh.view_Transform = m;
 		}
 
@@ -76,6 +74,12 @@ namespace LordaRel.IOSLib
 		static CGPoint scale_of (double m11, double m12, double m21, double m22)
 		{
 			return new CGPoint (Math.Sqrt (m11 * m11 + m12 * m12), Math.Sqrt (m21 * m21 + m22 * m22));
+		}
+
+		// The x and y axis rows (m11, m12, m21, m22) for scale sx, sy and rotation r.
+		static double[] axes (double sx, double sy, double r)
+		{
+			return new double[] { sx * Math.Cos (r), sx * Math.Sin (r), -sy * Math.Sin (r), sy * Math.Cos (r) };
 		}
 	}
 }
