@@ -51,20 +51,16 @@ namespace LordaRel.IOSLib
 			}
 			GL.Uniform1(P1.useTexture, textured ? 1 : 0);
 
+			int count = indexCount;
 			if (sharedVbo > 0) {
-				int szComb = combi_sz;
-				int szflt = 4;
-				GL.BindBuffer(GLBT_ArrayBuffer, sharedVbo);
-				GL.VertexAttribPointer(A.att_position, 3, GLVAPT_Float, false, szComb, 0);
-				GL.VertexAttribPointer(A.att_textureCoord, 2, GLVAPT_Float, false, szComb, szflt*(3+0));
-				GL.VertexAttribPointer(A.att_animateType, 1, GLVAPT_Float, false, szComb, szflt*(3+2));
-				GL.VertexAttribPointer(A.att_animateStart, 1, GLVAPT_Float, false, szComb, szflt*(3+3));
-				GL.VertexAttribPointer(A.att_offset, 3, GLVAPT_Float, false, szComb, szflt*(3+4));
+				// A faster_draw mesh (chart tiles): fast_render draws its interleaved buffer whole,
+				// or skips it while its texture is not loaded.
 				GL.EnableVertexAttribArray(A.att_position);
 				GL.EnableVertexAttribArray(A.att_textureCoord);
 				GL.EnableVertexAttribArray(A.att_animateType);
 				GL.EnableVertexAttribArray(A.att_animateStart);
 				GL.EnableVertexAttribArray(A.att_offset);
+				fast_render(frameInfo);
 			} else {
 				// A buffer the mesh does not have leaves its attribute at the constant 0.
 				attrib_bind(A.att_position, vertexVbo, 3);
@@ -72,21 +68,19 @@ namespace LordaRel.IOSLib
 				attrib_bind(A.att_offset, offsetVbo, 3);
 				attrib_bind(A.att_animateType, animateTypeVbo, 1);
 				attrib_bind(A.att_animateStart, animateStartVbo, 1);
+				if (indexVbo > 0) {
+					GL.BindBuffer(GLBT_ElementArrayBuffer, indexVbo);
+					GL.DrawElements(GLtoGLBM(gl_type), count, GLDET_UnsignedInt, new System.IntPtr(start_offset*4));
+				} else {
+					if (indices.Count == 0)
+						count = vertexCount;
+					GL.DrawArrays(GLtoGLBM(gl_type), start_offset, count);
+				}
+				log_draw(count, gl_type);
 			}
-
-			int count = indexCount;
-			if (indexVbo > 0) {
-				GL.BindBuffer(GLBT_ElementArrayBuffer, indexVbo);
-				GL.DrawElements(GLtoGLBM(gl_type), count, GLDET_UnsignedInt, new System.IntPtr(start_offset*4));
-			} else {
-				if (indices.Count == 0)
-					count = vertexCount;
-				GL.DrawArrays(GLtoGLBM(gl_type), start_offset, count);
-			}
-			log_draw(count, gl_type);
 
 			// The triangles' edges in lineColor (SceneController.display_triangles).
-			if (also_draw_mesh) {
+			if (also_draw_mesh && (textured || sharedVbo == 0)) {
 				GL.Uniform1(P1.useTexture, 0);
 				if (indexVbo > 0)
 					GL.DrawElements(GLtoGLBM_mesh(gl_type), count, GLDET_UnsignedInt, new System.IntPtr(start_offset*4));
