@@ -43,6 +43,7 @@ namespace LordaRel.IOSLib
 			// rather than a full store_every (30 s) later.
 			last_store                  = clib.time() - (store_every - 10);
 			recent_loaded               = true;
+			Navigation.the_track_module = this;
 			Navigation.track_load_async(1);
 		}
 		public void init(bool test) {

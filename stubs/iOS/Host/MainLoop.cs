@@ -78,8 +78,10 @@ namespace iOSHost
 			}
 		}
 
+		// attached from the main thread itself: work continued after an await comes back to the loop
 		internal static void attach (Thread t)
 		{
+			SynchronizationContext.SetSynchronizationContext (new main_context ());
 			lock (gate) {
 				main_thread = t;
 				quitting = false;
@@ -154,6 +156,19 @@ namespace iOSHost
 				crash = e;
 				quit ();
 			}
+		}
+	}
+
+	class main_context : SynchronizationContext
+	{
+		public override void Post (SendOrPostCallback d, object state)
+		{
+			MainLoop.post (() => d (state));
+		}
+
+		public override void Send (SendOrPostCallback d, object state)
+		{
+			MainLoop.invoke (() => d (state));
 		}
 	}
 }
