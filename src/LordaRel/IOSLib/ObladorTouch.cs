@@ -581,7 +581,7 @@ namespace LordaRel.IOSLib
 			// Only " NZST" is removed; any other zone name leaves text that ParseExact rejects. A
 			// null provider means the current culture.
 			date_time = date_time.Replace(" NZST","");
-			const string dateFormat = "ddd MMM dd H:mm yyyy";
+			const string dateFormat = "ddd MMM dd H:mm:ss yyyy";
 			DateTime date_parts = DateTime.ParseExact(date_time, dateFormat, null);
 			return date_parts;
 		}
