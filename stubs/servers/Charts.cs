@@ -56,7 +56,7 @@ namespace StubServers
 			return ms.ToArray ();
 		}
 
-		// An NZ chart of chart_areas.txt (in the bundle beside the program), or null.
+		// A chart of chart_areas.txt (in the bundle beside the program) by its file name, or null.
 		public static byte[] nz_chart (string name)
 		{
 			string areas = Path.Combine (iOSHost.Container.bundle, "chart_areas.txt");
@@ -69,9 +69,9 @@ namespace StubServers
 				if (p.Length > 0 && p [0] == "//") {
 					current = null;
 					if (p.Length >= 8 && p [7].StartsWith ("/")) {
-						current = Path.GetFileName (p [7]);
+						current = Path.GetFileNameWithoutExtension (p [7]);
 						if (current == "BSB_ROOT" && p.Length >= 9)
-							current = Path.GetFileName (p [8]);
+							current = Path.GetFileNameWithoutExtension (p [8]);
 					}
 				} else if (p.Length == 4 && current != null && current.Equals (name, StringComparison.OrdinalIgnoreCase)) {
 					double[] v = p.Select (x => double.Parse (x, CultureInfo.InvariantCulture)).ToArray ();
