@@ -21,7 +21,7 @@ namespace FenneRo
 		// logging: imsg.log, web.log, cs.log under the log root
 		//-----------------------------------
 		public static void set_work (string dir) { work_root = dir; }
-		public static void set_log (string dir) { log_root = dir; }
+		public static void set_log (string dir) { log_root = dir; log_idle (); }
 		public static void set_tmp (string dir) { tmp_root = dir; }
 
 		public static string work (string rel)

@@ -11,45 +11,20 @@ using Newtonsoft.Json.Linq;
 using SkiaSharp;
 using Xunit;
 
-// The program keeps its state in statics (logs, folders, the server), so test classes take turns.
-[assembly: CollectionBehavior (DisableTestParallelization = true)]
-
 namespace NavApp.Tests
 {
-	// The web server on port 7777 (WEB-1..6), started as Background.stash_svrstart starts it, on a
-	// free loopback port, in a temporary app container; asked over HTTP.
+	// The web server on port 7777 (WEB-1..6, 12) as the program starts it, asked over HTTP.
+	[Collection ("app")]
 	public class WebServerTests
 	{
-		static readonly HttpClient http;
-		static readonly string data, site;
+		static HttpClient http;
+		static string data, site;
 
-		static WebServerTests ()
+		public WebServerTests (RunningApp app)
 		{
-			// the app container as the host lays it out (HOME is its root), a new one unless NAVAPP_HOME names it
-			if (Environment.GetEnvironmentVariable ("NAVAPP_HOME") == null)
-				Environment.SetEnvironmentVariable ("NAVAPP_HOME", Path.Combine (Path.GetTempPath (), "navapp-web-" + Guid.NewGuid ().ToString ("N")));
-			string home = iOSHost.Container.root;
-			foreach (string d in new string[] { "/Documents", "/Library", "/.config" })
-				Directory.CreateDirectory (home + d);
-			Environment.SetEnvironmentVariable ("HOME", home);
-			Environment.SetEnvironmentVariable ("XDG_CONFIG_HOME", null);
-			data = MainSpace.App.data_path;
-			Assert.Equal (home, data);
-
-			string ss = Environment.GetFolderPath (Environment.SpecialFolder.ApplicationData) + "/cs";
-			WebWorkshop.data_root = ss;
-			WebExplorer.register (MainSpace.App.data_path, "tester");
-			WebSvc.modlist = new WebModule[] { new WebStash (), new WebExplorer (), new WebStatus (), new WebWorkshop (), new WebStatic () };
-			foreach (string m in new string[] { "default", "photos", "charts", "stash" })
-				WebStash.register_module (m, new StashPlugin ());
-			var free = new TcpListener (IPAddress.Loopback, 0);
-			free.Start ();
-			Server.port = ((IPEndPoint)free.LocalEndpoint).Port;
-			free.Stop ();
-			new Server ().listen ();
-
-			site = ss + "/mida/web";
-			http = new HttpClient { BaseAddress = new Uri ("http://127.0.0.1:" + Server.port) };
+			data = RunningApp.data;
+			site = LordaRel.CS.WebWorkshop.data_root + "/mida/web";
+			http = http ?? new HttpClient { BaseAddress = new Uri ("http://127.0.0.1:" + Server.port) };
 		}
 
 		static HttpResponseMessage get (string url, string header = null, string value = null)
