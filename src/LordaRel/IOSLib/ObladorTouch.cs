@@ -334,6 +334,8 @@ namespace LordaRel.IOSLib
 			LordaRel.CS.WebWorkshop.data_root = ss;
 			LordaRel.CS.WebExplorer.register(MainSpace.App.data_path, XPL.DeviceName ());
 			LordaRel.CS.WebSvc.modlist = new WebModule[] { new LordaRel.CS.WebStash(), new LordaRel.CS.WebExplorer(), new LordaRel.CS.WebStatus(), new LordaRel.CS.WebWorkshop(), new LordaRel.CS.WebStatic() };
+			foreach (string m in new string[] { "default", "photos", "charts", "stash" })
+				WebStash.register_module (m, new StashPlugin ());
 			stash_server = new Server();
 			stash_server.listen ();
 		}
@@ -379,7 +381,7 @@ namespace LordaRel.IOSLib
 						File.Delete(inname);
 					}
 
-					string web_root = "http://192.168.0.100:7777";
+					string web_root = WebHosts.url ("http://192.168.0.100:7777");
 					string url = web_root + line + "?raw";
 					string reason;
 					string data = my_web_request (url, out reason);
@@ -579,7 +581,7 @@ namespace LordaRel.IOSLib
 			// Only " NZST" is removed; any other zone name leaves text that ParseExact rejects. A
 			// null provider means the current culture.
 			date_time = date_time.Replace(" NZST","");
-			const string dateFormat = "ddd MMM dd H:mm yyyy";
+			const string dateFormat = "ddd MMM dd H:mm:ss yyyy";
 			DateTime date_parts = DateTime.ParseExact(date_time, dateFormat, null);
 			return date_parts;
 		}
@@ -733,6 +735,8 @@ namespace LordaRel.IOSLib
 			this.is_tile = is_tile;
 			init (null, img, null);
 		}
+		public GLTexture(UIImage img) : this(img, false) {
+		}
 		public GLTexture(UIImage img, bool test) {
 			this.test = test;
 			init (null, img, null);
@@ -817,7 +821,7 @@ namespace LordaRel.IOSLib
 					// the redrawn bitmap.
 					if (from_file_as_well) {
 						byte[] clean_upload;
-						OBLADOR.XImage.GetImagaDataFromPath (XEnv.PathForResource (filename, null), out clean_upload, w, h);
+						OBLADOR.XImage.GetImagaDataFromPath (XEnv.PathForResource (filename, null), out clean_upload, h, w);
 						// specify a 2D texture image, providing the a pointer to the image data in memory
 						GL.TexImage2D<byte> (OpenTK.Graphics.ES20.TextureTarget.Texture2D, 0, OpenTK.Graphics.ES20.PixelInternalFormat.Rgba, w, h, 0, OpenTK.Graphics.ES20.PixelFormat.Rgba, OpenTK.Graphics.ES20.PixelType.UnsignedByte,  clean_upload);						
 					} else {
