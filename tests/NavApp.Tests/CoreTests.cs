@@ -104,6 +104,17 @@ namespace NavApp.Tests
 		{
 			Assert.Equal ("50,000", clib.format_num (50000));
 			Assert.Equal ("12.3MB", clib.format_mb (12345678));
+			Assert.Equal ("1.5GB", LordaRel.VeltaZa.veltaza.int_pretty (1500000000));
+			Assert.Equal ("2GB", LordaRel.VeltaZa.veltaza.int_pretty (2500000000));
+		}
+
+		// attachments and downloads are typed by the first known extension found in the name
+		[Fact]
+		public void mime_types_by_extension ()
+		{
+			Assert.Equal ("image/PNG", Mime.content_type ("Bay.PNG"));
+			Assert.Equal ("audio/mpeg", Mime.content_type ("a.mp3.txt"));
+			Assert.Equal ("application/rss+xml", Mime.content_type ("rss.xml"));
 		}
 
 		[Fact]
@@ -121,9 +132,10 @@ namespace NavApp.Tests
 		public void memory_text_reaches_the_status_line ()
 		{
 			string got = null;
+			var status_line = Dbg.cb_log_memory;
 			Dbg.cb_log_memory = t => got = t;
 			Dbg.mem_log ();
-			Dbg.cb_log_memory = null;
+			Dbg.cb_log_memory = status_line;
 			Assert.StartsWith ("MEM=", got);
 		}
 	}

@@ -40,5 +40,17 @@ namespace NavApp.Tests
 			Assert.Equal ("11.2M", MathStd.format_scale (11200000));
 			Assert.Equal ("45k", MathStd.format_scale (45000));
 		}
+	
+		// the globe's orientation goes to the shader as a matrix: a quarter turn about z takes x to y
+		[Fact]
+		public void orientation_quaternion_becomes_the_rotation_matrix ()
+		{
+			var q = Quaterniond.FromAxisAngle (Vector3d.UnitZ, TorsazaExtensions.deg2rad (90));
+			Vector4d x = Vector4d.Transform (Vector4d.UnitX, q.ToMatrix4d ());
+			Assert.Equal (0, x.X, 6);
+			Assert.Equal (1, x.Y, 6);
+			Assert.Equal (1, q.mul (Vector3d.UnitX).Y, 6);
+			Assert.Equal (90, MathStd.todegrees (Math.PI / 2), 9);
+		}
 	}
 }

@@ -7,9 +7,9 @@ namespace LordaRel.XP
 {
 	public static class MathStd
 	{
-		public static double todegrees (double r) { return r * 180.0 / Math.PI; }
-		public static float todegrees (float r) { return (float)todegrees ((double)r); }
-		public static double toradians (double d) { return d * Math.PI / 180.0; }
+		public static double todegrees (double r) { return TorsazaExtensions.rad2deg (r); }
+		public static float todegrees (float r) { return (float)TorsazaExtensions.rad2deg (r); }
+		public static double toradians (double d) { return TorsazaExtensions.deg2rad (d); }
 
 		public static double dist_pt_pt (Vector2 a, Vector2 b)
 		{
