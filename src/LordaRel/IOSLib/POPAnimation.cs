@@ -480,7 +480,7 @@ namespace LordaRel.IOSLib
 					var distanceComponents = this.distanceVec;
 					for (var i = 0; i < this.valueCount; i++) {
 						var distance = distanceComponents[i];
-						reachedToValue &=  ! ((math_extensions.byindex(delta,i) < 0f) != (distance < 0f));
+						reachedToValue &=  ((math_extensions.byindex(delta,i) < 0f) != (distance < 0f));
 					}
 				}
 
