@@ -111,6 +111,7 @@ namespace NavApp.Tests
 		[Fact]
 		public void site_files_come_from_the_workshop_folder_then_the_bundle ()
 		{
+			Assert.StartsWith (data + "/Documents/.config/", site);	// ApplicationData, inside the app container
 			Directory.CreateDirectory (site + "/guide");
 			File.WriteAllText (site + "/guide/index.htm", "<h1>Passage guide</h1>");
 

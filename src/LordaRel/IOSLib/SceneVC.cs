@@ -924,7 +924,7 @@ namespace LordaRel.IOSLib
             UIView nv = new UIView();
             nv.AutoresizingMask = UIViewAutoresizing.FlexibleWidth | UIViewAutoresizing.FlexibleTopMargin;
             nv.AddGestureRecognizer(sv.PanGestureRecognizer);
-            instance.View.Add(nv);
+            instance.View.InsertSubviewBelow(nv, sv);
 
             // The statics are what menuButtonLayout sizes and what HideTimescale removes.
             scrollViewNativeUnder   = vtd;

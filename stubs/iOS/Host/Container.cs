@@ -31,13 +31,15 @@ namespace iOSHost
 			return d;
 		}
 
-		// makes the folders; HOME becomes the container, so that the Personal folder ($HOME/Documents on Linux) is its Documents
+		// makes the folders; HOME becomes the container, so that the Personal folder ($HOME/Documents on Linux) is its Documents,
+		// and ApplicationData is Documents/.config, as on iOS
 		internal static void setup ()
 		{
-			foreach (var d in new [] { documents, library, Path.Combine (library, "Caches"), tmp })
+			var config = Path.Combine (documents, ".config");
+			foreach (var d in new [] { documents, config, library, Path.Combine (library, "Caches"), tmp })
 				Directory.CreateDirectory (d);
 			Environment.SetEnvironmentVariable ("HOME", root);
-			Environment.SetEnvironmentVariable ("XDG_CONFIG_HOME", null);
+			Environment.SetEnvironmentVariable ("XDG_CONFIG_HOME", config);
 			Environment.SetEnvironmentVariable ("TMPDIR", tmp + "/");
 		}
 	}

@@ -141,21 +141,28 @@ namespace iOSHost
 				tap (pt (a, 1));
 				break;
 			case "longpress":
-				stroke (new [] { pt (a, 1) }, new [] { pt (a, 1) }, 1, 0.8);
+				stroke (new [] { new [] { pt (a, 1) }, new [] { pt (a, 1) } }, 1, 0.8);
 				break;
 			case "drag":
-				int fingers = a.Length > 5 ? (int)num (a, 5) : 1;
-				if (fingers < 1 || fingers > 5)
+				// drag X1 Y1 X2 Y2 [X3 Y3 …] [FINGERS] [hold MS]: the fingers rest MS at the first point, then pass through the others
+				double hold = 0;
+				int n = a.Length;
+				if (n > 2 && a [n - 2] == "hold") {
+					hold = num (a, n - 1) / 1000;
+					n -= 2;
+				}
+				int fingers = n % 2 == 0 ? (int)num (a, n - 1) : 1;
+				int points = (n - 1) / 2;
+				if (fingers < 1 || fingers > 5 || points < 2)
 					throw new usage_error ();
-				var from = Enumerable.Range (0, fingers).Select (i => offset (pt (a, 1), i, fingers)).ToArray ();
-				var to = Enumerable.Range (0, fingers).Select (i => offset (pt (a, 3), i, fingers)).ToArray ();
-				stroke (from, to, 12, 0.3);
+				var path = Enumerable.Range (0, points).Select (k => Enumerable.Range (0, fingers).Select (i => offset (pt (a, 1 + 2 * k), i, fingers)).ToArray ()).ToArray ();
+				stroke (path, 12, 0.3, hold);
 				break;
 			case "pinch":
 				var c = pt (a, 1);
 				double scale = num (a, 3), r0 = 60, r1 = r0 * scale;
-				stroke (new [] { new CGPoint (c.X - r0, c.Y), new CGPoint (c.X + r0, c.Y) },
-					new [] { new CGPoint (c.X - r1, c.Y), new CGPoint (c.X + r1, c.Y) }, 12, 0.3);
+				stroke (new [] { new [] { new CGPoint (c.X - r0, c.Y), new CGPoint (c.X + r0, c.Y) },
+					new [] { new CGPoint (c.X - r1, c.Y), new CGPoint (c.X + r1, c.Y) } }, 12, 0.3);
 				break;
 			case "type":
 				var text = line.Trim ().Substring (4).TrimStart ();
@@ -208,21 +215,36 @@ namespace iOSHost
 				after ();
 		}
 
-		// fingers come down at from, move to to in steps over the given seconds, and lift
-		static void stroke (CGPoint[] from, CGPoint[] to, int steps, double seconds)
+		// fingers come down at the path's first points, rest there for hold seconds (trembling a point at its end),
+		// move through the others, each leg in steps over the given seconds, and lift
+		static void stroke (CGPoint[][] path, int steps, double seconds, double hold = 0)
 		{
-			var touches = Touches.begin (from);
-			if (steps <= 1)
-				MainLoop.pump (seconds);
-			else
-				for (int s = 1; s <= steps; s++) {
-					MainLoop.pump (seconds / steps);
-					double k = (double)s / steps;
-					Touches.move (touches, from.Select ((f, i) => new CGPoint (f.X + (to [i].X - f.X) * k, f.Y + (to [i].Y - f.Y) * k)).ToArray ());
-				}
+			var touches = Touches.begin (path [0]);
+			if (hold > 0) {
+				MainLoop.pump (hold);
+				Touches.move (touches, path [0].Select ((f, i) => tremble (f, path [1] [i])).ToArray ());
+			}
+			for (int leg = 1; leg < path.Length; leg++) {
+				CGPoint[] from = path [leg - 1], to = path [leg];
+				if (steps <= 1)
+					MainLoop.pump (seconds);
+				else
+					for (int s = 1; s <= steps; s++) {
+						MainLoop.pump (seconds / steps);
+						double k = (double)s / steps;
+						Touches.move (touches, from.Select ((f, i) => new CGPoint (f.X + (to [i].X - f.X) * k, f.Y + (to [i].Y - f.Y) * k)).ToArray ());
+					}
+			}
 			MainLoop.pump (0.016);
 			Touches.end (touches);
 			after ();
+		}
+
+		// a point from p towards q
+		static CGPoint tremble (CGPoint p, CGPoint q)
+		{
+			double dx = q.X - p.X, dy = q.Y - p.Y, d = Math.Sqrt (dx * dx + dy * dy);
+			return d < 1 ? p : new CGPoint (p.X + dx / d, p.Y + dy / d);
 		}
 
 		// lets the recognisers that wait for more taps give up, and what the touches started run a moment

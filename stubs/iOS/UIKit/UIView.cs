@@ -173,9 +173,12 @@ namespace UIKit
 			subviews.Insert ((int)Math.Max (0, Math.Min ((long)atIndex, subviews.Count)), view);
 			view.Superview = this;
 			view.SetNeedsLayout ();
+			SetNeedsLayout ();
 			if (appears)
 				view.host_appearance (true, true);
 		}
+
+		public void InsertSubviewBelow (UIView view, UIView siblingSubview) { InsertSubview (view, Math.Max (0, subviews.IndexOf (siblingSubview))); }
 
 		public void BringSubviewToFront (UIView view) { if (subviews.Remove (view)) subviews.Add (view); }
 		public void SendSubviewToBack (UIView view) { if (subviews.Remove (view)) subviews.Insert (0, view); }
