@@ -423,9 +423,9 @@ namespace LordaRel.IOSLib
 			// Tiles at level 8 and below spread over 10 subfolders, deeper ones over 200. Changing
 			// either count or the hash moves existing files out of reach.
 			uint numbuckets = (uint)(TileSpec.level <= 8 ? 10 : 200);
-			// The subfolder comes from the string hash of the file name, shown as three digits.
-			// Cached files are only found again while GetHashCode stays stable across runs.
-			string subdir = ((uint)fn.GetHashCode () % numbuckets).ToString ("D3");
+			// The subfolder comes from a hash of the file name that is the same in every run, shown
+			// as three digits.
+			string subdir = (fn.Aggregate (0u, (h, c) => h * 31 + c) % numbuckets).ToString ("D3");
 			var relpath = String.Format ("{0}/{1}/{2}", container, subdir, fn);
 			TileSpec.container = container;
 			TileSpec.file = PicDir + relpath;
