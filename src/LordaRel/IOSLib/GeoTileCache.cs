@@ -418,7 +418,7 @@ namespace LordaRel.IOSLib
 		static tile_spec build_cache_filename(tile_spec TileSpec)
 		{
 			var url = TileSpec.uri.AbsoluteUri;
-			var fn = String.Format ("tile_{0}_{1}_{2}", TileSpec.level, TileSpec.x, TileSpec.y);
+			var fn = String.Format ("tile_{0}_{1}_{2}_{3}", TileSpec.source, TileSpec.level, TileSpec.x, TileSpec.y);
 			var container = container_relpath (current_tileset, TileSpec.level, TileSpec.x, TileSpec.y);
 			// Tiles at level 8 and below spread over 10 subfolders, deeper ones over 200. Changing
 			// either count or the hash moves existing files out of reach.
