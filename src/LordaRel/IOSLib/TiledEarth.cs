@@ -65,6 +65,9 @@ namespace LordaRel.IOSLib {
         }
 
         public void remesh(List<TiledEarthNode> remesh_queue) {
+            foreach (TiledEarthNode node in tiles.Values) {
+                remesh_queue.Add(node);
+            }
         }
 
 
@@ -216,15 +219,10 @@ namespace LordaRel.IOSLib {
 
 
         TiledEarthNode want_node(List<TiledEarthNode> retile_queue, int level, int x, int y, TILE_SPLIT split) {
-            // Columns wrap around the date line: -1 becomes the last column and tiles becomes 0. A
-            // step of two or more past an edge is not folded.
+            // Columns wrap around the date line: a column past either edge folds onto its own
+            // column, so -1 becomes the last column and tiles + 1 becomes 1.
             int tiles = level_to_tiles(level);
-            if (x < 0) {
-                x = tiles - 1;
-            }
-            if (x >= tiles) {
-                x = 0;
-            }
+            x = (x % tiles + tiles) % tiles;
             string key = tile_key(level, x, y, split);
 
             if (this.tiles.ContainsKey(key)) {
