@@ -434,11 +434,7 @@ namespace LordaRel.IOSLib {
 		}
 
 		public void ApplyToScreenProjection() {
-			if (spherical) {
-				screen_projection = SCREEN_PROJECTION.SPHERICAL;
-			} else {
-				screen_projection = SCREEN_PROJECTION.MERCATOR;
-			}
+			screen_projection = changed_projection;
 		}
 
 		public void UpdateFlatRound() {

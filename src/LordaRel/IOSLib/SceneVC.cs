@@ -624,6 +624,7 @@ namespace LordaRel.IOSLib
             }
             else if (g == "V")
             {
+                SceneController.changed_projection = SceneController.spherical ? SCREEN_PROJECTION.MERCATOR : SCREEN_PROJECTION.SPHERICAL;
                 SceneViewGL.flat_round_trigger = true;
             }
             else if (g == "C")

@@ -135,11 +135,11 @@ public class SceneViewGL : iPhoneOSGameView
       // Snapshot is taken before the projection changes so the old image fades over the new one.
       start_fade_transition ();
       var svc = SceneController.instance;
-      svc.ToggleFlatRound ();
+      // The camera is converted only when the chosen projection goes between globe and flat.
+      if (SceneController.spherical != (SceneController.changed_projection == SCREEN_PROJECTION.SPHERICAL))
+        svc.ToggleFlatRound ();
       svc.ApplyToScreenProjection ();
       svc.UpdateFlatRound ();
-      // Records which projection was applied after the switch.
-      SceneController.changed_projection = SceneController.screen_projection;
     } 
     SwapBuffers ();
     SceneVC.StatusRender ();
