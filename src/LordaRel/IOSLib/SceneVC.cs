@@ -823,8 +823,7 @@ namespace LordaRel.IOSLib
         }
 
         /// <summary>
-        /// Each active flag hides the timescale. Because HideTimescale dereferences scrollView,
-        /// this must only find a flag set while the timescale is actually shown.
+        /// Each active flag hides the timescale, if one is shown.
         /// </summary>
         public void HideOverlays()
         {
@@ -893,6 +892,9 @@ namespace LordaRel.IOSLib
 
         public void ShowTimescale()
         {
+            // One strip at most: a strip already shown is replaced.
+            HideTimescale();
+
             // Artwork side in points; the strip view below is twice that, 88x88.
             int uisize = (int) 44 /* Artwork size */;
 
@@ -963,11 +965,13 @@ namespace LordaRel.IOSLib
 
 
         /// <summary>
-        /// Requires scrollView to be non-null; the native views are removed together, because
+        /// Does nothing while no strip is shown; the native views are removed together, because
         /// ShowTimescale always creates all three at the same time.
         /// </summary>
         public void HideTimescale()
         {
+            if (scrollView == null)
+                return;
             scrollView.RemoveFromSuperview();
             scrollView = null;
             if (scrollViewNative != null)
