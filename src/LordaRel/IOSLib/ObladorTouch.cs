@@ -504,6 +504,7 @@ namespace LordaRel.IOSLib
 				DateTime date_time = Scraper_ParseYitDate (frit_date);
 				LLPointD ll_pt = Scraper_ParseYitLocation (frit_location);
 				Console.WriteLine("Seafarer:{0} {1},{2} ", date_time, ll_pt.lat, ll_pt.lon);
+				update.Add(new MarkInfo() { timestamp = clib.time(), id = "Seafarer", text = "Seafarer (" + date_time.ToString("HH:mm") + ")", location = ll_pt });
 				if (SceneController.gps_disabled) {
 				}
 				if (update.Count > 0) {
@@ -519,9 +520,10 @@ namespace LordaRel.IOSLib
 		public static void setup_fleet() {
 			// One JSON object per line. A line that fails to deserialize or convert is logged and
 			// skipped. fleet_update is replaced only when at least one mark was parsed, so a
-			// failed download keeps the previous fleet.
+			// failed download keeps the previous fleet; marks handed on but not yet taken (the
+			// seafarer's) go on with the new ones.
 			string reason;
-			List<MarkInfo> update = new List<MarkInfo>();
+			List<MarkInfo> update = new List<MarkInfo>(MarksModel.fleet_update ?? new List<MarkInfo>());
 			byte[] downloaded = Weather.get_request("http://fleet.example/locations.json",out reason);
 			string downloaded_txt = Encoding.UTF8.GetString(downloaded, 0, downloaded.Length);
 			string[] lines = downloaded_txt.Split("\n".ToCharArray(),StringSplitOptions.RemoveEmptyEntries);
