@@ -9,7 +9,7 @@ namespace NavApp.Tests
 	public class StartTests
 	{
 		// share of the frame's pixels that are coloured (the clear colour and the sprites are grey)
-		static double coloured ()
+		internal static double coloured ()
 		{
 			using (SKBitmap frame = RunningApp.shot ()) {
 				int n = 0, all = 0;
