@@ -79,7 +79,7 @@ namespace LordaRel.IOSLib
 
 			// A tensor
 
-			double dlo = Math.Asin((lat2 - lat1) / 2d);
+			double dlo = Math.Sin((lat2 - lat1) / 2d);
 
 			dlo = dlo * dlo;
 
