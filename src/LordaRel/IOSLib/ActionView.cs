@@ -161,12 +161,9 @@ namespace LordaRel.IOSLib
                 }
             else if (row == 2)
                 {
-                // Range is shown in nautical miles: bd.dist is in metres, divided by 1852 (3704 m
-                // gives 2.0).
                 BEARING_DIST bd = NavCalc.calc_bd(TrackingModule.tm_vessel_location(), ll);
                 LLBearing llb = new LLBearing(bd.bearing, ll);
-                float range = bd.dist / 1852;
-                text = NavCalc.FormatRangeBearing(range, llb);
+                text = NavCalc.FormatRangeBearing(bd.dist, llb);
                 cell = InstrumentCell.GetCell(tv).update( text,"","",null);
                 }
             else

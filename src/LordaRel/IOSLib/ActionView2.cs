@@ -175,10 +175,8 @@ namespace LordaRel.IOSLib
         // vessel to mark
 				BEARING_DIST bd = NavCalc.calc_bd(TrackingModule.tm_vessel_location(), llpd);
 				LLBearing llb = new LLBearing(bd.bearing, llpd);
-				// Assumes dist is in metres; 1852 m is one nautical mile, so 3704 gives 2.
-				float nmMiles = bd.dist/1852;
 
-				c1label = NavCalc.FormatRangeBearing(nmMiles, llb);
+				c1label = NavCalc.FormatRangeBearing(bd.dist, llb);
 				return InstrumentCell.GetCell(tv).update(c1label, "",
 					"", null);
 			}

@@ -148,9 +148,8 @@ namespace LordaRel.IOSLib
 
 				BEARING_DIST bd = NavCalc.calc_bd(llpd1, llpd2);
 				LLBearing llb = new LLBearing(bd.bearing, llpd1);
-				float nmMiles = bd.dist/1852;
 
-				c1label = NavCalc.FormatRangeBearing(nmMiles, llb);
+				c1label = NavCalc.FormatRangeBearing(bd.dist, llb);
 				return InstrumentCell.GetCell(tv).update(c1label, "",
 					"", null);
 			}

@@ -84,8 +84,6 @@ OvOldLongPress
 		bd.bearing,
 		location
 		);
-	// Metres to nautical miles at 1852 m per mile, so 3704 m gives 2 nm.
-	float dist_nm = bd.dist / 1852f;
 	Log.imsg("Bearing={0}T ({1}M) Dist={2}",
 		llb.true_value,
 		llb.magnetic_value,
@@ -112,7 +110,7 @@ OvOldLongPress
 		l1 = formatted_lat;
 		l2 = formatted_lon;
 		l3 = NavCalc.FormatRangeBearing(
-			dist_nm,
+			bd.dist,
 			llb
 			);
 		}
