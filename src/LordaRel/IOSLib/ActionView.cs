@@ -217,10 +217,12 @@ namespace LordaRel.IOSLib
             else if (i == 3)
                 {//"New Route"
                 TrackingModule.instance.refresh_display();
+                TouchSelect.instance.select_mode_reset();
                 }
             else if (i == 4)
                 {//"Move Vessel"
                 Navigation.self_update_fake(TouchMove.instance.loc_as_ll(TouchSelect.stored_loc));
+                TouchSelect.instance.select_mode_reset();
                 }
             else if (i == 5)
                 {//"Calipers"

@@ -263,6 +263,7 @@ namespace LordaRel.IOSLib {
 				return;
 			}
 			nv.RemoveFromSuperview();
+			ExtraUI.actionView4 = null;
 		}
 
 	}
