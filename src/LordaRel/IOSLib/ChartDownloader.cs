@@ -300,8 +300,8 @@ namespace LordaRel.IOSLib
         down_list.Add (name);
       }
       preprocess_all_list = down_list;
-      // The total of three passes per chart is used only for the percentage figure.
-      preprocess_all_tot = down_list.Count * 3;
+      // The total of five levels per chart is used only for the percentage figure.
+      preprocess_all_tot = down_list.Count * 5;
       preprocess_all_n2 = 0;
       preprocess_tile_level = 1;
       preprocess_tile_n = 1;
@@ -348,22 +348,20 @@ namespace LordaRel.IOSLib
             }
 
           }
-          int ti_div = cj / divisor;
-          int tj_div = ci / divisor;
-          i = ci % divisor;
-          j = cj % divisor;
+          i = ci;
+          j = cj;
           TiledChartNode p = null;
         }
 
       }
       /// <summary>
       /// When the list runs out, it refills from orig_list and raises tile_level, stopping once
-      /// level 4 has been processed.
+      /// level 4 has been processed, or at once when no chart was listed.
       /// </summary>
       void next_chart ()
       {
         if (preprocess_all_list.Count == 0) {
-          if (tile_level >= 4) {
+          if (tile_level >= 4 || orig_list.Count == 0) {
             complete = true;
             return;
           }
@@ -431,7 +429,7 @@ namespace LordaRel.IOSLib
         down_list.Add (name);
       }
       preprocess_all_list = down_list;
-      preprocess_all_tot = down_list.Count * 3;
+      preprocess_all_tot = down_list.Count * 5;
       preprocess_all_n2 = 0;
       preprocess_tile_level = 1;
       preprocess_tile_n = 1;
@@ -445,15 +443,14 @@ namespace LordaRel.IOSLib
     {
       preprocess_tile_n++;
 
-      // An empty list makes preprocess_all_tot zero, which would raise a division by zero here.
       int pct = (preprocess_all_n2 * 100) / preprocess_all_tot;
-      string status_text = string.Format ("Tile level {0} #{5} : {1} : {4}%", preprocess_tile_level, pp.chart.chart_name, preprocess_all_n, preprocess_all_tot,pct,preprocess_tile_n);
+      string status_text = string.Format ("Tile level {0} #{5} : {1} : {4}%", pp.tile_level, pp.chart.chart_name, preprocess_all_n, preprocess_all_tot,pct,preprocess_tile_n);
 
       ExtraUI.instance.show_prcctext (status_text, 1.0f, as_multi);
       ExtraUI.instance.set_prcctext (status_text);
 
 
-      TiledChartNode dummy = new TiledChartNode (pp.chart, null, null,pp.chart.chart_name, TiledChart.level_to_reduction (pp.tile_level), pp.j, pp.i);
+      TiledChartNode dummy = new TiledChartNode (pp.chart, new TiledChart (pp.chart), null,pp.chart.chart_name, TiledChart.level_to_reduction (pp.tile_level), pp.j, pp.i);
 
       BackgroundWorker worker = new BackgroundWorker ();
       worker.WorkerReportsProgress = true;
