@@ -220,8 +220,7 @@ namespace LordaRel.IOSLib
         down_list.Add (name);
       }
 
-      // With nothing to fetch the message shows for 2 seconds. download_all_run then finds the
-      // list empty and stops at once.
+      // With nothing to fetch the message shows for 2 seconds.
       if (down_list.Count == 0) {
         ExtraUI.instance.show_prcctext ("", 1.0f, as_multi);
         ExtraUI.instance.set_prcctext ("All charts already downloaded");
@@ -229,6 +228,7 @@ namespace LordaRel.IOSLib
         AnimationExtensions.setTimeout (SceneVC.instance, "download_all", new Action (() => {
           ExtraUI.instance.hide_downloading (sv);
         }), 2000);
+        return;
       }
 
       Log.imsg ("NEED {0} of {1}", down_list.Count, all_charts.Count);
