@@ -74,7 +74,7 @@ namespace LordaRel.IOSLib {
             if (!SceneController.showChart) {
                 hidden = true;
             }
-            if (ToolSelect.pick_mode) {
+            if (ChartTableSelectX.pick_mode) {
                 hidden = true;
             }
             if (picklist_view != null) {
