@@ -476,9 +476,8 @@ namespace LordaRel.IOSLib {
 			// charts we may switch 2
 			Chart current = Charting.primary_chart();
 			List<Chart> poss = Charting.rechart_candidates ();
-			// Sorts by scale, largest first; the int cast truncates, so charts differing by under
-			// 1 compare equal.
-			poss.Sort(delegate(Chart a, Chart b) { return (int)(b.chart_scale - a.chart_scale);});
+			// Sorts by scale, largest first.
+			poss.Sort(delegate(Chart a, Chart b) { return b.chart_scale.CompareTo(a.chart_scale);});
 			if (rt >= 0) {
 				poss.Reverse ();
 			}
