@@ -229,7 +229,7 @@ public class ExtraUI {
 
     /// <summary>
     /// Reads the saved panel mode. Mode 0, which is also the result when no file exists or it
-    /// cannot be read, opens the activities panel, and any other mode goes to MenuAction(2).
+    /// cannot be read, opens the activities panel, and any other mode the features panel.
     /// </summary>
     public void MenuShow() {
         var state = lpanel_recover();
@@ -237,7 +237,9 @@ public class ExtraUI {
             MenuAction(1);
             }
         else {
-            MenuAction(2);
+            var vc = new FeaturesVC(this);
+            SetupParallax(vc.View);
+            LeftPanelShowOld(vc, false);
             }
         }
 
