@@ -87,7 +87,7 @@ namespace MainSpace
 
 		private void state_recover()
 		{
-			// A missing file gives a default state; a failed parse leaves persisted null.
+			// A missing file or a failed parse gives a default state.
 			if (!System.IO.File.Exists (state_file())) {
 				this.persisted = new app_state (false);
 				return;
@@ -101,13 +101,12 @@ namespace MainSpace
 				Log.imsg("Recover succeeded ({0})", state_file());
 			} catch (Exception ex) {
 				Log.imsg("Recover failed {0} ({1})", ex.ToString (), state_file());
+				this.persisted = new app_state (false);
 			}
 		}
 		public void state_persist()
 		{
 			try {
-				// state_persist serializes persisted as it is; after a failed recovery that is
-				// null.
 				clib.string_to_file (Newtonsoft.Json.JsonConvert.SerializeObject (persisted), state_file());
 				Log.imsg("Persist succeeded ({0})", state_file());
 			} catch (Exception ex) {
