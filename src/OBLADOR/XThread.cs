@@ -30,7 +30,7 @@ namespace OBLADOR
 		}
 		static public void Abort()
 		{
-			Thread.CurrentThread.Abort();
+			Environment.Exit(0);
 		}
 	}
 
