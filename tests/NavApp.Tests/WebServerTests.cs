@@ -69,6 +69,21 @@ namespace NavApp.Tests
 			Assert.Equal (HttpStatusCode.NotModified, get ("/explorer/Documents/notes/leg%201.txt", "If-Modified-Since", date).StatusCode);
 		}
 
+		// WEB-2: the Name column's link lists a folder's files by name
+		[Fact]
+		public void explorer_sorts_files_by_name ()
+		{
+			string[] names = { "leg 3.txt", "leg 5.txt", "leg 1.txt", "leg 4.txt", "leg 2.txt" };
+			Directory.CreateDirectory (data + "/Documents/legs");
+			foreach (string name in names)
+				File.WriteAllText (data + "/Documents/legs/" + name, name);
+
+			string page = text (get ("/explorer/Documents/legs/?sort=name"));
+			Array.Sort (names);
+			for (int i = 1; i < names.Length; i++)
+				Assert.True (page.IndexOf (">" + names [i - 1] + "</a>") < page.IndexOf (">" + names [i] + "</a>"));
+		}
+
 		[Fact]
 		public void status_shows_the_status_values_and_the_log_tail ()
 		{

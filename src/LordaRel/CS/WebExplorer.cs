@@ -274,6 +274,9 @@ namespace LordaRel.CS
 			else if(w.param_get("sort")=="date"){
 				files_list.Sort(delegate(FileInfo p1, FileInfo p2){ return p2.CreationTime.CompareTo(p1.CreationTime);});
 			}
+			else if(w.param_get("sort")=="name"){
+				files_list.Sort(delegate(FileInfo p1, FileInfo p2){ return p1.Name.CompareTo(p2.Name);});
+			}
 
 
 			Log.imsg("List step 7");
