@@ -21,8 +21,13 @@ namespace NavApp.Tests
 
 		public RunningApp ()
 		{
-			if (Environment.GetEnvironmentVariable ("NAVAPP_HOME") == null)
-				Environment.SetEnvironmentVariable ("NAVAPP_HOME", Path.Combine (Path.GetTempPath (), "navapp-" + Guid.NewGuid ().ToString ("N")));
+			if (Environment.GetEnvironmentVariable ("NAVAPP_HOME") == null) {
+				string home = Path.Combine (Path.GetTempPath (), "navapp-" + Guid.NewGuid ().ToString ("N"));
+				Environment.SetEnvironmentVariable ("NAVAPP_HOME", home);
+				// the app mode's file cut short, as a write that did not finish leaves it (START-3)
+				Directory.CreateDirectory (home + "/Library");
+				File.WriteAllText (home + "/Library/app.json", "{\"fullApp\": tr");
+			}
 			Host.Start ();
 			data = MainSpace.App.data_path;
 			until (() => Background.instance != null && Background.instance.init_done, "the background worker's init");

@@ -9,7 +9,7 @@ namespace NavApp.Tests
 	public class ShapeTests
 	{
 		// two fingers through a handful of points
-		const string C = "drag 618 278 512 234 406 278 362 384 406 490 512 534 618 490 2";
+		internal const string C = "drag 618 278 512 234 406 278 362 384 406 490 512 534 618 490 2";
 		const string V = "drag 437 234 512 534 587 234 2";
 
 		// GEST-6, ACT-1, SET-1: a two-finger C opens the activities panel, and its Settings row the settings hub.

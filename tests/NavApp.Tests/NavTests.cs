@@ -1,0 +1,203 @@
+using System;
+using System.Globalization;
+using System.IO;
+using iOSHost;
+using LordaRel.IOSLib;
+using MainSpace;
+using Xunit;
+
+namespace NavApp.Tests
+{
+	// Ranges, menus that reopen, the charts' jobs, the panel's mode and the app mode (issue 13).
+	[Collection ("app")]
+	public class NavTests
+	{
+		const string C = ShapeTests.C;
+
+		static void main (Action a)
+		{
+			SceneVC.instance.InvokeOnMainThread (() => a ());
+		}
+
+		// the vessel to a GPS fix: the menu button's GPS corner button on, the fix (the view centres
+		// on it), the GPS off again
+		static void vessel (double lat, double lon)
+		{
+			Host.Command ("tap 512 724");
+			Host.Command ("wait 1500");
+			Host.Command ("tap 47 69");
+			Host.Command (string.Format (CultureInfo.InvariantCulture, "gps {0} {1}", lat, lon));
+			RunningApp.until (() => Math.Abs (TrackingModule.tm_vessel_location ().lat - lat) < 1e-6, "the fix");
+			Host.Command ("tap 47 69");
+			Host.Command ("tap 512 724");
+		}
+
+		// Settings → Marine Charts: row 0 "Disabled", 1 "NZ KAP Raster charts"
+		static void charts (int row)
+		{
+			Host.Command (C);
+			Host.Command ("wait 800");
+			Host.Command ("tap 80 284");
+			Host.Command ("wait 800");
+			Host.Command ("tap 512 226");
+			Host.Command ("wait 800");
+			Host.Command ("tap 512 " + (182 + 44 * row));
+			Host.Command ("tap 900 20");
+		}
+
+		// the NZ charts on and NZ52 picked at 36.4° S 175° E, where NZ53, NZ22 and NZ14060 lie too
+		// (a pick of a chart not yet here downloads it): the view set there as an activity sets it,
+		// in pick mode, then pinched out until NZ52's outline is the one under the centre
+		static void nz52 ()
+		{
+			charts (1);
+			main (() => {
+				TouchMove.instance.reinit (16f, new LLPointD (-36.4, 175.0));
+				ChartTableSelectX.start_pickmode ();
+			});
+			for (int i = 0; i < 8 && SceneController.instance.chartTableController.BestMatch ()?.name != "nz52.kap"; i++)
+				Host.Command ("pinch 512 384 0.8");
+			Host.Command ("wait 1000");
+			Host.Command ("tap 700 500");
+			RunningApp.until (() => Charting.cur_chart_name () == "nz52.kap" && File.Exists (App.chartfile ("NZ", "NZ52.kap")), "NZ52");
+		}
+
+		// a row of the chart menu (the "edit" corner button's), which opens beside the last touch
+		static void chart_menu (int row)
+		{
+			Host.Command ("tap 900 600");
+			main (() => ExtraUI.instance.show_chart_menu ());
+			Host.Command ("tap 680 " + (470 + 44 * row));
+		}
+
+		// NAV-6, CAL-1: the calipers that the point menu starts measure from the vessel along the
+		// great circle: 36.43° N to 21.02° S on one meridian is 3449 nm.
+		[Fact]
+		public void the_calipers_measure_a_far_range_along_the_great_circle ()
+		{
+			vessel (36.43, -160);
+			main (() => TouchMove.set_viewport_ll (new LLPointD (-21.02, -160)));
+			Host.Command ("longpress 512 384");
+			Host.Command ("tap 732 656");	// "Calipers"
+			string banner = Host.Command ("views");
+			Host.Command (C);
+			Host.Command ("wait 800");
+			Host.Command ("tap 237 192");	// the panel's "Calipers" puts them away
+			Assert.Contains ("\"3449nm @ ", banner);
+		}
+
+		// MENU-4: the point menu gives the range from the vessel in nautical miles: 0.1° of latitude
+		// is 6.0 nm.
+		[Fact]
+		public void the_point_menu_gives_the_range_in_nautical_miles ()
+		{
+			vessel (-36.1, 174.9);
+			main (() => TouchMove.set_viewport_ll (new LLPointD (-36.0, 174.9)));
+			Host.Command ("longpress 512 384");
+			string menu = Host.Command ("views");
+			Host.Command ("tap 732 568");	// "New Route" closes it
+			Assert.Contains ("\"6.0nm @ ", menu);
+		}
+
+		// NAV-14, MENU-4: after "Move Vessel" the next long press shows the point menu again.
+		[Fact]
+		public void a_long_press_after_move_vessel_shows_the_point_menu_again ()
+		{
+			Host.Command ("longpress 512 384");
+			Host.Command ("tap 732 612");	// "Move Vessel"
+			Host.Command ("wait 800");
+			Host.Command ("longpress 512 384");
+			string menu = Host.Command ("views");
+			Host.Command ("tap 732 568");
+			Assert.Contains ("\"Move Vessel\"", menu);
+		}
+
+		// CHART-11: "Preprocess this chart" writes every tile of the chart's five levels into its
+		// cache, and its banner ends at 100 %.
+		[Fact]
+		public void preprocess_this_chart_fills_its_tile_cache ()
+		{
+			nz52 ();
+			charts (0);	// no tiles made for the display meanwhile
+			RunningApp.until (() => !Charting.prcc_busy, "the native preprocessing that the pick starts");
+			string cache = App.chart_path2 ("NZ52.kap");
+			Directory.Delete (cache, true);
+			chart_menu (2);
+			RunningApp.until (() => !ChartDownloader.as_multi, "the preprocessing", 300);
+			string banner = ExtraUI.instance.download_label.Text;
+			main (() => ExtraUI.instance.hide_downloading (ExtraUI.instance.download_view));
+			Chart chart = Charting.primary_chart ();
+			for (int r = 0; r <= 4; r++)
+				for (int x = 0; x * (256 << r) < chart.pix_width; x++)
+					for (int y = 0; y * (256 << r) < chart.pix_height; y++)
+						Assert.True (File.Exists (cache + "/NZ52.kap_" + r + "_" + x + "_" + y + ".png"));
+			Assert.StartsWith ("Tile level 4 ", banner);
+			Assert.EndsWith (": 100%", banner);
+		}
+
+		// CHART-8: with the NZ charts on, the chart pick list hides in pick mode.
+		[Fact]
+		public void the_pick_list_hides_in_pick_mode ()
+		{
+			charts (1);
+			for (int i = 0; i < 12 && !ChartTableSelectX.pick_mode; i++)
+				Host.Command ("pinch 512 384 0.4");
+			Host.Command ("pinch 512 384 0.9");
+			Host.Command ("wait 500");
+			string list = Host.Command ("views");
+			charts (0);
+			Assert.Contains ("UIView (894,50,120,150) hidden", list);
+		}
+
+		// GEST-7: with NZ52 shown and the other NZ charts downloaded ("Download All NZ"), a
+		// three-finger drag up switches to the next chart by scale, NZ53.
+		[Fact]
+		public void a_three_finger_drag_switches_to_the_next_chart_by_scale ()
+		{
+			nz52 ();
+			chart_menu (0);
+			RunningApp.until (() => !ChartDownloader.download_all_busy && File.Exists (App.chartfile ("NZ", "NZ14060.kap")), "Download All NZ", 300);
+			Host.Command ("drag 512 700 512 60 3");
+			RunningApp.until (() => Charting.cur_chart_name () == "nz53.kap", "the switch to NZ53");
+			charts (0);
+		}
+
+		// MENU-7, MENU-13: the activities panel's mode switch opens the features panel, whose own
+		// switch opens the activities panel again.
+		[Fact]
+		public void the_mode_switch_goes_between_the_activities_and_features_panels ()
+		{
+			Host.Command (C);
+			Host.Command ("wait 800");
+			Host.Command ("tap 175 39");
+			Host.Command ("wait 800");
+			string features = Host.Command ("views");
+			Host.Command ("tap 65 39");
+			Host.Command ("wait 800");
+			string activities = Host.Command ("views");
+			Host.Command ("tap 275 39");
+			Assert.Contains ("Activities | [Features]", features);
+			Assert.DoesNotContain ("\"Coastal Nav\"", features);
+			Assert.Contains ("[Activities] | Features", activities);
+			Assert.Contains ("\"Coastal Nav\"", activities);
+			Assert.Equal (0, ExtraUI.lpanel_recover ().mode);
+		}
+
+		// START-3, DEV-1: the program started on a damaged app.json (RunningApp cuts it short) with
+		// the state a missing one gives, so the developer menu's "Dev Only", already the mode,
+		// leaves it running.
+		[Fact]
+		public void a_damaged_app_json_leaves_the_developer_menu_working ()
+		{
+			Host.Command ("drag 512 767 512 500");
+			Host.Command ("wait 800");
+			Host.Command ("tap 512 362");	// "Dev Only"
+			// a finger on the map, so the bottom edge's recogniser starts afresh (the stand-in keeps
+			// the start of its last one-finger gesture for the next two-finger one)
+			Host.Command ("tap 512 724");
+			Host.Command ("tap 512 724");
+			File.Delete (RunningApp.data + "/Library/app.json");
+			Assert.False (AppDelegate.instance.persisted.fullApp);
+		}
+	}
+}
