@@ -15,7 +15,7 @@ namespace NavApp.Tests
 		const int OVERLAY = 160, TRIP = 480, UI_OPTIONS = 524;
 
 		// a screen of the settings hub, reached by the C and the activities panel's Settings button
-		static void settings (int row)
+		internal static void settings (int row)
 		{
 			Host.Command (ShapeTests.C);
 			Host.Command ("wait 800");

@@ -35,12 +35,7 @@ namespace NavApp.Tests
 		// Settings → Marine Charts: row 0 "Disabled", 1 "NZ KAP Raster charts"
 		static void charts (int row)
 		{
-			Host.Command (C);
-			Host.Command ("wait 800");
-			Host.Command ("tap 80 284");
-			Host.Command ("wait 800");
-			Host.Command ("tap 512 226");
-			Host.Command ("wait 800");
+			GlobeTests.settings (116);
 			Host.Command ("tap 512 " + (182 + 44 * row));
 			Host.Command ("tap 900 20");
 		}
@@ -192,10 +187,6 @@ namespace NavApp.Tests
 			Host.Command ("drag 512 767 512 500");
 			Host.Command ("wait 800");
 			Host.Command ("tap 512 362");	// "Dev Only"
-			// a finger on the map, so the bottom edge's recogniser starts afresh (the stand-in keeps
-			// the start of its last one-finger gesture for the next two-finger one)
-			Host.Command ("tap 512 724");
-			Host.Command ("tap 512 724");
 			File.Delete (RunningApp.data + "/Library/app.json");
 			Assert.False (AppDelegate.instance.persisted.fullApp);
 		}

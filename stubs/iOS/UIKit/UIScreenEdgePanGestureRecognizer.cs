@@ -20,7 +20,7 @@ namespace UIKit
 
 		public override void TouchesBegan (NSSet touches, UIEvent evt)
 		{
-			if (NumberOfTouches == 1)
+			if ((long)NumberOfTouches == (long)touches.Count)	// the first fingers of this gesture
 				start = host_centroid ();
 			base.TouchesBegan (touches, evt);
 		}
