@@ -12,7 +12,7 @@ namespace NavApp.Tests
 	public class GlobeTests
 	{
 		// rows of the settings hub, at their table y
-		const int OVERLAY = 160, TRIP = 480, UI_OPTIONS = 524;
+		const int UNDERLAY = 72, OVERLAY = 160, TRIP = 480, UI_OPTIONS = 524;
 
 		// a screen of the settings hub, reached by the C and the activities panel's Settings button
 		internal static void settings (int row)
@@ -110,6 +110,45 @@ namespace NavApp.Tests
 			RunningApp.until (() => drawn_in (SCREEN_PROJECTION.MERCATOR) && StartTests.coloured () > 0.05, "the flat map's tiles in a frame");
 			Host.Command (ShapeTests.V);
 			RunningApp.until (() => drawn_in (SCREEN_PROJECTION.SPHERICAL) && StartTests.coloured () > 0.05, "the globe's tiles in a frame");
+		}
+
+		// GLOBE-6, SET-2: Settings → Underlay → "Simple Globe" draws the simple earth (its image a blank
+		// placeholder, so white) in place of the tiles; Google Earth is chosen again after.
+		[Fact]
+		public void the_simple_globe_draws_the_earth ()
+		{
+			settings (UNDERLAY);
+			tap_row (116);
+			close_popover ();
+			RunningApp.until (() => StartTests.share (c => c.Red > 220 && c.Green > 220 && c.Blue > 220) > 0.1, "the simple earth in a frame", 20);
+			settings (UNDERLAY);
+			tap_row (160);
+			close_popover ();
+		}
+
+		// each mark has a sprite at its latitude and longitude in the projection shown
+		static bool marks_in_place ()
+		{
+			bool placed = false;
+			NavTests.main (() => {
+				var offsets = Navigation.labels.view.mmesh.meshes.SelectMany (m => m.offsets).ToArray ();
+				placed = Navigation.labels.model.fetch_marks_list ().All (mark => {
+					var p = Meshing.ll_to_xyz (mark.location);
+					return offsets.Any (o => Math.Abs (o.X - p.X) + Math.Abs (o.Y - p.Y) + Math.Abs (o.Z - p.Z) < 1e-3);
+				});
+			});
+			return placed;
+		}
+
+		// REND-8, SET-10, SET-11: after a V to the flat map, and after one back, each mark sits where its
+		// latitude and longitude fall.
+		[Fact]
+		public void after_a_v_the_marks_sit_at_their_places ()
+		{
+			Host.Command (ShapeTests.V);
+			RunningApp.until (() => SceneController.screen_projection == SCREEN_PROJECTION.MERCATOR && marks_in_place (), "the marks on the flat map", 10);
+			Host.Command (ShapeTests.V);
+			RunningApp.until (() => SceneController.screen_projection == SCREEN_PROJECTION.SPHERICAL && marks_in_place (), "the marks on the globe", 10);
 		}
 
 		// SET-11, SET-10: Equidistant chosen in UI Options is the projection shown, and Spherical chosen in

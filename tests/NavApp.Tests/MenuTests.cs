@@ -20,5 +20,28 @@ namespace NavApp.Tests
 			Host.Command ("tap 512 724");
 			Assert.Empty (menu.buttonsTL);
 		}
+
+		// MENU-6, MENU-1: after the corner menu has closed and opened again, the edit button (tied to the
+		// chart's corner on the globe, here brought to the centre) opens the chart menu, and the button of
+		// the first opening has gone.
+		[Fact]
+		public void the_edit_button_opens_the_chart_menu_after_the_menu_reopens ()
+		{
+			MenuControllerGeo1 menu = SceneController.instance.menuController;
+			Host.Command ("tap 512 724");
+			Host.Command ("wait 1500");
+			MButton first = menu.buttonChart;
+			Host.Command ("tap 512 724");
+			Host.Command ("wait 800");
+			Host.Command ("tap 512 724");
+			Host.Command ("wait 1500");
+			NavTests.main (() => TouchMove.set_viewport_ll (menu.buttonChart.world_loc));
+			Host.Command ("tap 512 384");
+			bool shown = ExtraUI.actionView4 != null;
+			NavTests.main (() => ExtraUI.instance.hide_chart_menu ());
+			Host.Command ("tap 512 724");
+			Assert.True (shown);
+			Assert.Null (first.superview);
+		}
 	}
 }

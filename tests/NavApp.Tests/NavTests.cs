@@ -14,7 +14,7 @@ namespace NavApp.Tests
 	{
 		const string C = ShapeTests.C;
 
-		static void main (Action a)
+		internal static void main (Action a)
 		{
 			SceneVC.instance.InvokeOnMainThread (() => a ());
 		}

@@ -43,10 +43,12 @@ namespace NavApp.Tests
 		}
 
 		// MENU-2, MENU-3, WX-1: a slide of the menu button after a rest picks the weather band, which shows
-		// the timescale strip; paged to its close button, a tap there closes it and the overlay.
+		// the timescale strip; paged to its close button, a tap there closes it and the overlay, and the
+		// next slide shows them again, the menu button resting on the screen above the strip.
 		[Fact]
 		public void a_rested_slide_picks_the_weather_and_the_strips_button_closes_it ()
 		{
+			MButton button = SceneController.instance.menuController.menuButton;
 			Host.Command ("drag 512 724 512 594 hold 300");
 			Assert.True (SceneController.showOverlay);
 			Assert.Equal (LAYER_TYPE.WEATHER, SceneController.overlayType);
@@ -55,6 +57,15 @@ namespace NavApp.Tests
 			Host.Command ("tap 50 718");
 			Assert.False (SceneController.showOverlay);
 			Assert.Null (SceneVC.scrollView);
+			Host.Command ("wait 800");
+			Host.Command ("drag 512 724 512 594 hold 300");
+			Host.Command ("wait 800");
+			double y = button.main_mesh.layer_Position.Y;
+			bool shown = SceneController.showOverlay && SceneVC.scrollView != null;
+			Host.Command ("drag 1000 718 24 718");
+			Host.Command ("tap 50 718");
+			Assert.True (shown);
+			Assert.InRange (y, 600, 650);
 		}
 	}
 }

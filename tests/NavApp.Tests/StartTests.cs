@@ -11,14 +11,18 @@ namespace NavApp.Tests
 		// share of the frame's pixels that are coloured (the clear colour and the sprites are grey)
 		internal static double coloured ()
 		{
+			return share (c => Math.Abs (c.Red - c.Green) + Math.Abs (c.Green - c.Blue) > 30);
+		}
+
+		// share of the frame's pixels of a kind
+		internal static double share (Func<SKColor, bool> kind)
+		{
 			using (SKBitmap frame = RunningApp.shot ()) {
 				int n = 0, all = 0;
 				for (int y = 0; y < frame.Height; y += 8)
-					for (int x = 0; x < frame.Width; x += 8, all++) {
-						SKColor c = frame.GetPixel (x, y);
-						if (Math.Abs (c.Red - c.Green) + Math.Abs (c.Green - c.Blue) > 30)
+					for (int x = 0; x < frame.Width; x += 8, all++)
+						if (kind (frame.GetPixel (x, y)))
 							n++;
-					}
 				return (double)n / all;
 			}
 		}

@@ -136,6 +136,8 @@ namespace LordaRel.IOSLib
 		{
 			if(the_track_controller != null && the_track_controller.view != null)
 				the_track_controller.view.remesh();
+			if(labels != null)
+				labels.update_view();
 		}
 
 		/// <summary>

@@ -693,7 +693,9 @@ namespace LordaRel.IOSLib
 					if (s.tracing) {
 					}
 
+					// automatically unpause active animations
 					if (s.active && s.paused) {
+						s.paused = false;
 					}
 				}
 			}

@@ -886,6 +886,7 @@ namespace LordaRel.IOSLib
                 mcg.AnimateMenuButton( 100, () => {});
                 HideTimescale();
                 SceneController.showOverlay = false;
+                showingWeather = showingRoutes = showingPublishers = false;
             }
         }
 

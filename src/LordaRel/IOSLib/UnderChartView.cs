@@ -34,8 +34,8 @@ namespace LordaRel.IOSLib
 		// call from main the main draw loop to draw one frame.
 		public override void Visit(List<GLMesh> draw_list)
 		{
-			// With terrain hidden, nothing from this view is queued, including the atlas.
-			if (!SceneController.instance.terrain_visible ()) return;
+			// With the underlay hidden, nothing from this view is queued, including the atlas.
+			if (!SceneController.showUnderlay) return;
 
 			bool multiLayer = SceneController.multiLayer;
 			int max_level = SceneController.max_geotile_level;
