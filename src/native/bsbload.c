@@ -227,7 +227,7 @@ void *preprocess_free(preprocess *pp)
 	return NULL;
 }
 
-/* Renders every tile of the chart into <data>/Library/chart_cache/<name>/<name>_<reduction>_<x>_<y>.png
+/* Renders every tile of the chart into <data>/Library/chart_cache/<name>_<name>_<reduction>_<x>_<y>.png
  * (the C# App.chart_path2 and TiledChartNode.tilename), coarsest level first, reporting percent
  * done; 1 when all are written, 0 when aborted or failed. The chart is the one that
  * chartcal_loadHeader read under that name, at <data>/Library/chart_source/<region>/<name>. */
@@ -256,7 +256,7 @@ int preprocess_run(preprocess *pp, const char *name, int n, progress_cb cb, void
 					cb(d, 100.0f * done / total, "aborted");
 					return 0;
 				}
-				snprintf(tile, sizeof tile, "%.*s/chart_cache/%s/%s_%d_%d_%d.png", (int)(s - chart), chart, base, base, r, x, y);
+				snprintf(tile, sizeof tile, "%.*s/chart_cache/%s_%s_%d_%d_%d.png", (int)(s - chart), chart, base, base, r, x, y);
 				if (!load_tile(chart, tile, 0, 1, 1 << r, size, x * size, y * size)) {
 					cb(d, 100.0f * done / total, status);
 					return 0;

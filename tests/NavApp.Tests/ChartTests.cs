@@ -66,7 +66,7 @@ namespace NavApp.Tests
 
 		static SKColor pixel (string tile, int x, int y)
 		{
-			using (var bmp = SKBitmap.Decode (RunningApp.data + "/Library/chart_cache/03SPPC1998.kap/03SPPC1998.kap_" + tile + ".png"))
+			using (var bmp = SKBitmap.Decode (RunningApp.data + "/Library/chart_cache/03SPPC1998.kap_03SPPC1998.kap_" + tile + ".png"))
 				return bmp.GetPixel (x, y);
 		}
 
@@ -77,7 +77,7 @@ namespace NavApp.Tests
 			SceneVC.instance.InvokeOnMainThread (() => SceneVC.instance.TogglePilot ());
 			RunningApp.until (() => File.Exists (MainSpace.App.chartfile ("NZ", "03SPPC1998.kap.cached")), "the pilot chart's tile cache");
 
-			Assert.Equal (19, Directory.GetFiles (MainSpace.App.chart_path2 ("03SPPC1998.kap")).Length);
+			Assert.Equal (19, Directory.GetFiles (MainSpace.App.chart_path2 (""), "03SPPC1998.kap_*").Length);
 			Assert.Equal (land, pixel ("0_2_1", 88, 144));
 			Assert.Equal (mid_sea, pixel ("0_2_1", 0, 0));
 			Assert.Equal (margin, pixel ("4_0_0", 0, 0));

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace NavApp.Tests
 {
-	// Ranges, menus that reopen, the charts' jobs, the panel's mode and the app mode (issue 13).
+	// Ranges, menus that reopen, the charts' jobs, the panel's mode and the app mode (issues 13 and 17).
 	[Collection ("app")]
 	public class NavTests
 	{
@@ -115,8 +115,9 @@ namespace NavApp.Tests
 			nz52 ();
 			charts (0);	// no tiles made for the display meanwhile
 			RunningApp.until (() => !Charting.prcc_busy, "the native preprocessing that the pick starts");
-			string cache = App.chart_path2 ("NZ52.kap");
-			Directory.Delete (cache, true);
+			string cache = App.chart_path2 ("NZ52.kap_NZ52.kap_");
+			foreach (string f in Directory.GetFiles (App.chart_path2 (""), "NZ52.kap_*"))
+				File.Delete (f);
 			chart_menu (2);
 			RunningApp.until (() => !ChartDownloader.as_multi, "the preprocessing", 300);
 			string banner = ExtraUI.instance.download_label.Text;
@@ -125,9 +126,33 @@ namespace NavApp.Tests
 			for (int r = 0; r <= 4; r++)
 				for (int x = 0; x * (256 << r) < chart.pix_width; x++)
 					for (int y = 0; y * (256 << r) < chart.pix_height; y++)
-						Assert.True (File.Exists (cache + "/NZ52.kap_" + r + "_" + x + "_" + y + ".png"));
+						Assert.True (File.Exists (cache + r + "_" + x + "_" + y + ".png"));
 			Assert.StartsWith ("Tile level 4 ", banner);
 			Assert.EndsWith (": 100%", banner);
+		}
+
+		// SET-12: the Downloads and Caching screen counts the chart tiles that showing NZ52 wrote, of
+		// level 0 and the others, and its Delete of the others removes them.
+		[Fact]
+		public void the_caching_screen_counts_and_deletes_the_chart_tiles ()
+		{
+			nz52 ();
+			charts (0);
+			RunningApp.until (() => !Charting.prcc_busy, "the native preprocessing that the pick starts");
+			string dir = App.chart_path2 ("");
+			int top = Directory.GetFiles (dir, "*.kap_0_*.png", SearchOption.AllDirectories).Length;
+			int all = Directory.GetFiles (dir, "*.png", SearchOption.AllDirectories).Length;
+			GlobeTests.settings (568);	// "Downloads and Caching"
+			string rows = Host.Command ("views");
+			Host.Command ("tap 698 341");	// the other tiles' "Delete"
+			Host.Command ("tap 579 436");	// "Delete" in the alert
+			RunningApp.until (() => Directory.GetFiles (dir, "*.png", SearchOption.AllDirectories).Length == top, "the deletion");
+			Host.Command ("wait 500");
+			string after = Host.Command ("views");
+			Host.Command ("tap 900 20");
+			Assert.Contains ("\"" + top + "files, ", rows.Substring (rows.IndexOf ("Top level tiles")).Split ('\n') [1]);
+			Assert.Contains ("\"" + (all - top) + "files, ", rows.Substring (rows.IndexOf ("Other tiles")).Split ('\n') [1]);
+			Assert.Contains ("\"0files, 0\"", after.Substring (after.IndexOf ("Other tiles")).Split ('\n') [1]);
 		}
 
 		// CHART-8: with the NZ charts on, the chart pick list hides in pick mode.

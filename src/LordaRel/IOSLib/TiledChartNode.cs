@@ -246,8 +246,8 @@ namespace LordaRel.IOSLib
 
 		public static string tilename (string name, TiledChartNode tile)
 		{
-			// For name "abc", level 2, column 3, row 4 this gives "abc/abc_2_3_4.png".
-			string fn = string.Format ("{0}/{1}_{2}_{3}_{4}.png", name, name, tile.tile_reduction_level, tile.tile_x, tile.tile_y);
+			// For name "abc", level 2, column 3, row 4 this gives "abc_abc_2_3_4.png".
+			string fn = string.Format ("{0}_{1}_{2}_{3}_{4}.png", name, name, tile.tile_reduction_level, tile.tile_x, tile.tile_y);
 			return fn;
 		}
 	}
