@@ -155,6 +155,22 @@ namespace NavApp.Tests
 			Assert.Contains ("\"0files, 0\"", after.Substring (after.IndexOf ("Other tiles")).Split ('\n') [1]);
 		}
 
+		// CHART-9, CHART-11: an X on the finished banner of "Preprocess this chart" leaves no cancel
+		// behind: "Download All NZ" then downloads a missing chart (NZ7654, taken out of the folio).
+		[Fact]
+		public void download_all_after_an_x_on_a_finished_preprocessing_banner ()
+		{
+			nz52 ();
+			charts (0);
+			chart_menu (2);
+			RunningApp.until (() => !ChartDownloader.as_multi, "the preprocessing", 300);
+			Host.Command ("tap 692 55");	// the banner's X
+			main (() => Charting.folio_set.Remove ("NZ7654.kap"));
+			File.Delete (App.chartfile ("NZ", "NZ7654.kap"));
+			chart_menu (0);
+			RunningApp.until (() => !ChartDownloader.download_all_busy && File.Exists (App.chartfile ("NZ", "NZ7654.kap")), "Download All NZ", 120);
+		}
+
 		// CHART-8: with the NZ charts on, the chart pick list hides in pick mode.
 		[Fact]
 		public void the_pick_list_hides_in_pick_mode ()

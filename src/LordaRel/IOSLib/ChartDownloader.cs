@@ -19,8 +19,8 @@ namespace LordaRel.IOSLib
   public class ChartDownloader
   {
     /// <summary>
-    /// Set by cancel_now and checked between downloads or tiles; the run loops reset it when they
-    /// stop.
+    /// Set by cancel_now while a run goes and checked between downloads or tiles; the run loops
+    /// reset it when they stop.
     /// </summary>
     public static bool cancel_soon;
     public static bool one_no_hide;
@@ -151,7 +151,7 @@ namespace LordaRel.IOSLib
 
     public static void cancel_now ()
     {
-      cancel_soon = true;
+      cancel_soon = download_all_busy || preprocess_all_busy;
       var v = ExtraUI.instance.download_view;
       ExtraUI.instance.hide_downloading (v);
     }
@@ -240,6 +240,7 @@ namespace LordaRel.IOSLib
       download_all_list = down_list;
       download_all_busy = true;
       download_all_tot = down_list.Count;
+      download_all_n = 0;
       as_multi = true;
       download_all_run ();
     }
@@ -254,6 +255,7 @@ namespace LordaRel.IOSLib
         UIView sv = ExtraUI.instance.download_view;
         ExtraUI.instance.hide_downloading (sv);
         download_all_busy = false;
+        one_no_hide = false;
         cancel_soon = false;
         as_multi = false;
         UIApplication.SharedApplication.IdleTimerDisabled = false;
@@ -307,6 +309,7 @@ namespace LordaRel.IOSLib
       preprocess_tile_n = 1;
 
       as_multi = true;
+      preprocess_all_busy = true;
       pp = new preprocess_state ();
       preprocess_all_run ();
     }
@@ -435,6 +438,7 @@ namespace LordaRel.IOSLib
       preprocess_tile_n = 1;
 
       as_multi = true;
+      preprocess_all_busy = true;
       pp = new preprocess_state ();
       preprocess_all_run ();
     }
