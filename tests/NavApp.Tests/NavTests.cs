@@ -198,6 +198,19 @@ namespace NavApp.Tests
 			charts (0);
 		}
 
+		// NAV-6, MENU-4: a position 0.0000001° short of a whole degree prints with the degree carried.
+		[Fact]
+		public void a_position_just_short_of_a_whole_degree_carries_the_degree ()
+		{
+			vessel (21.9999999, -159.9999999);
+			main (() => TouchMove.set_viewport_ll (new LLPointD (21.9999999, -159.9999999)));
+			Host.Command ("longpress 512 384");
+			string menu = Host.Command ("views");
+			Host.Command ("tap 732 568");	// "New Route" closes it
+			Assert.Contains ("\"22° 0.00' N\"", menu);
+			Assert.Contains ("\"160° 0.00' W\"", menu);
+		}
+
 		// MENU-7, MENU-13: the activities panel's mode switch opens the features panel, whose own
 		// switch opens the activities panel again.
 		[Fact]

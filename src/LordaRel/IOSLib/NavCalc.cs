@@ -270,7 +270,7 @@ namespace LordaRel.IOSLib
 		//http://www.movable-type.co.uk/scripts/latlong.html Under function ‘format’
 		public static string format_lat(LLPointD pt){
 
-			var lat_degrees = Math.Abs(pt.lat);
+			var lat_degrees = Math.Round(Math.Abs(pt.lat) * 6000) / 6000;
 			string lat_formatted = string.Format("{0}° {1,2:F2}' {2}", (int) lat_degrees, (double) (lat_degrees - (int) lat_degrees) * 60, pt.lat < 0 ? "S" : "N");
 
 			return lat_formatted;
@@ -278,7 +278,7 @@ namespace LordaRel.IOSLib
 
 		public static string format_lon(LLPointD pt){
 
-			var lat_degrees = Math.Abs(pt.lon);
+			var lat_degrees = Math.Round(Math.Abs(pt.lon) * 6000) / 6000;
 			string lat_formatted = string.Format("{0}° {1,2:F2}' {2}", (int) lat_degrees, (double) (lat_degrees - (int) lat_degrees) * 60, pt.lon < 0 ? "W" : "E");
 
 			return lat_formatted;
