@@ -211,6 +211,25 @@ namespace NavApp.Tests
 			Assert.Contains ("\"160° 0.00' W\"", menu);
 		}
 
+		// NAV-13, MENU-4: a long press where the long-press label was, after a long press elsewhere
+		// has put it away, opens the point menu.
+		[Fact]
+		public void a_long_press_where_the_label_was_opens_the_point_menu ()
+		{
+			Host.Command ("longpress 512 384");
+			Host.Command ("drag 732 650 732 550");	// the menu's last row into view
+			Host.Command ("wait 500");
+			Host.Command ("tap 732 640");	// "OldView Longpress"
+			Host.Command ("longpress 512 200");
+			Host.Command ("wait 500");
+			Host.Command ("tap 732 384");	// "New Route" closes that menu
+			Host.Command ("wait 800");
+			Host.Command ("longpress 512 384");
+			string menu = Host.Command ("views");
+			Host.Command ("tap 732 568");
+			Assert.Contains ("\"Move Vessel\"", menu);
+		}
+
 		// MENU-7, MENU-13: the activities panel's mode switch opens the features panel, whose own
 		// switch opens the activities panel again.
 		[Fact]

@@ -144,6 +144,7 @@ OvOldLongPress
 	public void
 	reset_touch_location()
 	{
+	touch_location = new Vector3d();
 	mesh_reset();
 	return;
 	}
