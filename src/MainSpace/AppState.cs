@@ -96,7 +96,7 @@ namespace MainSpace
 			try {
                data = System.IO.File.ReadAllText (state_file());
 				Log.imsg("SceneController: {0}", data);            
-                persisted = Newtonsoft.Json.JsonConvert.DeserializeObject<app_state>(data);
+                persisted = Newtonsoft.Json.JsonConvert.DeserializeObject<app_state>(data) ?? new app_state (false);
 
 				Log.imsg("Recover succeeded ({0})", state_file());
 			} catch (Exception ex) {

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using iOSHost;
 using LordaRel.IOSLib;
 using MainSpace;
@@ -262,6 +263,15 @@ namespace NavApp.Tests
 			Host.Command ("tap 512 362");	// "Dev Only"
 			File.Delete (RunningApp.data + "/Library/app.json");
 			Assert.False (AppDelegate.instance.persisted.fullApp);
+		}
+
+		// START-3: an empty app.json, read as on start, leaves the default state too.
+		[Fact]
+		public void an_empty_app_json_leaves_the_developer_menu_working ()
+		{
+			File.WriteAllText (RunningApp.data + "/Library/app.json", "");
+			main (() => typeof (AppDelegate).GetMethod ("state_recover", BindingFlags.NonPublic | BindingFlags.Instance).Invoke (AppDelegate.instance, null));
+			a_damaged_app_json_leaves_the_developer_menu_working ();
 		}
 	}
 }
