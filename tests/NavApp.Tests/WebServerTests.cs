@@ -40,13 +40,15 @@ namespace NavApp.Tests
 			return r.Content.ReadAsStringAsync ().Result;
 		}
 
-		// the answer to a request sent as it stands (HttpClient would tidy the "..")
-		static string raw (string url)
+		// the answer to a request sent as it stands (HttpClient would tidy the ".."), or to a PUT of
+		// body cut short of 100 bytes
+		static string raw (string url, string body = null)
 		{
 			using (var c = new TcpClient ("127.0.0.1", Server.port)) {
 				var s = c.GetStream ();
-				byte[] rq = Encoding.ASCII.GetBytes ("GET " + url + " HTTP/1.1\r\nHost: x\r\n\r\n");
+				byte[] rq = Encoding.ASCII.GetBytes ((body == null ? "GET " : "PUT ") + url + " HTTP/1.1\r\nHost: x\r\n" + (body == null ? "" : "Content-Length: 100\r\n") + "\r\n" + body);
 				s.Write (rq, 0, rq.Length);
+				c.Client.Shutdown (SocketShutdown.Send);
 				return new StreamReader (s).ReadToEnd ();
 			}
 		}
@@ -121,6 +123,14 @@ namespace NavApp.Tests
 			Assert.Contains ("bay.png added", text (get ("/stash/photos/meta/stash.log")));
 			Assert.Contains ("fetch('/photos/api')", text (get ("/photos/")));
 			Assert.Contains ("'/photos/' + encodeURIComponent(f.name)", text (get ("/photos/upload")));
+		}
+
+		// WEB-4: a PUT cut short of its Content-Length is answered 500 and not stored
+		[Fact]
+		public void a_cut_short_put_is_not_listed ()
+		{
+			Assert.StartsWith ("HTTP/1.1 500", raw ("/default/short.txt", "ten bytes."));
+			Assert.DoesNotContain ("short.txt", text (get ("/default/api")));
 		}
 
 		[Fact]

@@ -372,7 +372,7 @@ namespace LordaRel.CS
 				put_reason = "500 failed closing file examing log";
 				putstream.delete();
 			}
-			else
+			else if(w.data_ok)
 			{
 				long t = clib.atol(w.head_get("XTimestamp"));	//as saved file closed
 				if(t>0)
