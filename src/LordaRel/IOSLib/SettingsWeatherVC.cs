@@ -54,7 +54,7 @@ namespace LordaRel.IOSLib
 			base.ViewWillAppear(animated);
 
 			this.PreferredContentSize = ExtraUI.popover_size;
-			this.Title = "AIS Settings";
+			this.Title = "Weather Settings";
 		}
 
 		public UITableViewCell GetCell(UITableView tv, NSIndexPath indexPath)
