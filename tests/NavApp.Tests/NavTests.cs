@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using iOSHost;
 using LordaRel.IOSLib;
 using MainSpace;
@@ -8,7 +9,7 @@ using Xunit;
 
 namespace NavApp.Tests
 {
-	// Ranges, menus that reopen, the charts' jobs, the panel's mode and the app mode (issue 13).
+	// Ranges, menus that reopen, the charts' jobs, the panel's mode and the app mode (issues 13 and 17).
 	[Collection ("app")]
 	public class NavTests
 	{
@@ -115,8 +116,9 @@ namespace NavApp.Tests
 			nz52 ();
 			charts (0);	// no tiles made for the display meanwhile
 			RunningApp.until (() => !Charting.prcc_busy, "the native preprocessing that the pick starts");
-			string cache = App.chart_path2 ("NZ52.kap");
-			Directory.Delete (cache, true);
+			string cache = App.chart_path2 ("NZ52.kap_NZ52.kap_");
+			foreach (string f in Directory.GetFiles (App.chart_path2 (""), "NZ52.kap_*"))
+				File.Delete (f);
 			chart_menu (2);
 			RunningApp.until (() => !ChartDownloader.as_multi, "the preprocessing", 300);
 			string banner = ExtraUI.instance.download_label.Text;
@@ -125,9 +127,49 @@ namespace NavApp.Tests
 			for (int r = 0; r <= 4; r++)
 				for (int x = 0; x * (256 << r) < chart.pix_width; x++)
 					for (int y = 0; y * (256 << r) < chart.pix_height; y++)
-						Assert.True (File.Exists (cache + "/NZ52.kap_" + r + "_" + x + "_" + y + ".png"));
+						Assert.True (File.Exists (cache + r + "_" + x + "_" + y + ".png"));
 			Assert.StartsWith ("Tile level 4 ", banner);
 			Assert.EndsWith (": 100%", banner);
+		}
+
+		// SET-12: the Downloads and Caching screen counts the chart tiles that showing NZ52 wrote, of
+		// level 0 and the others, and its Delete of the others removes them.
+		[Fact]
+		public void the_caching_screen_counts_and_deletes_the_chart_tiles ()
+		{
+			nz52 ();
+			charts (0);
+			RunningApp.until (() => !Charting.prcc_busy, "the native preprocessing that the pick starts");
+			string dir = App.chart_path2 ("");
+			int top = Directory.GetFiles (dir, "*.kap_0_*.png", SearchOption.AllDirectories).Length;
+			int all = Directory.GetFiles (dir, "*.png", SearchOption.AllDirectories).Length;
+			GlobeTests.settings (568);	// "Downloads and Caching"
+			string rows = Host.Command ("views");
+			Host.Command ("tap 698 341");	// the other tiles' "Delete"
+			Host.Command ("tap 579 436");	// "Delete" in the alert
+			RunningApp.until (() => Directory.GetFiles (dir, "*.png", SearchOption.AllDirectories).Length == top, "the deletion");
+			Host.Command ("wait 500");
+			string after = Host.Command ("views");
+			Host.Command ("tap 900 20");
+			Assert.Contains ("\"" + top + "files, ", rows.Substring (rows.IndexOf ("Top level tiles")).Split ('\n') [1]);
+			Assert.Contains ("\"" + (all - top) + "files, ", rows.Substring (rows.IndexOf ("Other tiles")).Split ('\n') [1]);
+			Assert.Contains ("\"0files, 0\"", after.Substring (after.IndexOf ("Other tiles")).Split ('\n') [1]);
+		}
+
+		// CHART-9, CHART-11: an X on the finished banner of "Preprocess this chart" leaves no cancel
+		// behind: "Download All NZ" then downloads a missing chart (NZ7654, taken out of the folio).
+		[Fact]
+		public void download_all_after_an_x_on_a_finished_preprocessing_banner ()
+		{
+			nz52 ();
+			charts (0);
+			chart_menu (2);
+			RunningApp.until (() => !ChartDownloader.as_multi, "the preprocessing", 300);
+			Host.Command ("tap 692 55");	// the banner's X
+			main (() => Charting.folio_set.Remove ("NZ7654.kap"));
+			File.Delete (App.chartfile ("NZ", "NZ7654.kap"));
+			chart_menu (0);
+			RunningApp.until (() => !ChartDownloader.download_all_busy && File.Exists (App.chartfile ("NZ", "NZ7654.kap")), "Download All NZ", 120);
 		}
 
 		// CHART-8: with the NZ charts on, the chart pick list hides in pick mode.
@@ -155,6 +197,38 @@ namespace NavApp.Tests
 			Host.Command ("drag 512 700 512 60 3");
 			RunningApp.until (() => Charting.cur_chart_name () == "nz53.kap", "the switch to NZ53");
 			charts (0);
+		}
+
+		// NAV-6, MENU-4: a position 0.0000001° short of a whole degree prints with the degree carried.
+		[Fact]
+		public void a_position_just_short_of_a_whole_degree_carries_the_degree ()
+		{
+			vessel (21.9999999, -159.9999999);
+			main (() => TouchMove.set_viewport_ll (new LLPointD (21.9999999, -159.9999999)));
+			Host.Command ("longpress 512 384");
+			string menu = Host.Command ("views");
+			Host.Command ("tap 732 568");	// "New Route" closes it
+			Assert.Contains ("\"22° 0.00' N\"", menu);
+			Assert.Contains ("\"160° 0.00' W\"", menu);
+		}
+
+		// NAV-13, MENU-4: a long press where the long-press label was, after a long press elsewhere
+		// has put it away, opens the point menu.
+		[Fact]
+		public void a_long_press_where_the_label_was_opens_the_point_menu ()
+		{
+			Host.Command ("longpress 512 384");
+			Host.Command ("drag 732 650 732 550");	// the menu's last row into view
+			Host.Command ("wait 500");
+			Host.Command ("tap 732 640");	// "OldView Longpress"
+			Host.Command ("longpress 512 200");
+			Host.Command ("wait 500");
+			Host.Command ("tap 732 384");	// "New Route" closes that menu
+			Host.Command ("wait 800");
+			Host.Command ("longpress 512 384");
+			string menu = Host.Command ("views");
+			Host.Command ("tap 732 568");
+			Assert.Contains ("\"Move Vessel\"", menu);
 		}
 
 		// MENU-7, MENU-13: the activities panel's mode switch opens the features panel, whose own
@@ -189,6 +263,15 @@ namespace NavApp.Tests
 			Host.Command ("tap 512 362");	// "Dev Only"
 			File.Delete (RunningApp.data + "/Library/app.json");
 			Assert.False (AppDelegate.instance.persisted.fullApp);
+		}
+
+		// START-3: an empty app.json, read as on start, leaves the default state too.
+		[Fact]
+		public void an_empty_app_json_leaves_the_developer_menu_working ()
+		{
+			File.WriteAllText (RunningApp.data + "/Library/app.json", "");
+			main (() => typeof (AppDelegate).GetMethod ("state_recover", BindingFlags.NonPublic | BindingFlags.Instance).Invoke (AppDelegate.instance, null));
+			a_damaged_app_json_leaves_the_developer_menu_working ();
 		}
 	}
 }
