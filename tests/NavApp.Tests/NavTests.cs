@@ -58,6 +58,15 @@ namespace NavApp.Tests
 			RunningApp.until (() => Charting.cur_chart_name () == "nz52.kap" && File.Exists (App.chartfile ("NZ", "NZ52.kap")), "NZ52");
 		}
 
+		// the views with the point menu that a long press at the centre opens; "New Route" closes it
+		static string point_menu ()
+		{
+			Host.Command ("longpress 512 384");
+			string menu = Host.Command ("views");
+			Host.Command ("tap 732 568");
+			return menu;
+		}
+
 		// a row of the chart menu (the "edit" corner button's), which opens beside the last touch
 		static void chart_menu (int row)
 		{
@@ -89,10 +98,7 @@ namespace NavApp.Tests
 		{
 			vessel (-36.1, 174.9);
 			main (() => TouchMove.set_viewport_ll (new LLPointD (-36.0, 174.9)));
-			Host.Command ("longpress 512 384");
-			string menu = Host.Command ("views");
-			Host.Command ("tap 732 568");	// "New Route" closes it
-			Assert.Contains ("\"6.0nm @ ", menu);
+			Assert.Contains ("\"6.0nm @ ", point_menu ());
 		}
 
 		// NAV-14, MENU-4: after "Move Vessel" the next long press shows the point menu again.
@@ -102,10 +108,7 @@ namespace NavApp.Tests
 			Host.Command ("longpress 512 384");
 			Host.Command ("tap 732 612");	// "Move Vessel"
 			Host.Command ("wait 800");
-			Host.Command ("longpress 512 384");
-			string menu = Host.Command ("views");
-			Host.Command ("tap 732 568");
-			Assert.Contains ("\"Move Vessel\"", menu);
+			Assert.Contains ("\"Move Vessel\"", point_menu ());
 		}
 
 		// CHART-11: "Preprocess this chart" writes every tile of the chart's five levels into its
@@ -205,9 +208,7 @@ namespace NavApp.Tests
 		{
 			vessel (21.9999999, -159.9999999);
 			main (() => TouchMove.set_viewport_ll (new LLPointD (21.9999999, -159.9999999)));
-			Host.Command ("longpress 512 384");
-			string menu = Host.Command ("views");
-			Host.Command ("tap 732 568");	// "New Route" closes it
+			string menu = point_menu ();
 			Assert.Contains ("\"22° 0.00' N\"", menu);
 			Assert.Contains ("\"160° 0.00' W\"", menu);
 		}
@@ -225,10 +226,7 @@ namespace NavApp.Tests
 			Host.Command ("wait 500");
 			Host.Command ("tap 732 384");	// "New Route" closes that menu
 			Host.Command ("wait 800");
-			Host.Command ("longpress 512 384");
-			string menu = Host.Command ("views");
-			Host.Command ("tap 732 568");
-			Assert.Contains ("\"Move Vessel\"", menu);
+			Assert.Contains ("\"Move Vessel\"", point_menu ());
 		}
 
 		// MENU-7, MENU-13: the activities panel's mode switch opens the features panel, whose own
