@@ -36,6 +36,7 @@ namespace NavApp.Tests
 			Host.Command ("tap 512 724");
 			Host.Command ("wait 1500");
 			NavTests.main (() => TouchMove.set_viewport_ll (menu.buttonChart.world_loc));
+			Host.Command ("wait 500");	// a frame drawn from there
 			Host.Command ("tap 512 384");
 			bool shown = ExtraUI.actionView4 != null;
 			NavTests.main (() => ExtraUI.instance.hide_chart_menu ());
