@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using iOSHost;
 using LordaRel.IOSLib;
@@ -99,6 +100,36 @@ namespace NavApp.Tests
 			vessel (-36.1, 174.9);
 			main (() => TouchMove.set_viewport_ll (new LLPointD (-36.0, 174.9)));
 			Assert.Contains ("\"6.0nm @ ", point_menu ());
+		}
+
+		// each fix has a vertex at its place in the projection shown, in a track line that the frames
+		// draw as it now stands (its upload holds all its vertices)
+		static bool track_in_place (double[][] fixes)
+		{
+			bool placed = false;
+			main (() => {
+				var lines = Navigation.the_track_controller.view.drawables.Where (m => m.gl_type == GL_TYPE.GL_LINES).ToArray ();
+				placed = lines.All (m => m.vertexCount == m.vertices.Count) && fixes.All (f => {
+					var p = Meshing.ll_to_xyz (new LLPointD (f [0], f [1]));
+					return lines.Any (m => m.vertices.Any (v => (v - p).Length < 1e-3));
+				});
+			});
+			return placed;
+		}
+
+		// NAV-11, REND-8: the fixes that the GPS gives draw the track's segments at once, and after a V
+		// to the flat map, and after one back, the track lies along its fixes.
+		[Fact]
+		public void the_track_draws_each_fix_and_follows_a_v ()
+		{
+			double[][] fixes = { new [] { -36.8, 174.8 }, new [] { -33.0, 176.0 }, new [] { -29.0, 177.0 } };
+			foreach (double[] f in fixes)
+				vessel (f [0], f [1]);
+			RunningApp.until (() => track_in_place (fixes), "the fixes' segments in the frames", 10);
+			Host.Command (ShapeTests.V);
+			RunningApp.until (() => SceneController.screen_projection == SCREEN_PROJECTION.MERCATOR && track_in_place (fixes), "the track on the flat map", 10);
+			Host.Command (ShapeTests.V);
+			RunningApp.until (() => SceneController.screen_projection == SCREEN_PROJECTION.SPHERICAL && track_in_place (fixes), "the track on the globe", 10);
 		}
 
 		// NAV-14, MENU-4: after "Move Vessel" the next long press shows the point menu again.

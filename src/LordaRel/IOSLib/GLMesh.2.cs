@@ -23,6 +23,8 @@ namespace LordaRel.IOSLib
 
 			if (vertexVbo == 0 && sharedVbo == 0)
 				return;
+			// a mesh changed since its upload (a track segment added or dropped) is uploaded again
+			mesh_upload(false);
 			bool textured = texture != null;
 
 			GL.Uniform4(P1.lineColor, lineColor);

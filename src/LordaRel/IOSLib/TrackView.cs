@@ -196,6 +196,7 @@ namespace LordaRel.IOSLib
         }
         public void remesh()
         {
+            clean_refresh();
         }
         //-------------------------------------------------------------------
         public override void scale_changed(bool pinched)
