@@ -23,7 +23,7 @@ namespace LordaRel.IOSLib
 
 			if (vertexVbo == 0 && sharedVbo == 0)
 				return;
-			// a mesh changed since its upload (a track segment added or dropped) is uploaded again
+			// A mesh changed since its upload (a track segment added or dropped) is uploaded again.
 			mesh_upload(false);
 			bool textured = texture != null;
 
