@@ -135,10 +135,15 @@ namespace FenneRo
 
             while (true)
             {
-                // If readline fails without a timeout, the loop stops and whatever was read so far
-                // is returned with "all good".
+                // If readline fails without a timeout, the call fails with the read error as the
+                // reason.
                 if (!link.readline(out line, "get_web_cmd", timeout * 1000, out timedout, out reason))
                 {
+                    if (!timedout)
+                    {
+                        reason = "-ERR " + reason;
+                        return null;
+                    }
                     break;
                 }
 
@@ -294,6 +299,11 @@ namespace FenneRo
                 // checked here.
                 if (!link.readline(out line, "get_web_cmd", timeout * 1000, out timedout, out reason))
                 {
+                    if (!timedout)
+                    {
+                        reason = "-ERR " + reason;
+                        return null;
+                    }
                     break;
                 }
 
