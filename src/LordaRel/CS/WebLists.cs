@@ -78,7 +78,7 @@ namespace LordaRel.CS
 		private bool parse_url(string p)
 		{
 			if(!p.StartsWith(urlbase+"/") || p.Contains(".."))
-				return true;
+				return false;
 			
 			string up = p.Substring(urlbase.Length+1);
 			int ind = up.IndexOf('?');
