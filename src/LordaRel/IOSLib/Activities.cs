@@ -36,9 +36,6 @@ namespace LordaRel.IOSLib
 		//
 		public static void activities_recover()
 		{
-			if (File.Exists(fname)) {
-				File.Delete(fname);
-			}		
 			if (!File.Exists(fname)) {
 				default_activities();
 			}	else {
