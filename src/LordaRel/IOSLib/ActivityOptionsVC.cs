@@ -59,7 +59,7 @@ namespace LordaRel.IOSLib {
 			Title = "Activity Options";
 			update_sel_cells();
 			// Clears the highlight left on the row that pushed a screen when navigating back.
-			tv.DeselectRow(tv.IndexPathForSelectedRow, true);
+			if (tv.IndexPathForSelectedRow != null) tv.DeselectRow(tv.IndexPathForSelectedRow, true);
 		}
 		//
 		//	TABLE 

@@ -77,7 +77,7 @@ namespace LordaRel.IOSLib
 			// Refreshes row values after returning from a sub-screen, where a setting may have
 			// changed.
 			update_sel_cells ();
-			tv.DeselectRow (tv.IndexPathForSelectedRow, true);
+			if (tv.IndexPathForSelectedRow != null) tv.DeselectRow (tv.IndexPathForSelectedRow, true);
 			buttonsBothBars ();
 		}
 
