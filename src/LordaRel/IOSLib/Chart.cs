@@ -178,9 +178,9 @@ namespace LordaRel.IOSLib
     /// </summary>
     public LLPointD llNormalise(ref LLPointD ll)
     {
-      if (region.lon_max > 0 && ll.lon < 0)
+      if (region.lon_max > 180 && ll.lon < 0)
         ll.lon += 360;
-      if (region.lon_min < 0 && ll.lon > 0)
+      if (region.lon_min < -180 && ll.lon > 0)
         ll.lon -= 360;
       if (!(-88.0d < ll.lat) || !(ll.lat < 88.0d) || !(-360.0d < ll.lon) || !(ll.lon < 360.0d)) {
         Log.imsg("**** Bad point: ", ll);
