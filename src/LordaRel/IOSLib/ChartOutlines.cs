@@ -5,6 +5,7 @@ using OBLADOR;
 using System.Collections.Generic;
 using MainSpace;
 using System.IO;
+using System.Globalization;
 
 
 
@@ -228,10 +229,10 @@ namespace LordaRel.IOSLib
             continue;
 
           // add ll pair
-          lat_min = float.Parse (sfpts [0]);
-          lon_min = float.Parse (sfpts [1]);
-          lat_max = float.Parse (sfpts [2]);
-          lon_max = float.Parse (sfpts [3]);
+          lat_min = float.Parse (sfpts [0], CultureInfo.InvariantCulture);
+          lon_min = float.Parse (sfpts [1], CultureInfo.InvariantCulture);
+          lat_max = float.Parse (sfpts [2], CultureInfo.InvariantCulture);
+          lon_max = float.Parse (sfpts [3], CultureInfo.InvariantCulture);
           curr_spec.expand (new LLPointD (lat_min, lon_min));
           curr_spec.expand (new LLPointD (lat_max, lon_max));
           curr_spec.Add (lat_min);
@@ -242,9 +243,13 @@ namespace LordaRel.IOSLib
 
 
         }
+        if (curr_spec != null) {
+          spec_complete (curr_spec);
+          curr_spec = null;
+        }
         // The chart spans are laid out in sorted order, so n_start and n_end index the
-        // concatenated array in that order. The last chart still open at end of file is never
-        // completed and is not included.
+        // concatenated array in that order. The last chart still open at end of file is
+        // completed above and included.
         lookup.sort();
         foreach (outline_specs spec in lookup.chart_outlines) {
           string bname = spec.name.Replace ("nz", "NZ");
