@@ -122,7 +122,7 @@ namespace LordaRel.IOSLib
 
 				if (IsAnimating) {
 					StopAnimating ();
-					StartAnimating ();
+					MyRun ();
 				}
 			}
 		}
