@@ -378,6 +378,7 @@ public class ExtraUI {
         if(switch_view.Alpha < 0.2) {
             switch_view.RemoveFromSuperview();
             switch_view = null;
+            CalipersNative.set_alpha(1);
             return;
             }
         var old_view = switch_view;
@@ -617,7 +618,7 @@ public class ExtraUI {
             hack_selection.outline_feedback_hide();
             return;
             }
-        if(status_view == null) {
+        if(status_view == null || status_view.Superview == null || hack_selection.selection_view != status_view) {
             var super = VC.View;
             int w = 400, h = 44;
             var vw = new UIView(new CGRect((super.Bounds.Width - w)/2, 33, w, h));
@@ -632,6 +633,8 @@ public class ExtraUI {
 
             hack_selection.selection_view = vw;
             hack_selection.selection_label = lb;
+            status_view = vw;
+            status_label = lb;
 
             hack_selection.selection_view.Alpha = 0;
             UIView.Animate(0.2, () => {
@@ -693,14 +696,13 @@ public class ExtraUI {
             bz.SetImage(UIImage.FromFile("cancel_black_plain.png"), UIControlState.Normal);
             bz.AutoresizingMask = UIViewAutoresizing.FlexibleRightMargin; 
             bz.ShowsTouchWhenHighlighted = true;
-            // Cancels the download and removes the banner. download_view still refers to the
-            // removed view, so the next show_prcctext call only changes its alpha and does not
-            // build a new one.
+            // Cancels the download and removes the banner. download_view is cleared with it, so
+            // the next show_prcctext call builds a new one.
             bz.TouchUpInside += (o, e) => {
                 var btn = o as UIButton;
                 ChartDownloader.cancel_now();
                 if(btn != null && btn.Superview != null && btn.Superview.Superview != null)
-                    btn.Superview.RemoveFromSuperview();
+                    hide_downloading(btn.Superview);
                 };
             bz.Hidden = !multi;
             vw.AddSubview(bz);
