@@ -293,6 +293,10 @@ namespace LordaRel.IOSLib
 					GL.DeleteBuffers(1, ref animateTypeVbo);
 					animateTypeVbo = 0;
 				}
+				if (offsetVbo > 0) {
+					GL.DeleteBuffers(1, ref offsetVbo);
+					offsetVbo = 0;
+				}
 			}
 			if (indexVbo > 0) {
 				GL.DeleteBuffers(1, ref indexVbo);
@@ -671,8 +675,8 @@ namespace LordaRel.IOSLib
 			if (indexVbo == 0) return;
 			if (n > indices.Count) n = indices.Count;
 			GL.BindBuffer(GLBT_ElementArrayBuffer, indexVbo);
-			GL.BufferData<uint>(BufferTarget.ElementArrayBuffer, new IntPtr(indices.Count * 4), indices.ToArray(), BufferUsage.StaticDraw);
-			indexCount = indices.Count;
+			GL.BufferData<uint>(BufferTarget.ElementArrayBuffer, new IntPtr(n * 4), indices.ToArray(), BufferUsage.StaticDraw);
+			indexCount = n;
 			GL.BindBuffer(GLBT_ElementArrayBuffer, 0);
 		}
 		
