@@ -147,8 +147,8 @@ namespace LordaRel.IOSLib
 			p1_att.att_animateType    =  program1.GetAttributeIndex ("animateType");
 			p1_att.att_animateStart    =  program1.GetAttributeIndex ("animateStart");
 
-			p2_uni.modelViewMatrix		= program1.GetUniformIndex ("modelViewMatrix");
-			p2_uni.projectionMatrix		= program1.GetUniformIndex ("projectionMatrix");
+			p2_uni.modelViewMatrix		= program2.GetUniformIndex ("modelViewMatrix");
+			p2_uni.projectionMatrix		= program2.GetUniformIndex ("projectionMatrix");
 
 			//use opengl to configure some basic but useful settings
 			GL.Enable (GLEC_DepthTest);			//avoid frontface occlusion by backface
