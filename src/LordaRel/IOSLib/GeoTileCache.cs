@@ -493,6 +493,19 @@ namespace LordaRel.IOSLib
 			if (!imagecontainer.download_complete && !file_was_404) {
 				launch_download = true;
 			}
+			if (launch_download && !SceneController.offline_mode) {
+				while (!System.Threading.Volatile.Read (ref imagecontainer.download_complete)) {
+					if (wait_ok-- <= 0) {
+						timeout_reached = true;
+						break;
+					}
+					System.Threading.Thread.Sleep (10);
+				}
+				if (System.Threading.Volatile.Read (ref imagecontainer.download_complete)) {
+					been_notified = true;
+					launch_download = false;
+				}
+			}
 			UIImage orig_image = null;
 			if (imagecontainer.fetching_image != null) {
 				if(SceneController.log_geo)
@@ -551,7 +564,7 @@ namespace LordaRel.IOSLib
 
 		public static void tileset_override(ref bool wanted,int level,int x,int y,LLRegion tile_region,int source)
 		{
-			if (source == 2) {
+			if (source == 4) {
 				if( !nz_topo_tree(level,x,y,tile_region) )
 					wanted = false;
 				else {
