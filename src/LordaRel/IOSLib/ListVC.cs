@@ -217,9 +217,9 @@ namespace LordaRel.IOSLib
 	    {
 		    base.ViewDidLayoutSubviews ();
 
-		    // tb and tbc exist only after apply_overlay has run with frosty set; otherwise this
-		    // access throws.
-		    if (SceneController.frosty)
+		    // tb and tbc exist only after apply_overlay has run with frosty set, so they are
+		    // checked before use.
+		    if (SceneController.frosty && tb != null && tbc != null)
 		    {
 			    tb.Frame = View.Frame;
 			    tbc.Frame = View.Frame;
