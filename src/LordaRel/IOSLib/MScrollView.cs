@@ -110,8 +110,11 @@ namespace LordaRel.IOSLib
             // tracking reads main_mesh.layer_Position.
             setup_textures(mesh);
 
+			if (main_mesh != null)
+				drawables.Remove (main_mesh);
 			main_mesh = mesh;
-			// Repeated calls add more meshes; all of them still count for hit testing.
+			// Each call replaces the previous mesh in drawables, so only the current mesh counts
+			// for hit testing.
 			AddDrawable(mesh);
         }
 

@@ -105,9 +105,11 @@ namespace LordaRel.IOSLib
 			// drawables.
 			setup_textures (mesh);
 
+			if (main_mesh != null)
+				drawables.Remove (main_mesh);
 			main_mesh = mesh;
-			// Each call adds another mesh; earlier meshes stay in drawables and still take part in
-			// PointInside.
+			// Each call replaces the previous mesh in drawables, so only the current mesh takes
+			// part in PointInside.
 			AddDrawable(mesh);
 		}
 
