@@ -253,7 +253,7 @@ namespace LordaRel.IOSLib
         reset_timer(TIMEOUT_HIDE);
         ExtraUI.instance.left_panel_toggle();
       };
-      buttonBR2.main_mesh.align_mask = 8 | 4;
+      buttonBR2.main_mesh.align_mask = 8 | 2;
       ypos = deviceSize.Y - (sz + inset) * i; // one above
       i++;
       buttonBR2.AnimateSlideIn (deviceSize.X + sz / 2, deviceSize.X + sz / 2 - (sz + inset), ypos + sz / 2, wave_delay (ypos), null);
@@ -296,7 +296,7 @@ namespace LordaRel.IOSLib
       // An active ship overrides the disabled/startup image, so the gps flag only matters while no
       // ship is active.
       if (Navigation.ship_active())
-        image = "TrackingActive";
+        image = "TrackingActive.png";
       buttonTL1.foreground_image(image, 0.85f);
     }
     
