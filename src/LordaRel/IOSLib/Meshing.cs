@@ -7,6 +7,7 @@ using CoreGraphics;
 using OBLADOR;
 using LordaRel.IOSLib;
 using System.Xml.Linq;
+using System.Globalization;
 
 namespace LordaRel.IOSLib
 {
@@ -58,7 +59,7 @@ namespace LordaRel.IOSLib
             uint vertRows, vertColumns;
             uint initial_count;
 
-            calcDimensions( (uint) (triangleCount * mesh.point_increase), out vertColumns, out vertRows );
+            calcDimensions( (uint) (triangleCount * mesh.point_increase), out vertRows, out vertColumns );
             if ( vertRows<2 || vertColumns<2 )
                 return;
             
@@ -682,7 +683,7 @@ namespace LordaRel.IOSLib
                     continue;
 
                 // array doubles
-                pt_list.Add( new Vector2( float.Parse( words[0] ), float.Parse( words[1] ) ) );
+                pt_list.Add( new Vector2( float.Parse( words[0], CultureInfo.InvariantCulture ), float.Parse( words[1], CultureInfo.InvariantCulture ) ) );
             }
 
             // impedance conversion only

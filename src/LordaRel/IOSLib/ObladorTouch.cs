@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using System.IO.Compression;
+using System.Globalization;
 
 using OpenTK;
 using OpenTK.Graphics.ES20;
@@ -565,7 +566,7 @@ namespace LordaRel.IOSLib
 			int degrees = int.Parse(deg_min[0]);
 			string[] mins_secs = deg_min[1].Split("'".ToCharArray(),StringSplitOptions.RemoveEmptyEntries);
 			if (mins_secs.Length == 1) {
-				float fm = float.Parse(mins_secs[0]);
+				float fm = float.Parse(mins_secs[0], CultureInfo.InvariantCulture);
 				val = (float)degrees + fm/60.0f;
 			} else {
 				int mins = int.Parse(mins_secs[0]);
@@ -598,17 +599,17 @@ namespace LordaRel.IOSLib
 			string[] ll = location.Split(" ".ToCharArray(),StringSplitOptions.RemoveEmptyEntries);
 			if (ll [1].Contains ("S")) {
 				string deg = ll [1].Replace ("S", "");
-				lat = -(int.Parse (ll [0])+float.Parse (deg)/60);
+				lat = -(int.Parse (ll [0])+float.Parse (deg, CultureInfo.InvariantCulture)/60);
 			} else {
 				string deg = ll [1].Replace ("N", "");
-				lat = int.Parse (ll [0])+float.Parse (deg)/60;
+				lat = int.Parse (ll [0])+float.Parse (deg, CultureInfo.InvariantCulture)/60;
 			}
 			if (ll [3].Contains ("W")) {
 				string deg = ll [3].Replace ("W", "");
-				lon = -(int.Parse (ll [2])+float.Parse (deg)/60);
+				lon = -(int.Parse (ll [2])+float.Parse (deg, CultureInfo.InvariantCulture)/60);
 			} else {
 				string deg = ll [3].Replace ("E", "");
-				lon = int.Parse (ll [2])+float.Parse (deg)/60;
+				lon = int.Parse (ll [2])+float.Parse (deg, CultureInfo.InvariantCulture)/60;
 			}
 			LLPointD double_lat_lon = new LLPointD (lat,lon);
 			return double_lat_lon;
