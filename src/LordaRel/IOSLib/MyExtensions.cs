@@ -500,8 +500,8 @@ namespace LordaRel.IOSLib
 				SceneController.instance.view.AddSubview(xv);
 				xv.gv.view_owns_mesh = true;
 				xv.gv.scene_update();
-				// This fails if xv.drawables is null, which is the case when xv was built with
-				// MView(bool).
+				// xv.drawables is null when xv was built with MView(bool), so it is created here.
+				if (xv.drawables == null) xv.drawables = new System.Collections.Generic.List<GLMesh>();
 				xv.drawables.Add(xv.gv.mesh);
 			}
 		}
