@@ -1,3 +1,4 @@
+using System.Linq;
 using iOSHost;
 using LordaRel.IOSLib;
 using Xunit;
@@ -44,7 +45,8 @@ namespace NavApp.Tests
 
 		// MENU-2, MENU-3, WX-1: a slide of the menu button after a rest picks the weather band, which shows
 		// the timescale strip; paged to its close button, a tap there closes it and the overlay, and the
-		// next slide shows them again, the menu button resting on the screen above the strip.
+		// next slide shows them again, the menu button resting on the screen above the strip, with the
+		// first weather image gone.
 		[Fact]
 		public void a_rested_slide_picks_the_weather_and_the_strips_button_closes_it ()
 		{
@@ -62,9 +64,12 @@ namespace NavApp.Tests
 			Host.Command ("wait 800");
 			double y = button.main_mesh.layer_Position.Y;
 			bool shown = SceneController.showOverlay && SceneVC.scrollView != null;
+			int overlays = 0;
+			NavTests.main (() => overlays = SceneController.instance.view.over_layer.overlay_drawables ().Count (m => m.type == MeshType.OVERLAY));
 			Host.Command ("drag 1000 718 24 718");
 			Host.Command ("tap 50 718");
 			Assert.True (shown);
+			Assert.Equal (1, overlays);
 			Assert.InRange (y, 600, 650);
 		}
 	}

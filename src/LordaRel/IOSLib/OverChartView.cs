@@ -103,6 +103,7 @@ namespace LordaRel.IOSLib
 			} else {
 				drawable.gl_done();
 				extras.Remove (drawable);
+				overlay_base.Remove (drawable);
 			}
 			SceneController.scene_dirty = true;
 		}
