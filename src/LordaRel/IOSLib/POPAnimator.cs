@@ -256,7 +256,14 @@ namespace LordaRel.IOSLib
 
 			if (allKeys.Count == 0)
 				return;
-			
+
+			foreach (var item in _list.ToArray()) {
+				if (item.obj == obj) {
+					var state = POPAnimationGetState (item.animation);
+					state.stop(true, !(state.active || state.paused) );
+					_list.Remove (item);
+				}
+			}
 		}
 
 		/// <summary>
@@ -270,6 +277,8 @@ namespace LordaRel.IOSLib
 				return false;
 
 			var objDict = _dict[from_obj] as Dictionary<String, POPAnimation>;
+			if (_dict.ContainsKey(to_obj) && !to_obj.Equals(from_obj))
+				removeAllAnimations(to_obj);
 			_dict.Remove(from_obj);
 			_dict.Add(to_obj, objDict);
 
