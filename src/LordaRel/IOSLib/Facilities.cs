@@ -54,6 +54,8 @@ namespace LordaRel.IOSLib {
 				data = NSData.FromArray(Log.read_all());
 			}, 
 			cb2: (fg) => {
+				if (!MFMailComposeViewController.CanSendMail)
+					return;
 				email_vc = new MFMailComposeViewController ();
 				email_vc.SetToRecipients(new[]{"devlog@mail.example"});
 				email_vc.SetSubject(string.Format("imsg filesize={0}", data.Length));

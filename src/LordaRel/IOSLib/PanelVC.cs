@@ -76,6 +76,9 @@ namespace LordaRel.IOSLib
             var json = JsonConvert.SerializeObject(Navigation.the_track_controller.model.pt_list);
             var data = NSData.FromString(json);
 
+            if (!MFMailComposeViewController.CanSendMail)
+                return;
+
             email_vc = new MFMailComposeViewController();
             email_vc.SetToRecipients(new string[] { "tracks@example.com" });
             email_vc.SetSubject("track");

@@ -17,6 +17,9 @@ namespace MessageUI
 
 		public event EventHandler<MFComposeResultEventArgs> Finished;
 
+		// The outbox below takes every mail, so a mail can always be sent.
+		public static bool CanSendMail { get { return true; } }
+
 		public void SetSubject(string subject)
 		{
 			this.subject = subject;
