@@ -139,7 +139,7 @@ namespace LordaRel.IOSLib
 
 		/// <summary>
 		/// Returns radians in the range minus pi to pi from atan2, except on the horizontal line,
-		/// where it returns pi/2 when dx is above zero and 3pi/2 otherwise.
+		/// where it returns 0 when dx is above zero and pi otherwise.
 		/// </summary>
 		private double GetTouchAngle(CGPoint touch)
 		{
@@ -151,11 +151,11 @@ namespace LordaRel.IOSLib
 			{
 				if (dx > 0f)
 				{
-					result = Math.PI / 2;
+					result = 0.0;
 				}
 				else
 				{
-					result = Math.PI / 2 + Math.PI;
+					result = Math.PI;
 				}
 			}
 			else
