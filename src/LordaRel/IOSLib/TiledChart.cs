@@ -123,13 +123,13 @@ namespace LordaRel.IOSLib
 
             foreach (TiledChartNode node in tiles.Values)
             {
-                if(node.prcc_wanted) {
+                if(node.prcc_wanted && !chart.force_refresh) {
                     continue;
                 }
                 extra_nodes.Add(node);
             }
             // Clearing the dictionary after the unwanted list is built means every tile is created
-            // fresh next pass; the unwanted ones are still hidden below.
+            // fresh next pass; on a forced refresh every current tile is put in that list and hidden below.
             if (chart.force_refresh) {
                 tiles.Clear();
                 chart.force_refresh = false;
