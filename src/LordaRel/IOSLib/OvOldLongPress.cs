@@ -95,7 +95,7 @@ OvOldLongPress
 	string l3;
 	// In track mode the third line shows the local time of the nearest track point instead of
 	// range and bearing.
-	if (SceneController.track_info)
+	if (SceneController.track_info && Navigation.the_track_controller.last_nearest != null)
 		{
 		TrackPoint tp = Navigation.the_track_controller.last_nearest;
 		DateTime dt = FenneRo.clib.unix_to_date(

@@ -40,9 +40,9 @@ namespace LordaRel.IOSLib
 
 		public LLPointD nearest_point(LLPointD pt) {
 			last_nearest = model.nearest(pt);
-			// The model signals "no nearest point" with (0,0), in which case the query point
+			// The model signals "no nearest point" with null or (0,0), in which case the query point
 			// itself is returned.
-			if(last_nearest.lat == 0 && last_nearest.lon == 0)
+			if(last_nearest == null || (last_nearest.lat == 0 && last_nearest.lon == 0))
 				return pt;
 			else
 				return new LLPointD(last_nearest.lat, last_nearest.lon);
