@@ -44,8 +44,8 @@ namespace LordaRel.VeltaZa
 
         public static string app_name()
         {
-            // ToString throws if the bundle has no CFBundleDisplayName entry.
-            var name = Foundation.NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleDisplayName").ToString();
+            // Returns an empty string if the bundle has no CFBundleDisplayName entry.
+            var name = Foundation.NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleDisplayName")?.ToString() ?? String.Empty;
             return name;
         }
 
