@@ -188,9 +188,13 @@ public static class TorsazaExtensions {
 		u.Normalize();
 		v.Normalize();
 		
-		var cos_theta = Vector3d.Dot (u, v);
+		var cos_theta = Math.Max(-1.0, Math.Min(1.0, Vector3d.Dot (u, v)));
 		var angle = Math.Acos(cos_theta);
 		var w = Vector3d.Cross(u, v);
+		if (w.LengthSquared == 0) {
+			// Parallel vectors: any axis perpendicular to u will do.
+			w = Vector3d.Cross(u, Math.Abs(u.X) < Math.Abs(u.Z) ? Vector3d.UnitX : Vector3d.UnitZ);
+		}
 		w.Normalize();
 	 
 		Quaterniond q = Quaterniond.FromAxisAngle(w, angle);
@@ -520,7 +524,7 @@ public static class TorsazaExtensions {
 	    
 		}
 		
-		m *= rotate;
+		m = rotate * m;
 		return m;
 	}
 	
