@@ -124,7 +124,7 @@ namespace LordaRel.XP
 			LordaRel.IOSLib.ImageResizer ir;
 			ir = new LordaRel.IOSLib.ImageResizer (image);
 
-			ir.RatioResize (x, y);
+			ir.RatioResize (w, h);
 
 			res.image = ir.ModifiedImage;
 
