@@ -138,7 +138,7 @@ namespace MainSpace
             LordaRel.IOSLib.SceneController.centerNextValidPosition = true;
 
 			if (try_background) {
-				background_run (application);
+				background_stop (application);
 			} else {
 				LordaRel.IOSLib.Background.stash_restart_async ();
 			}
