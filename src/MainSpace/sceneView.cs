@@ -172,7 +172,7 @@ public class SceneViewUI : UIView
         if (!touch_owners.ContainsKey (t)) continue;
         var owner = touch_owners [t];
         owner.TouchEnded (t, evt.Timestamp);
-        // Cancelled touches keep their owner entry; only ended ones are removed here.
+        // The owner entry of an ended touch is removed here.
         touch_owners.Remove (t);
       }
       foreach (var nso in touches) mytouch_multi.Remove (nso);
@@ -190,13 +190,14 @@ public class SceneViewUI : UIView
         if (!touch_owners.ContainsKey (t)) continue;
         var owner = touch_owners [t];
         owner.TouchEnded (t, evt.Timestamp);
+        touch_owners.Remove (t);
       }
       foreach (var nso in touches) mytouch_multi.Remove (nso);
     } else {
       Log.imsg ("TouchesCancelled OUTER - " + touch_desc (touches));
-      base.TouchesCancelled(touches, evt);
-      gestures.TouchesCancelled (touches, evt);
     }
+    base.TouchesCancelled(touches, evt);
+    gestures.TouchesCancelled (touches, evt);
   }
    
   //ios hit detection sux so this func is very useful.
