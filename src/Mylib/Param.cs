@@ -51,7 +51,7 @@ public class Param : Dictionary<string, string> {
 		string boundary = "-----------------------------28947758029299";
 		string contentType = "multipart/form-data; boundary=" + boundary;
 		byte[] multiPartFormData = WebHelpers.GetMultipartFormData(this, boundary);
-		string postData = ASCIIEncoding.ASCII.GetString(multiPartFormData);
+		string postData = Encoding.UTF8.GetString(multiPartFormData);
 		return postData;
 	}
 
