@@ -29,9 +29,11 @@ namespace Mylib {
         {
             try {
             theResponse = (HttpWebResponse)theRequest.GetResponse();
-            StreamReader sr = new StreamReader(theResponse.GetResponseStream());
+            using (theResponse)
+            using (StreamReader sr = new StreamReader(theResponse.GetResponseStream()))
             return sr.ReadToEnd();
             } catch (Exception ex) {
+                if (ex is WebException && ((WebException)ex).Response != null) ((WebException)ex).Response.Close();
                 stat.imsg("could not talk to server {0}", ex.ToString());
                 return "";
             }
