@@ -12,7 +12,7 @@ namespace OBLADOR
 	public class CmdRouter
 	{
 		private SceneController sceneController;
-		private CmdRouter instance;
+		private static CmdRouter instance;
 		
 		public CmdRouter(SceneController sceneController) {
 			if (instance != null) {
