@@ -52,7 +52,7 @@ namespace OBLADOR
 		{
 			browser = new NSNetServiceBrowser();
 			browser.FoundService += (object	sender , NSNetServiceEventArgs e) => {
-				imsg("Bonjour service added:" + e.Service.Name);
+				imsg("Bonjour service added:{0}", e.Service.Name);
 
 				e.Service.AddressResolved += (object service, EventArgs e1) => {
 					NSNetService ns = service as NSNetService;
@@ -77,7 +77,7 @@ namespace OBLADOR
 					}
 					IPAddress hostIP = ToIP(ns.Addresses[0]);
 					// Process the service
-					imsg("Service Resolved:" + ns.Name + " host=" + ns.HostName + " port=" + ns.Port + " addr=" + hostIP.ToString());
+					imsg("Service Resolved:{0} host={1} port={2} addr={3}", ns.Name, ns.HostName, ns.Port, hostIP);
 				};
 
 				// The timeout is in seconds; AddressResolved fires only if resolving succeeds.
@@ -86,7 +86,7 @@ namespace OBLADOR
 			};
 
 			browser.ServiceRemoved += (object sender, NSNetServiceEventArgs e) => {
-				imsg("Service Removed " + e.Service.Name);
+				imsg("Service Removed {0}", e.Service.Name);
 
 				// Remove on a missing key returns false, so a service dropped before it resolved
 				// is harmless.
@@ -179,7 +179,7 @@ namespace OBLADOR
 				NSNetService	n = net_nodes[k];
 				// Skips our own published service, matched by name.
 				if (n.Name == myname) { continue; }
-				imsg("Service Found:" + n.Name + " host=" + n.HostName + " port=" + n.Port + " addr=??");
+				imsg("Service Found:{0} host={1} port={2} addr=??", n.Name, n.HostName, n.Port);
 				ret.Add(new NetNode(n.Name,n.HostName,(int)n.Port));
 			}
 			return ret;
