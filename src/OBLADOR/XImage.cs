@@ -13,7 +13,7 @@ public class XImage
 	}
 	/// <summary>
 	/// Fills data with premultiplied RGBA, 4 bytes per pixel. data is sized from the texture size,
-	/// but rows are drawn with the image's own width as stride, so the image must fit: 256x256
+	/// and rows use the texture width as stride; a larger image is clipped: 256x256
 	/// gives 262144 bytes.
 	/// </summary>
 	public static	void	GetImagaDataFromPath(string path,out byte[] data,int TEXTURE_HEIGHT,int TEXTURE_WIDTH)
@@ -39,15 +39,15 @@ public class XImage
 		int textureImageHeight = (int)cgImage.Height;
 
 		CGContext bitmapContext = null;
-		// A 300-pixel-wide image gives 1200 bytes per row.
-		bytesPerRow = bytesPerPixel * textureImageWidth;
-			bitmapContext = new CGBitmapContext(data,textureImageWidth,textureImageHeight,bitsPerComponent,bytesPerRow,colorSpace,bitmapInfo);
+		// A 256-pixel-wide texture gives 1024 bytes per row.
+		bytesPerRow = bytesPerPixel * TEXTURE_WIDTH;
+			bitmapContext = new CGBitmapContext(data,TEXTURE_WIDTH,TEXTURE_HEIGHT,bitsPerComponent,bytesPerRow,colorSpace,bitmapInfo);
 
 		 colorSpace.Dispose();
 
 		
 		// This emulates the OpenGL flipped data space
-		bitmapContext.TranslateCTM(0,textureImageHeight);
+		bitmapContext.TranslateCTM(0,TEXTURE_HEIGHT);
 		// Together with the translate this flips y, so the first row in data is the image's bottom
 		// row.
 		bitmapContext.ScaleCTM(1,-1);
