@@ -24,9 +24,10 @@ namespace OBLADOR
 		/// </summary>
 		static public	void		InvokeOnMainThread(Action cb)
 		{
+			if (NSThread.IsMain) { cb(); return; }
 			bool	done = false;
-			MainSpace.AppDelegate.instance.BeginInvokeOnMainThread(() => { cb(); done = true;				});
-			while (!done) { Thread.Sleep(1); }
+			MainSpace.AppDelegate.instance.BeginInvokeOnMainThread(() => { try { cb(); } finally { done = true; }	});
+			while (!Volatile.Read(ref done)) { Thread.Sleep(1); }
 		}
 		static public void Abort()
 		{
