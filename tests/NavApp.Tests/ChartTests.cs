@@ -6,7 +6,7 @@ using Xunit;
 
 namespace NavApp.Tests
 {
-	// The native chart library behind the Chart class (CHART-1, 2, 3, 5), on the bundle's synthetic
+	// The native chart library behind the Chart class, on the bundle's synthetic
 	// pilot chart 03SPPC1998.kap (src/native/make_pilot_kap.py): 1024x768 Mercator, 1:7,500,000.
 	[Collection ("app")]
 	public class ChartTests
@@ -70,7 +70,7 @@ namespace NavApp.Tests
 				return bmp.GetPixel (x, y);
 		}
 
-		// MENU-2's "Pilot Charts" shows the pilot chart, whose tile cache the native library renders
+		// The menu band's "Pilot Charts" shows the pilot chart, whose tile cache the native library renders
 		[Fact]
 		public void pilot_chart_tiles_are_rendered_into_the_cache ()
 		{

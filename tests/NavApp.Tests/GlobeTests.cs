@@ -7,7 +7,7 @@ using Xunit;
 
 namespace NavApp.Tests
 {
-	// Globe tiles, projections and overlays (issue 12).
+	// Globe tiles, projections and overlays.
 	[Collection ("app")]
 	public class GlobeTests
 	{
@@ -50,7 +50,7 @@ namespace NavApp.Tests
 			return null;
 		}
 
-		// GLOBE-1, WX-2, SET-4: with Shipping Routes over the underlay, an overlay tile and an underlay tile
+		// With Shipping Routes over the underlay, an overlay tile and an underlay tile
 		// of one level, column and row are cached in two files, each its own source's image.
 		[Fact]
 		public void underlay_and_overlay_tiles_of_one_place_land_in_two_files ()
@@ -77,7 +77,7 @@ namespace NavApp.Tests
 			}
 		}
 
-		// GLOBE-2: centred on a GPS fix near 178.5°E (the corner menu's GPS button on, then off again) and
+		// Centred on a GPS fix near 178.5°E (the corner menu's GPS button on, then off again) and
 		// zoomed out to level 6, the rings around column 63 reach columns 64 … 66, and column 65 folds onto
 		// its own column 1, which gets its tile.
 		[Fact]
@@ -101,7 +101,7 @@ namespace NavApp.Tests
 			return meshes.Length > 0 && meshes.All (m => m.screen_projection == projection && !m.hidden);
 		}
 
-		// REND-8: after a V to the flat map, and after one back to the globe, the earth tiles are rebuilt in
+		// After a V to the flat map, and after one back to the globe, the earth tiles are rebuilt in
 		// the new projection and the frames show them.
 		[Fact]
 		public void after_a_globe_flat_switch_the_earth_tiles_are_drawn_again ()
@@ -112,7 +112,7 @@ namespace NavApp.Tests
 			RunningApp.until (() => drawn_in (SCREEN_PROJECTION.SPHERICAL) && StartTests.coloured () > 0.05, "the globe's tiles in a frame");
 		}
 
-		// GLOBE-6, SET-2: Settings → Underlay → "Simple Globe" draws the simple earth (its image a blank
+		// Settings → Underlay → "Simple Globe" draws the simple earth (its image a blank
 		// placeholder, so white) in place of the tiles; Google Earth is chosen again after.
 		[Fact]
 		public void the_simple_globe_draws_the_earth ()
@@ -140,7 +140,7 @@ namespace NavApp.Tests
 			return placed;
 		}
 
-		// REND-8, SET-10, SET-11: after a V to the flat map, and after one back, each mark sits where its
+		// After a V to the flat map, and after one back, each mark sits where its
 		// latitude and longitude fall.
 		[Fact]
 		public void after_a_v_the_marks_sit_at_their_places ()
@@ -151,7 +151,7 @@ namespace NavApp.Tests
 			RunningApp.until (() => SceneController.screen_projection == SCREEN_PROJECTION.SPHERICAL && marks_in_place (), "the marks on the globe", 10);
 		}
 
-		// SET-11, SET-10: Equidistant chosen in UI Options is the projection shown, and Spherical chosen in
+		// Equidistant chosen in UI Options is the projection shown, and Spherical chosen in
 		// Trip brings the globe back.
 		[Fact]
 		public void the_projection_chosen_in_settings_is_the_one_applied ()
@@ -174,7 +174,7 @@ namespace NavApp.Tests
 			return views.Split ('\n').Count (l => l.Contains ("UIScrollView (0,668,"));
 		}
 
-		// SET-4, MENU-3: after the NZ Weather activity (its overlay on, no strip), Disabled in Settings →
+		// After the NZ Weather activity (its overlay on, no strip), Disabled in Settings →
 		// Overlay leaves the program running; two overlays chosen in a row then show one strip, and Disabled
 		// takes it away.
 		[Fact]
@@ -199,7 +199,7 @@ namespace NavApp.Tests
 			Assert.False (SceneController.showOverlay);
 		}
 
-		// WX-5, WX-4: the seafarer's position scraped at start becomes a fleet mark beside the fleet feed's.
+		// The seafarer's position scraped at start becomes a fleet mark beside the fleet feed's.
 		[Fact]
 		public void the_seafarers_position_becomes_a_fleet_mark ()
 		{

@@ -7,7 +7,7 @@ namespace NavApp.Tests
 	[Collection ("app")]
 	public class MenuTests
 	{
-		// MENU-1: a tap on the GL menu button slides in the corner buttons, which stay until their
+		// A tap on the GL menu button slides in the corner buttons, which stay until their
 		// auto-hide timeout (two minutes); a second tap takes them away.
 		[Fact]
 		public void menu_button_opens_and_closes_the_corner_buttons ()
@@ -21,7 +21,7 @@ namespace NavApp.Tests
 			Assert.Empty (menu.buttonsTL);
 		}
 
-		// MENU-6, MENU-1: after the corner menu has closed and opened again, the edit button (tied to the
+		// After the corner menu has closed and opened again, the edit button (tied to the
 		// chart's corner on the globe, here brought to the centre) opens the chart menu, and the button of
 		// the first opening has gone.
 		[Fact]

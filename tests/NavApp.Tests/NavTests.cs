@@ -76,7 +76,7 @@ namespace NavApp.Tests
 			Host.Command ("tap 680 " + (470 + 44 * row));
 		}
 
-		// NAV-6, CAL-1: the calipers that the point menu starts measure from the vessel along the
+		// The calipers that the point menu starts measure from the vessel along the
 		// great circle: 36.43° N to 21.02° S on one meridian is 3449 nm.
 		[Fact]
 		public void the_calipers_measure_a_far_range_along_the_great_circle ()
@@ -92,7 +92,7 @@ namespace NavApp.Tests
 			Assert.Contains ("\"3449nm @ ", banner);
 		}
 
-		// MENU-4: the point menu gives the range from the vessel in nautical miles: 0.1° of latitude
+		// The point menu gives the range from the vessel in nautical miles: 0.1° of latitude
 		// is 6.0 nm.
 		[Fact]
 		public void the_point_menu_gives_the_range_in_nautical_miles ()
@@ -117,7 +117,7 @@ namespace NavApp.Tests
 			return placed;
 		}
 
-		// NAV-11, REND-8: the fixes that the GPS gives draw the track's segments at once, and after a V
+		// The fixes that the GPS gives draw the track's segments at once, and after a V
 		// to the flat map, and after one back, the track lies along its fixes.
 		[Fact]
 		public void the_track_draws_each_fix_and_follows_a_v ()
@@ -132,7 +132,7 @@ namespace NavApp.Tests
 			RunningApp.until (() => SceneController.screen_projection == SCREEN_PROJECTION.SPHERICAL && track_in_place (fixes), "the track on the globe", 10);
 		}
 
-		// NAV-14, MENU-4: after "Move Vessel" the next long press shows the point menu again.
+		// After "Move Vessel" the next long press shows the point menu again.
 		[Fact]
 		public void a_long_press_after_move_vessel_shows_the_point_menu_again ()
 		{
@@ -142,7 +142,7 @@ namespace NavApp.Tests
 			Assert.Contains ("\"Move Vessel\"", point_menu ());
 		}
 
-		// CHART-11: "Preprocess this chart" writes every tile of the chart's five levels into its
+		// "Preprocess this chart" writes every tile of the chart's five levels into its
 		// cache, and its banner ends at 100 %.
 		[Fact]
 		public void preprocess_this_chart_fills_its_tile_cache ()
@@ -166,7 +166,7 @@ namespace NavApp.Tests
 			Assert.EndsWith (": 100%", banner);
 		}
 
-		// SET-12: the Downloads and Caching screen counts the chart tiles that showing NZ52 wrote, of
+		// The Downloads and Caching screen counts the chart tiles that showing NZ52 wrote, of
 		// level 0 and the others, and its Delete of the others removes them.
 		[Fact]
 		public void the_caching_screen_counts_and_deletes_the_chart_tiles ()
@@ -190,7 +190,7 @@ namespace NavApp.Tests
 			Assert.Contains ("\"0files, 0\"", after.Substring (after.IndexOf ("Other tiles")).Split ('\n') [1]);
 		}
 
-		// CHART-9, CHART-11: an X on the finished banner of "Preprocess this chart" leaves no cancel
+		// An X on the finished banner of "Preprocess this chart" leaves no cancel
 		// behind: "Download All NZ" then downloads a missing chart (NZ7654, taken out of the folio).
 		[Fact]
 		public void download_all_after_an_x_on_a_finished_preprocessing_banner ()
@@ -206,7 +206,7 @@ namespace NavApp.Tests
 			RunningApp.until (() => !ChartDownloader.download_all_busy && File.Exists (App.chartfile ("NZ", "NZ7654.kap")), "Download All NZ", 120);
 		}
 
-		// CHART-8: with the NZ charts on, the chart pick list hides in pick mode.
+		// With the NZ charts on, the chart pick list hides in pick mode.
 		[Fact]
 		public void the_pick_list_hides_in_pick_mode ()
 		{
@@ -220,7 +220,7 @@ namespace NavApp.Tests
 			Assert.Contains ("UIView (894,50,120,150) hidden", list);
 		}
 
-		// GEST-7: with NZ52 shown and the other NZ charts downloaded ("Download All NZ"), a
+		// With NZ52 shown and the other NZ charts downloaded ("Download All NZ"), a
 		// three-finger drag up switches to the next chart by scale, NZ53.
 		[Fact]
 		public void a_three_finger_drag_switches_to_the_next_chart_by_scale ()
@@ -233,7 +233,7 @@ namespace NavApp.Tests
 			charts (0);
 		}
 
-		// NAV-6, MENU-4: a position 0.0000001° short of a whole degree prints with the degree carried.
+		// A position 0.0000001° short of a whole degree prints with the degree carried.
 		[Fact]
 		public void a_position_just_short_of_a_whole_degree_carries_the_degree ()
 		{
@@ -244,7 +244,7 @@ namespace NavApp.Tests
 			Assert.Contains ("\"160° 0.00' W\"", menu);
 		}
 
-		// NAV-13, MENU-4: a long press where the long-press label was, after a long press elsewhere
+		// A long press where the long-press label was, after a long press elsewhere
 		// has put it away, opens the point menu.
 		[Fact]
 		public void a_long_press_where_the_label_was_opens_the_point_menu ()
@@ -260,7 +260,7 @@ namespace NavApp.Tests
 			Assert.Contains ("\"Move Vessel\"", point_menu ());
 		}
 
-		// MENU-7, MENU-13: the activities panel's mode switch opens the features panel, whose own
+		// The activities panel's mode switch opens the features panel, whose own
 		// switch opens the activities panel again.
 		[Fact]
 		public void the_mode_switch_goes_between_the_activities_and_features_panels ()
@@ -281,7 +281,7 @@ namespace NavApp.Tests
 			Assert.Equal (0, ExtraUI.lpanel_recover ().mode);
 		}
 
-		// START-3, DEV-1: the program started on a damaged app.json (RunningApp cuts it short) with
+		// The program started on a damaged app.json (RunningApp cuts it short) with
 		// the state a missing one gives, so the developer menu's "Dev Only", already the mode,
 		// leaves it running.
 		[Fact]
@@ -294,7 +294,7 @@ namespace NavApp.Tests
 			Assert.False (AppDelegate.instance.persisted.fullApp);
 		}
 
-		// START-3: an empty app.json, read as on start, leaves the default state too.
+		// An empty app.json, read as on start, leaves the default state too.
 		[Fact]
 		public void an_empty_app_json_leaves_the_developer_menu_working ()
 		{

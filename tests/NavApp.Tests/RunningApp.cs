@@ -24,7 +24,7 @@ namespace NavApp.Tests
 			if (Environment.GetEnvironmentVariable ("NAVAPP_HOME") == null) {
 				string home = Path.Combine (Path.GetTempPath (), "navapp-" + Guid.NewGuid ().ToString ("N"));
 				Environment.SetEnvironmentVariable ("NAVAPP_HOME", home);
-				// the app mode's file cut short, as a write that did not finish leaves it (START-3)
+				// the app mode's file cut short, as a write that did not finish leaves it
 				Directory.CreateDirectory (home + "/Library");
 				File.WriteAllText (home + "/Library/app.json", "{\"fullApp\": tr");
 			}

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace NavApp.Tests
 {
-	// The screens that the start command reaches by shapes and slides (issue 11).
+	// The screens that the start command reaches by shapes and slides.
 	[Collection ("app")]
 	public class ShapeTests
 	{
@@ -13,7 +13,7 @@ namespace NavApp.Tests
 		internal const string C = "drag 618 278 512 234 406 278 362 384 406 490 512 534 618 490 2";
 		internal const string V = "drag 437 234 512 534 587 234 2";
 
-		// GEST-6, ACT-1, SET-1: a two-finger C opens the activities panel, and its Settings row the settings hub.
+		// A two-finger C opens the activities panel, and its Settings row the settings hub.
 		[Fact]
 		public void a_c_opens_the_activities_panel_and_its_settings_row_the_hub ()
 		{
@@ -28,7 +28,7 @@ namespace NavApp.Tests
 			Assert.Contains ("\"UI Options\"", hub);
 		}
 
-		// GEST-6, REND-8: a V switches the scene from the globe to the flat map and back.
+		// A V switches the scene from the globe to the flat map and back.
 		[Fact]
 		public void a_v_switches_between_globe_and_flat ()
 		{
@@ -43,7 +43,7 @@ namespace NavApp.Tests
 			Assert.Equal (before, SceneController.screen_projection);
 		}
 
-		// MENU-2, MENU-3, WX-1: a slide of the menu button after a rest picks the weather band, which shows
+		// A slide of the menu button after a rest picks the weather band, which shows
 		// the timescale strip; paged to its close button, a tap there closes it and the overlay, and the
 		// next slide shows them again, the menu button resting on the screen above the strip, with the
 		// first weather image gone.

@@ -27,7 +27,7 @@ namespace NavApp.Tests
 			}
 		}
 
-		// START-1, START-2, REND-1, GLOBE-3/4: the program starts, its GL view presents frames at the
+		// The program starts, its GL view presents frames at the
 		// display link's rate, and they show the globe of the default underlay's map tiles.
 		[Fact]
 		public void the_program_starts_and_draws_the_globe ()

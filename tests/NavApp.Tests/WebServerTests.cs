@@ -13,7 +13,7 @@ using Xunit;
 
 namespace NavApp.Tests
 {
-	// The web server on port 7777 (WEB-1..6, 12) as the program starts it, asked over HTTP.
+	// The web server on port 7777 as the program starts it, asked over HTTP.
 	[Collection ("app")]
 	public class WebServerTests
 	{
@@ -71,7 +71,7 @@ namespace NavApp.Tests
 			Assert.Equal (HttpStatusCode.NotModified, get ("/explorer/Documents/notes/leg%201.txt", "If-Modified-Since", date).StatusCode);
 		}
 
-		// WEB-2: the Name column's link lists a folder's files by name
+		// The Name column's link lists a folder's files by name
 		[Fact]
 		public void explorer_sorts_files_by_name ()
 		{
@@ -125,7 +125,7 @@ namespace NavApp.Tests
 			Assert.Contains ("'/photos/' + encodeURIComponent(f.name)", text (get ("/photos/upload")));
 		}
 
-		// WEB-4: a PUT cut short of its Content-Length is answered 500 and not stored
+		// A PUT cut short of its Content-Length is answered 500 and not stored
 		[Fact]
 		public void a_cut_short_put_is_not_listed ()
 		{
