@@ -28,7 +28,7 @@ namespace LordaRel.CS
 
 		public static string webreq (string extra, out string reason)
 		{
-			string cmd = string.Format ("http://127.0.0.1:7777");
+			string cmd = string.Format ("http://127.0.0.1:{0}", Server.port);
 			
 			clib.imsg ("webreq: {0}", cmd);
 			string rc = FenneRo.WebLib.get_web_cmd (cmd, out reason, false);

@@ -124,7 +124,7 @@ namespace LordaRel.IOSLib
 				SceneController.instance.toggle_gps();
 				updateGpsButton();
 			};
-			btn.main_mesh.align_mask = 1 | 4;
+			btn.main_mesh.align_mask = GLMesh.AlignMaskTop | GLMesh.AlignMaskLeft;
 			// With i = 0 the top row sits at y = 22 + 25 = 47, the same as top_y, so it gets the
 			// longest wave delay.
 			y = 22 + this.inset + ( this.sz + this.inset ) * i;
@@ -148,7 +148,7 @@ namespace LordaRel.IOSLib
 				SceneController.toggle_online();
 				btn2.switch_tex( SceneController.offline_mode );
 			};
-			btn.main_mesh.align_mask = 1 | 2;
+			btn.main_mesh.align_mask = GLMesh.AlignMaskTop | GLMesh.AlignMaskRight;
 			y = 22 + this.inset + ( this.sz + this.inset ) * i;
 			i++;
 			// On a screen 375 wide this slides from x = 397 off the right edge to x = 306.
@@ -169,7 +169,7 @@ namespace LordaRel.IOSLib
 				TouchSelect.instance.toggle_calipers();
 				updateCalipersButton();
 			};
-			btn.main_mesh.align_mask = 4 | 8;
+			btn.main_mesh.align_mask = GLMesh.AlignMaskLeft | GLMesh.AlignMaskBottom;
 			// Bottom rows count up from i = 1. With height 667 that gives y = 598 (equal to bot_y,
 			// so no delay), then 529, then 460.
 			y = s.Y - ( this.sz + this.inset ) * i;
@@ -190,7 +190,7 @@ namespace LordaRel.IOSLib
 				ExtraUI.instance.show_tileset_info( true );
 				updateInfoButton();
 			};
-			btn.main_mesh.align_mask = 2 | 8;
+			btn.main_mesh.align_mask = GLMesh.AlignMaskRight | GLMesh.AlignMaskBottom;
 			y = s.Y - ( this.sz + this.inset ) * i;
 			i++;
 			btn.AnimateSlideIn( s.X + this.sz/2, s.X+this.sz/2 - (this.sz + this.inset), y + this.sz/2, this.wave_delay( y ), null );
@@ -210,7 +210,7 @@ namespace LordaRel.IOSLib
 				ExtraUI.instance.toggle_selection_mode( true );
 				updateDeletionButton();
 			};
-			btn.main_mesh.align_mask = 2 | 8;
+			btn.main_mesh.align_mask = GLMesh.AlignMaskRight | GLMesh.AlignMaskBottom;
 			y = s.Y - ( this.sz + this.inset ) * i;
 			i++;
 			btn.AnimateSlideIn( s.X + this.sz/2, s.X+this.sz/2 - (this.sz + this.inset), y + this.sz/2, this.wave_delay( y ), null );
@@ -228,7 +228,7 @@ namespace LordaRel.IOSLib
 				SceneController.toggle_info();
 				btn2.switch_tex( SceneController.show_tilespec );
 			};
-			btn.main_mesh.align_mask = 2 | 8;
+			btn.main_mesh.align_mask = GLMesh.AlignMaskRight | GLMesh.AlignMaskBottom;
 			y = s.Y - ( this.sz + this.inset ) * i;
 			i++;
 			btn.AnimateSlideIn( s.X + this.sz/2, s.X+this.sz/2 - (this.sz + this.inset), y + this.sz/2, this.wave_delay( y ), null );
@@ -421,7 +421,7 @@ namespace LordaRel.IOSLib
 			btn.foreground_images( "menu_plain_wiggle.png", "menu_blank_move.png", 1f, 1f );
 			btn.background_image( "menu_blank.png" );
 			btn.scene_update();
-			btn.main_mesh.align_mask = 2 | 4 | 8;
+			btn.main_mesh.align_mask = GLMesh.AlignMaskRight | GLMesh.AlignMaskLeft | GLMesh.AlignMaskBottom;
 			btn.main_mesh.tag = 142;
 			btn.gesture.track_vert = true; // make this button respond to vert swipes by default
 			btn.TouchUpInside = (MButton o) => {

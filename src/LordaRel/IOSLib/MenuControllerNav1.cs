@@ -100,7 +100,7 @@ namespace LordaRel.IOSLib
         SceneController.instance.toggle_gps();
       };
 
-      buttonTL1.main_mesh.align_mask = 5; // 1 | 4;
+      buttonTL1.main_mesh.align_mask = GLMesh.AlignMaskTop | GLMesh.AlignMaskLeft;
       // Top-left stack: with i = 0,1,2 the tops fall at 47, 116 and 185 (22 status-bar points +
       // inset, then a 69 step per button). Each button slides in from x = -22, fully off screen,
       // to centre x 47.
@@ -121,7 +121,7 @@ namespace LordaRel.IOSLib
         TouchSelect.instance.toggle_calipers();
       };
 
-      buttonTL2.main_mesh.align_mask = 5; // 1 | 4;
+      buttonTL2.main_mesh.align_mask = GLMesh.AlignMaskTop | GLMesh.AlignMaskLeft;
       ypos = 22 + inset + (sz + inset) * i; // one below
       i++;
       buttonTL2.AnimateSlideIn (-sz + sz / 2, inset + sz / 2, ypos + sz / 2, wave_delay (ypos), null);
@@ -140,7 +140,7 @@ namespace LordaRel.IOSLib
         Dlg.Alert ("Route implementation incomplete", "", null);
       };
       
-      buttonTL3.main_mesh.align_mask = 5; // 1 | 4;
+      buttonTL3.main_mesh.align_mask = GLMesh.AlignMaskTop | GLMesh.AlignMaskLeft;
       ypos = 22 + inset + (sz + inset) * i; // one below
       i++;
       buttonTL3.AnimateSlideIn (-sz + sz / 2, inset + sz / 2, ypos + sz / 2, wave_delay (ypos), null);
@@ -165,7 +165,7 @@ namespace LordaRel.IOSLib
         Dlg.Alert("Data sources and sharing implementation incomplete", "", null);
       };
 
-      buttonBL1.main_mesh.align_mask = 8 | 4;
+      buttonBL1.main_mesh.align_mask = GLMesh.AlignMaskBottom | GLMesh.AlignMaskLeft;
       ypos = deviceSize.Y - (sz + inset) * i; // one above
       i++;
       buttonBL1.AnimateSlideIn (-sz + sz / 2, inset + sz / 2 + (sz + inset) * 0, ypos + sz / 2, wave_delay (ypos), null);
@@ -185,7 +185,7 @@ namespace LordaRel.IOSLib
         buttonBL2.switch_tex (SceneController.instance.terrain_visible ());
       };
       
-      buttonBL2.main_mesh.align_mask = 8 | 4;
+      buttonBL2.main_mesh.align_mask = GLMesh.AlignMaskBottom | GLMesh.AlignMaskLeft;
       ypos = deviceSize.Y - (sz + inset) * i; // one above
       i++;
       buttonBL2.AnimateSlideIn (-sz + sz / 2, inset + sz / 2 + (sz + inset) * 0, ypos + sz / 2, wave_delay (ypos), null);
@@ -210,7 +210,7 @@ namespace LordaRel.IOSLib
         buttonBL3.switch_tex (SceneController.showChart);
       };
       
-      buttonBL3.main_mesh.align_mask = 8 | 4;
+      buttonBL3.main_mesh.align_mask = GLMesh.AlignMaskBottom | GLMesh.AlignMaskLeft;
       ypos = deviceSize.Y - (sz + inset) * i; // one above
       i++;
       buttonBL3.AnimateSlideIn (-sz + sz / 2, inset + sz / 2 + (sz + inset) * 0, ypos + sz / 2, wave_delay (ypos), null);
@@ -233,7 +233,7 @@ namespace LordaRel.IOSLib
         ExtraUI.instance.show_settings(true);
       };
       
-      buttonBR1.main_mesh.align_mask = 8 | 2;
+      buttonBR1.main_mesh.align_mask = GLMesh.AlignMaskBottom | GLMesh.AlignMaskRight;
       ypos = deviceSize.Y - (sz + inset) * i; // one above
       i++;
       // Right-hand buttons start with centre x at width + 22, off screen, and land at width + 22 -
@@ -253,7 +253,7 @@ namespace LordaRel.IOSLib
         reset_timer(TIMEOUT_HIDE);
         ExtraUI.instance.left_panel_toggle();
       };
-      buttonBR2.main_mesh.align_mask = 8 | 2;
+      buttonBR2.main_mesh.align_mask = GLMesh.AlignMaskBottom | GLMesh.AlignMaskRight;
       ypos = deviceSize.Y - (sz + inset) * i; // one above
       i++;
       buttonBR2.AnimateSlideIn (deviceSize.X + sz / 2, deviceSize.X + sz / 2 - (sz + inset), ypos + sz / 2, wave_delay (ypos), null);
@@ -274,7 +274,7 @@ namespace LordaRel.IOSLib
         SceneVC.instance.toggle_status (); // keeping menu pinned up
       };
       
-      buttonBR3.main_mesh.align_mask = 8 | 2;
+      buttonBR3.main_mesh.align_mask = GLMesh.AlignMaskBottom | GLMesh.AlignMaskRight;
       ypos = deviceSize.Y - (sz + inset) * i; // one above
       i++;
       buttonBR3.AnimateSlideIn (deviceSize.X + sz / 2, deviceSize.X + sz / 2 - (sz + inset), ypos + sz / 2, wave_delay (ypos), null);
@@ -536,7 +536,7 @@ namespace LordaRel.IOSLib
       menu.foreground_images("menu_plain_wiggle.png", "menu_blank_move.png", 1, 1);
       menu.background_image("menu_blank.png");
       menu.scene_update(); // so image goes in
-      menu.main_mesh.align_mask = 2 | 4 | 8;
+      menu.main_mesh.align_mask = GLMesh.AlignMaskRight | GLMesh.AlignMaskLeft | GLMesh.AlignMaskBottom;
       // The tag marks this mesh for menuButtonLayout, which positions the menu button.
       menu.main_mesh.tag = 142;
             

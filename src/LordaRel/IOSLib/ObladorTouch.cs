@@ -400,7 +400,7 @@ namespace LordaRel.IOSLib
 		}
 		void api_charts(string template) {
 			string reason;
-			string web_root = "http://127.0.0.1:7777";
+			string web_root = "http://127.0.0.1:" + Server.port;
 			string url = web_root + template;
 			string data = my_web_request (url, out reason);
 		}

@@ -948,7 +948,7 @@ namespace LordaRel.IOSLib
                             1.00f, 
                             1.00f);
             v.scene_update();
-            v.main_mesh.align_mask = 14;
+            v.main_mesh.align_mask = GLMesh.AlignMaskRight | GLMesh.AlignMaskLeft | GLMesh.AlignMaskBottom;
             // The tag works out to 142.
             v.main_mesh.tag = 100 + 40 + 2;
             v.gesture.track_horiz = true;
