@@ -258,14 +258,14 @@ public static class TorsazaExtensions {
 	}
 	
 	/// <summary>
-	/// Treats p as a row vector, out = p * m; m.iz(row, column) indexes the cells.
+	/// Treats p as a row vector, out = p * m; m.get(row, column) indexes the cells.
 	/// </summary>
 	public static Vector4 MulPointByMatrix(this Vector4 p, Matrix4 m) { 
 		Vector4 _out;
-		_out.X = p.X * m.iz(0,0) + p.Y * m.iz(1,0) + p.Z * m.iz(2,0) + p.W * m.iz(3,0);
-		_out.Y = p.X * m.iz(0,1) + p.Y * m.iz(1,1) + p.Z * m.iz(2,1) + p.W * m.iz(3,1);
-		_out.Z = p.X * m.iz(0,2) + p.Y * m.iz(1,2) + p.Z * m.iz(2,2) + p.W * m.iz(3,2);
-		_out.W = p.X * m.iz(0,3) + p.Y * m.iz(1,3) + p.Z * m.iz(2,3) + p.W * m.iz(3,3);
+		_out.X = p.X * m.get(0,0) + p.Y * m.get(1,0) + p.Z * m.get(2,0) + p.W * m.get(3,0);
+		_out.Y = p.X * m.get(0,1) + p.Y * m.get(1,1) + p.Z * m.get(2,1) + p.W * m.get(3,1);
+		_out.Z = p.X * m.get(0,2) + p.Y * m.get(1,2) + p.Z * m.get(2,2) + p.W * m.get(3,2);
+		_out.W = p.X * m.get(0,3) + p.Y * m.get(1,3) + p.Z * m.get(2,3) + p.W * m.get(3,3);
   
 		return _out;
 	}
@@ -273,7 +273,7 @@ public static class TorsazaExtensions {
 	/// <summary>
 	/// Row and column are 0-based. An index outside 0..3 returns 0 instead of throwing.
 	/// </summary>
-	public static float iz(this Matrix4 m, int v1, int v2) {
+	public static float get(this Matrix4 m, int v1, int v2) {
 		switch( v1 ) {
 		case 0:
 			switch( v2 ) {
@@ -316,7 +316,7 @@ public static class TorsazaExtensions {
 	/// <summary>
 	/// An index outside 0..3 leaves m unchanged.
 	/// </summary>
-	public static void m4_izs(ref Matrix4 m, int v1, int v2, float value) {
+	public static void m4_set(ref Matrix4 m, int v1, int v2, float value) {
 		switch( v1 ) {
 		case 0:
 			switch( v2 ) {
@@ -354,11 +354,11 @@ public static class TorsazaExtensions {
 		}
 	}
 
-	public static void m4_izs(ref Matrix4 m, int v1, int v2, double value) {
-		m4_izs( ref m, v1, v2, (float)value);
+	public static void m4_set(ref Matrix4 m, int v1, int v2, double value) {
+		m4_set( ref m, v1, v2, (float)value);
 	}
 
-	public static float iz(this Vector4 v, int v1) {
+	public static float get(this Vector4 v, int v1) {
 		switch( v1 ) {
 		case 0: return v.X;
 		case 1: return v.Y;
@@ -369,7 +369,7 @@ public static class TorsazaExtensions {
 		return 0;
 	}
 	
-	public static void v4_izs(ref Vector4 v, int v1, float value) { 
+	public static void v4_set(ref Vector4 v, int v1, float value) { 
 		switch( v1 ) {
 		case 0: v.X = value; break;
 		case 1: v.Y = value; break;
@@ -383,32 +383,32 @@ public static class TorsazaExtensions {
 	/// the left in row-vector form. For identity and tx = 5, M41 becomes 5.
 	/// </summary>
 	public static Matrix4 Translate3d(this Matrix4 m, double tx, double ty, double tz) { 
-		m4_izs( ref m, 3,0,  m.iz(3,0) + tx * m.iz(0,0) + ty * m.iz(1,0) + tz * m.iz(2,0)); 
-		m4_izs( ref m, 3,1,  m.iz(3,1) + tx * m.iz(0,1) + ty * m.iz(1,1) + tz * m.iz(2,1)); 
-		m4_izs( ref m, 3,2,  m.iz(3,2) + tx * m.iz(0,2) + ty * m.iz(1,2) + tz * m.iz(2,2)); 
-		m4_izs( ref m, 3,3,  m.iz(3,3) + tx * m.iz(0,3) + ty * m.iz(1,3) + tz * m.iz(2,3)); 
+		m4_set( ref m, 3,0,  m.get(3,0) + tx * m.get(0,0) + ty * m.get(1,0) + tz * m.get(2,0)); 
+		m4_set( ref m, 3,1,  m.get(3,1) + tx * m.get(0,1) + ty * m.get(1,1) + tz * m.get(2,1)); 
+		m4_set( ref m, 3,2,  m.get(3,2) + tx * m.get(0,2) + ty * m.get(1,2) + tz * m.get(2,2)); 
+		m4_set( ref m, 3,3,  m.get(3,3) + tx * m.get(0,3) + ty * m.get(1,3) + tz * m.get(2,3)); 
 		return m;	
 	}
 	
 	/* Adds scaling to matrix(i.e. result = matrix * scale-matrix) */
 	public static Matrix4 ScaleNonUniform(this Matrix4 m, double sx, double sy) {
-		m4_izs( ref m, 0,0,  m.iz(0,0) * sx);
-		m4_izs( ref m, 0,1,  m.iz(0,1) 	* sx);
-		m4_izs( ref m, 0,2,  m.iz(0,2) 	* sx);
-		m4_izs( ref m, 0,3,  m.iz(0,3) 	* sx);
-		m4_izs( ref m,1,0,   m.iz(1,0) * sy);
-		m4_izs( ref m,1,1,   m.iz(1,1) * sy);
-		m4_izs( ref m,1,2,   m.iz(1,2) * sy);
-		m4_izs( ref m,1,3,   m.iz(1,3) * sy);
+		m4_set( ref m, 0,0,  m.get(0,0) * sx);
+		m4_set( ref m, 0,1,  m.get(0,1) 	* sx);
+		m4_set( ref m, 0,2,  m.get(0,2) 	* sx);
+		m4_set( ref m, 0,3,  m.get(0,3) 	* sx);
+		m4_set( ref m,1,0,   m.get(1,0) * sy);
+		m4_set( ref m,1,1,   m.get(1,1) * sy);
+		m4_set( ref m,1,2,   m.get(1,2) * sy);
+		m4_set( ref m,1,3,   m.get(1,3) * sy);
 		return m;	
 	}
 	
 	public static Matrix4 Scale3d(this Matrix4 m, double sx, double sy, double sz) {
 		m = m.ScaleNonUniform(sx,sy);
-		m4_izs( ref m, 2,0,  m.iz(2,0) * sz);
-		m4_izs( ref m, 2,1,  m.iz(2,1) 	* sz);
-		m4_izs( ref m, 2,2,  m.iz(2,2) 	* sz);
-		m4_izs( ref m,2,3,  m.iz(2,3) * sz);
+		m4_set( ref m, 2,0,  m.get(2,0) * sz);
+		m4_set( ref m, 2,1,  m.get(2,1) 	* sz);
+		m4_set( ref m, 2,2,  m.get(2,2) 	* sz);
+		m4_set( ref m,2,3,  m.get(2,3) * sz);
 
 		return m;	
 	}
@@ -444,56 +444,56 @@ public static class TorsazaExtensions {
 		// The exact unit-axis cases build the same matrix as the general formula below without its
 		// rounding.
 		if (x == 1 && y == 0 && z == 0) {
-			m4_izs( ref rotate, 0,0, 1.0);
-			m4_izs( ref rotate, 0,1, 0.0);
-			m4_izs( ref rotate, 0,2, 0.0);
-			m4_izs( ref rotate, 1,0, 0.0);
-			m4_izs( ref rotate, 1,1, cosAngle);
-			m4_izs( ref rotate, 1,2, sinAngle);
-			m4_izs( ref rotate, 2,0, 0.0);
-			m4_izs( ref rotate, 2,1, -sinAngle);
-			m4_izs( ref rotate, 2,2, cosAngle);
-			m4_izs( ref rotate, 0,3, 0.0);
-			m4_izs( ref rotate, 1,3, 0.0);
-			m4_izs( ref rotate, 2,3, 0.0);
-			m4_izs( ref rotate, 3,0, 0.0);
-			m4_izs( ref rotate, 3,1, 0.0);
-			m4_izs( ref rotate, 3,2, 0.0);
-			m4_izs( ref rotate, 3,3, 1.0);
+			m4_set( ref rotate, 0,0, 1.0);
+			m4_set( ref rotate, 0,1, 0.0);
+			m4_set( ref rotate, 0,2, 0.0);
+			m4_set( ref rotate, 1,0, 0.0);
+			m4_set( ref rotate, 1,1, cosAngle);
+			m4_set( ref rotate, 1,2, sinAngle);
+			m4_set( ref rotate, 2,0, 0.0);
+			m4_set( ref rotate, 2,1, -sinAngle);
+			m4_set( ref rotate, 2,2, cosAngle);
+			m4_set( ref rotate, 0,3, 0.0);
+			m4_set( ref rotate, 1,3, 0.0);
+			m4_set( ref rotate, 2,3, 0.0);
+			m4_set( ref rotate, 3,0, 0.0);
+			m4_set( ref rotate, 3,1, 0.0);
+			m4_set( ref rotate, 3,2, 0.0);
+			m4_set( ref rotate, 3,3, 1.0);
 		} else if (x == 0 && y == 1 && z == 0) {
-			m4_izs( ref rotate, 0,0, cosAngle);
-			m4_izs( ref rotate, 0,1, 0.0);
-			m4_izs( ref rotate, 0,2, -sinAngle);
-			m4_izs( ref rotate, 1,0, 0.0);
-			m4_izs( ref rotate, 1,1, 1.0);
-			m4_izs( ref rotate, 1,2, 0.0);
-			m4_izs( ref rotate, 2,0, sinAngle);
-			m4_izs( ref rotate, 2,1, 0.0);
-			m4_izs( ref rotate, 2,2, cosAngle);
-			m4_izs( ref rotate, 0,3, 0.0);
-			m4_izs( ref rotate, 1,3, 0.0);
-			m4_izs( ref rotate, 2,3, 0.0);
-			m4_izs( ref rotate, 3,0, 0.0);
-			m4_izs( ref rotate, 3,1, 0.0);
-			m4_izs( ref rotate, 3,2, 0.0);
-			m4_izs( ref rotate, 3,3, 1.0);
+			m4_set( ref rotate, 0,0, cosAngle);
+			m4_set( ref rotate, 0,1, 0.0);
+			m4_set( ref rotate, 0,2, -sinAngle);
+			m4_set( ref rotate, 1,0, 0.0);
+			m4_set( ref rotate, 1,1, 1.0);
+			m4_set( ref rotate, 1,2, 0.0);
+			m4_set( ref rotate, 2,0, sinAngle);
+			m4_set( ref rotate, 2,1, 0.0);
+			m4_set( ref rotate, 2,2, cosAngle);
+			m4_set( ref rotate, 0,3, 0.0);
+			m4_set( ref rotate, 1,3, 0.0);
+			m4_set( ref rotate, 2,3, 0.0);
+			m4_set( ref rotate, 3,0, 0.0);
+			m4_set( ref rotate, 3,1, 0.0);
+			m4_set( ref rotate, 3,2, 0.0);
+			m4_set( ref rotate, 3,3, 1.0);
 		} else if (x == 0 && y == 0 && z == 1) {
-			m4_izs(ref rotate, 0,0,  cosAngle);
-			m4_izs(ref rotate,0,1,  sinAngle);
-			m4_izs(ref rotate,0,2,  0.0);
-			m4_izs(ref rotate,1,0,  -sinAngle);
-			m4_izs(ref rotate,1,1,  cosAngle);
-			m4_izs(ref rotate,1,2,  0.0);
-			m4_izs(ref rotate,2,0,  0.0);
-			m4_izs(ref rotate,2,1,  0.0);
-			m4_izs(ref rotate, 2,2, 1.0);
-			m4_izs(ref rotate,0,3,  0.0);
-			m4_izs(ref rotate,1,3,  0.0);
-			m4_izs(ref rotate,2,3,  0.0);
-			m4_izs(ref rotate, 3,0, 0.0);
-			m4_izs(ref rotate,3,1,  0.0);
-			m4_izs(ref rotate,3,2,  0.0);
-			m4_izs(ref rotate,3,3,  1.0);
+			m4_set(ref rotate, 0,0,  cosAngle);
+			m4_set(ref rotate,0,1,  sinAngle);
+			m4_set(ref rotate,0,2,  0.0);
+			m4_set(ref rotate,1,0,  -sinAngle);
+			m4_set(ref rotate,1,1,  cosAngle);
+			m4_set(ref rotate,1,2,  0.0);
+			m4_set(ref rotate,2,0,  0.0);
+			m4_set(ref rotate,2,1,  0.0);
+			m4_set(ref rotate, 2,2, 1.0);
+			m4_set(ref rotate,0,3,  0.0);
+			m4_set(ref rotate,1,3,  0.0);
+			m4_set(ref rotate,2,3,  0.0);
+			m4_set(ref rotate, 3,0, 0.0);
+			m4_set(ref rotate,3,1,  0.0);
+			m4_set(ref rotate,3,2,  0.0);
+			m4_set(ref rotate,3,3,  1.0);
 		} else {
 			oneMinusCos = 1.0 - cosAngle;
 		    xx = x * x;
@@ -505,22 +505,22 @@ public static class TorsazaExtensions {
 		    xs = x * sinAngle;
 			ys = y * sinAngle;
 			zs = z * sinAngle;
-			m4_izs(ref rotate,0,0,   (oneMinusCos * xx) + cosAngle);
-			m4_izs(ref rotate,0,1, (oneMinusCos * xy) + zs);
-			m4_izs(ref rotate,0,2,  (oneMinusCos * zx) - ys);
-			m4_izs(ref rotate,1,0,  (oneMinusCos * xy) - zs);
-			m4_izs(ref rotate,1,1,  (oneMinusCos * yy) + cosAngle); 
-			m4_izs(ref rotate,1,2, (oneMinusCos * yz) + xs);
-			m4_izs(ref rotate,2,0,  (oneMinusCos * zx) + ys);
-			m4_izs(ref rotate,2,1,  (oneMinusCos * yz) - xs);
-			m4_izs(ref rotate,2,2,  (oneMinusCos * zz) + cosAngle); 
-			m4_izs(ref rotate,0,3,  0.0);
-			m4_izs(ref rotate,1,3,  0.0);
-			m4_izs(ref rotate,2,3,  0.0);
-			m4_izs(ref rotate,3,0,  0.0);
-			m4_izs(ref rotate,3,1,  0.0);
-			m4_izs(ref rotate,3,2,  0.0);
-			m4_izs(ref rotate,3,3,  1.0);
+			m4_set(ref rotate,0,0,   (oneMinusCos * xx) + cosAngle);
+			m4_set(ref rotate,0,1, (oneMinusCos * xy) + zs);
+			m4_set(ref rotate,0,2,  (oneMinusCos * zx) - ys);
+			m4_set(ref rotate,1,0,  (oneMinusCos * xy) - zs);
+			m4_set(ref rotate,1,1,  (oneMinusCos * yy) + cosAngle); 
+			m4_set(ref rotate,1,2, (oneMinusCos * yz) + xs);
+			m4_set(ref rotate,2,0,  (oneMinusCos * zx) + ys);
+			m4_set(ref rotate,2,1,  (oneMinusCos * yz) - xs);
+			m4_set(ref rotate,2,2,  (oneMinusCos * zz) + cosAngle); 
+			m4_set(ref rotate,0,3,  0.0);
+			m4_set(ref rotate,1,3,  0.0);
+			m4_set(ref rotate,2,3,  0.0);
+			m4_set(ref rotate,3,0,  0.0);
+			m4_set(ref rotate,3,1,  0.0);
+			m4_set(ref rotate,3,2,  0.0);
+			m4_set(ref rotate,3,3,  1.0);
 	    
 		}
 		
@@ -539,22 +539,22 @@ public static class TorsazaExtensions {
 		double s = Math.Sin( rz );
 		double c = Math.Cos( rz );
 
-		m4_izs(ref rotate, 0,0, c);
-		m4_izs(ref rotate, 0,1, s);
-		m4_izs(ref rotate, 0,2, 0.0);
-		m4_izs(ref rotate, 1,0, -s);
-		m4_izs(ref rotate, 1,1, c);
-		m4_izs(ref rotate, 1,2, 0.0);
-		m4_izs(ref rotate, 2,0, 0.0);
-		m4_izs(ref rotate, 2,1, 0.0);
-		m4_izs(ref rotate, 2,2, 1.0);
-		m4_izs(ref rotate, 0,3, 0.0);
-		m4_izs(ref rotate, 1,3, 0.0);
-		m4_izs(ref rotate, 2,3, 0.0);
-		m4_izs(ref rotate, 3,0, 0.0);
-		m4_izs(ref rotate, 3,1, 0.0);
-		m4_izs(ref rotate, 3,2, 0.0);
-		m4_izs(ref rotate, 3,3, 1.0);
+		m4_set(ref rotate, 0,0, c);
+		m4_set(ref rotate, 0,1, s);
+		m4_set(ref rotate, 0,2, 0.0);
+		m4_set(ref rotate, 1,0, -s);
+		m4_set(ref rotate, 1,1, c);
+		m4_set(ref rotate, 1,2, 0.0);
+		m4_set(ref rotate, 2,0, 0.0);
+		m4_set(ref rotate, 2,1, 0.0);
+		m4_set(ref rotate, 2,2, 1.0);
+		m4_set(ref rotate, 0,3, 0.0);
+		m4_set(ref rotate, 1,3, 0.0);
+		m4_set(ref rotate, 2,3, 0.0);
+		m4_set(ref rotate, 3,0, 0.0);
+		m4_set(ref rotate, 3,1, 0.0);
+		m4_set(ref rotate, 3,2, 0.0);
+		m4_set(ref rotate, 3,3, 1.0);
 
 		
 		Matrix4 inner = new Matrix4();
@@ -562,22 +562,22 @@ public static class TorsazaExtensions {
 		s = Math.Sin( ry );
 		c = Math.Cos( ry );
 		
-		m4_izs(ref inner, 0, 0, c);
-		m4_izs(ref inner, 0, 1, 0.0);
-		m4_izs(ref inner, 0, 2, -s);
-		m4_izs(ref inner, 1, 0, 0);
-		m4_izs(ref inner, 1, 1, 1.0);
-		m4_izs(ref inner, 1, 2, 0.0);
-		m4_izs(ref inner, 2, 0, s);
-		m4_izs(ref inner, 2, 1, 0.0);
-		m4_izs(ref inner, 2, 2, c);
-		m4_izs(ref inner, 0, 3, 0.0);
-		m4_izs(ref inner, 1, 3, 0.0);
-		m4_izs(ref inner, 2, 3, 0.0);
-		m4_izs(ref inner, 3, 0, 0.0);
-		m4_izs(ref inner, 3, 1, 0.0);
-		m4_izs(ref inner, 3, 2, 0.0);
-		m4_izs(ref inner, 3, 3, 1.0);
+		m4_set(ref inner, 0, 0, c);
+		m4_set(ref inner, 0, 1, 0.0);
+		m4_set(ref inner, 0, 2, -s);
+		m4_set(ref inner, 1, 0, 0);
+		m4_set(ref inner, 1, 1, 1.0);
+		m4_set(ref inner, 1, 2, 0.0);
+		m4_set(ref inner, 2, 0, s);
+		m4_set(ref inner, 2, 1, 0.0);
+		m4_set(ref inner, 2, 2, c);
+		m4_set(ref inner, 0, 3, 0.0);
+		m4_set(ref inner, 1, 3, 0.0);
+		m4_set(ref inner, 2, 3, 0.0);
+		m4_set(ref inner, 3, 0, 0.0);
+		m4_set(ref inner, 3, 1, 0.0);
+		m4_set(ref inner, 3, 2, 0.0);
+		m4_set(ref inner, 3, 3, 1.0);
 
 
 		rotate *= inner;
@@ -586,22 +586,22 @@ public static class TorsazaExtensions {
 		s = Math.Sin( rx );
 		c = Math.Cos( rx );
 
-		m4_izs(ref inner, 0, 0, 1);
-		m4_izs(ref inner, 0, 1, 0.0);
-		m4_izs(ref inner, 0, 2, 0.0);
-		m4_izs(ref inner, 1, 0, 0.0);
-		m4_izs(ref inner, 1, 1, c);
-		m4_izs(ref inner, 1, 2, s);
-		m4_izs(ref inner, 2, 0, 0.0);
-		m4_izs(ref inner, 2, 1, -s);
-		m4_izs(ref inner, 2, 2, c);
-		m4_izs(ref inner, 0, 3, 0.0);
-		m4_izs(ref inner, 1, 3, 0.0);
-		m4_izs(ref inner, 2, 3, 0.0);
-		m4_izs(ref inner, 3, 0, 0.0);
-		m4_izs(ref inner, 3, 1, 0.0);
-		m4_izs(ref inner, 3, 2, 0.0);
-		m4_izs(ref inner, 3, 3, 1.0);
+		m4_set(ref inner, 0, 0, 1);
+		m4_set(ref inner, 0, 1, 0.0);
+		m4_set(ref inner, 0, 2, 0.0);
+		m4_set(ref inner, 1, 0, 0.0);
+		m4_set(ref inner, 1, 1, c);
+		m4_set(ref inner, 1, 2, s);
+		m4_set(ref inner, 2, 0, 0.0);
+		m4_set(ref inner, 2, 1, -s);
+		m4_set(ref inner, 2, 2, c);
+		m4_set(ref inner, 0, 3, 0.0);
+		m4_set(ref inner, 1, 3, 0.0);
+		m4_set(ref inner, 2, 3, 0.0);
+		m4_set(ref inner, 3, 0, 0.0);
+		m4_set(ref inner, 3, 1, 0.0);
+		m4_set(ref inner, 3, 2, 0.0);
+		m4_set(ref inner, 3, 3, 1.0);
 
 
 		
@@ -614,10 +614,10 @@ public static class TorsazaExtensions {
 	public static bool IsIdentity(this Matrix4 m) {
 		return 
 		(
-			(m.iz(0,0) == 1 && m.iz(0,1) == 0 && m.iz(0,2) == 0 && m.iz(0,3) == 0) &&
-			(m.iz(1,0) == 0 && m.iz(1,1) == 1 && m.iz(1,2) == 0 && m.iz(1,3) == 0) &&
-			(m.iz(2,0) == 0 && m.iz(2,1) == 0 && m.iz(2,2) == 1 && m.iz(2,3) == 0) &&
-			(m.iz(3,0) == 0 && m.iz(3,1) == 0 && m.iz(3,2) == 0 && m.iz(3,3) == 1));
+			(m.get(0,0) == 1 && m.get(0,1) == 0 && m.get(0,2) == 0 && m.get(0,3) == 0) &&
+			(m.get(1,0) == 0 && m.get(1,1) == 1 && m.get(1,2) == 0 && m.get(1,3) == 0) &&
+			(m.get(2,0) == 0 && m.get(2,1) == 0 && m.get(2,2) == 1 && m.get(2,3) == 0) &&
+			(m.get(3,0) == 0 && m.get(3,1) == 0 && m.get(3,2) == 0 && m.get(3,3) == 1));
 	}
 	
 	/// <summary>
@@ -649,13 +649,13 @@ public static class TorsazaExtensions {
 		locmat = mat;		
 		
 		/* Normalize the matrix. */
-		if (locmat.iz(3,3) == 0) {
+		if (locmat.get(3,3) == 0) {
 			return false;
 		}
 	    
 	    for (int i = 0; i < 4; i++) {
 			for (int j = 0; j < 4; j++) {
-				m4_izs( ref locmat, i,j, locmat.iz(i,j) / locmat.iz(3,3) );
+				m4_set( ref locmat, i,j, locmat.get(i,j) / locmat.get(3,3) );
 			}
 	    }
 
@@ -669,23 +669,23 @@ public static class TorsazaExtensions {
 		// With the perspective column set to (0,0,0,1), the determinant of this copy equals that
 		// of the upper 3x3 block, so a zero here means no scale or rotation can be recovered.
 		for (int i = 0; i < 3; i++) {
-			m4_izs(ref perspectiveMatrix, i, 3, 0f);
+			m4_set(ref perspectiveMatrix, i, 3, 0f);
 		}
 		
-		m4_izs(ref perspectiveMatrix, 3,3, 1f);
+		m4_set(ref perspectiveMatrix, 3,3, 1f);
 	    
 	    if (perspectiveMatrix.Determinant == 0) {
 			return false;
 	    }
 
 		/* First, isolate perspective.  This is the messiest. */
-		if (locmat.iz(0,3) != 0 || locmat.iz(1,3) != 0 || locmat.iz(2,3) != 0) {
+		if (locmat.get(0,3) != 0 || locmat.get(1,3) != 0 || locmat.get(2,3) != 0) {
 			/* rightHandSide is the right hand side of the equation.*/
 			Vector4 rightHandSide;
-			rightHandSide.X = locmat.iz(0,3);
-			rightHandSide.Y = locmat.iz(1,3);
-			rightHandSide.Z = locmat.iz(2,3);
-			rightHandSide.W = locmat.iz(3,3);
+			rightHandSide.X = locmat.get(0,3);
+			rightHandSide.Y = locmat.get(1,3);
+			rightHandSide.Z = locmat.get(2,3);
+			rightHandSide.W = locmat.get(3,3);
 			
 			/* Solve the equation by inverting perspectiveMatrix and multiplying
 			* rightHandSide by the inverse.  (This is the easiest way, not
@@ -708,14 +708,14 @@ public static class TorsazaExtensions {
 			Vector4 perspectivePoint; // Vector4 resulting point
 			perspectivePoint = rightHandSide.MulPointByMatrix( transposedInversePerspectiveMatrix );
 
-			result.perspectiveX = perspectivePoint.iz( 0);
-			result.perspectiveY = perspectivePoint.iz( 1);
-			result.perspectiveZ = perspectivePoint.iz( 2);
-			result.perspectiveW = perspectivePoint.iz( 3);
+			result.perspectiveX = perspectivePoint.get( 0);
+			result.perspectiveY = perspectivePoint.get( 1);
+			result.perspectiveZ = perspectivePoint.get( 2);
+			result.perspectiveW = perspectivePoint.get( 3);
 			
 			/* Clear the perspective partition */
-			m4_izs(ref locmat, 0,3, 0f); m4_izs(ref locmat, 1,3, 0f); m4_izs(ref locmat, 2,3, 0f);
-			m4_izs(ref locmat, 3,3, 1f);
+			m4_set(ref locmat, 0,3, 0f); m4_set(ref locmat, 1,3, 0f); m4_set(ref locmat, 2,3, 0f);
+			m4_set(ref locmat, 3,3, 1f);
 
 		} else {
 			/* No perspective. */
@@ -724,17 +724,17 @@ public static class TorsazaExtensions {
 		}
 		
 		/* Next take care of translation (easy). */
-		result.translateX = locmat.iz( 3,0); m4_izs(ref locmat, 3,0, 0f);
-		result.translateY = locmat.iz( 3,1); m4_izs(ref locmat, 3,1, 0f);
-		result.translateZ = locmat.iz( 3,2); m4_izs(ref locmat, 3,2, 0f);
+		result.translateX = locmat.get( 3,0); m4_set(ref locmat, 3,0, 0f);
+		result.translateY = locmat.get( 3,1); m4_set(ref locmat, 3,1, 0f);
+		result.translateZ = locmat.get( 3,2); m4_set(ref locmat, 3,2, 0f);
 
 		Vector3[] row = new Vector3[3];
 		
 		/* Now get scale and shear. */
 		for (int i = 0; i < 3; i++) {
-			row[i].X = locmat.iz(i,0);
-			row[i].Y = locmat.iz(i,1);
-			row[i].Z = locmat.iz(i,2);
+			row[i].X = locmat.get(i,0);
+			row[i].Y = locmat.get(i,1);
+			row[i].Z = locmat.get(i,2);
 		}
 		
 		
@@ -814,10 +814,10 @@ public static class TorsazaExtensions {
 		m = OpenTK.Matrix4.Identity;
 		
 		/* Apply perspective */
-		m4_izs(ref m, 0,3, decomp.perspectiveX);
-		m4_izs(ref m, 1,3, decomp.perspectiveY);
-		m4_izs(ref m, 2,3, decomp.perspectiveZ);
-		m4_izs(ref m, 3,3, decomp.perspectiveW);
+		m4_set(ref m, 0,3, decomp.perspectiveX);
+		m4_set(ref m, 1,3, decomp.perspectiveY);
+		m4_set(ref m, 2,3, decomp.perspectiveZ);
+		m4_set(ref m, 3,3, decomp.perspectiveW);
 
 		/* Apply translation */
 		m = m.Translate3d(decomp.translateX, decomp.translateY, decomp.translateZ);
