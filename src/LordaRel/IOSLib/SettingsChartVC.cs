@@ -69,7 +69,7 @@ namespace LordaRel.IOSLib
                 } else if(SettingsLib.next(ref row, cur_val, ref val_i)) {
                     cell = TickCell.GetCell(tv).update("Pilot Chart","South Pacific Pilot chart",val_i,set1,cur_val==val_i,set1_changed);
                 } else if(SettingsLib.next(ref row, cur_val, ref val_i)) {
-                    cell = SelectCell.GetCell(tv).update(" + Add Other","","",foo_selected);
+                    cell = SelectCell.GetCell(tv).update(" + Add Other","","",add_other_selected);
                 }
             }
              
@@ -108,7 +108,7 @@ namespace LordaRel.IOSLib
             }
         }
 
-        void foo_selected()
+        void add_other_selected()
         {   Log.imsg("SELECTED");
         }
 

@@ -86,7 +86,7 @@ namespace LordaRel.IOSLib {
                     cell = TickCell.GetCell(tv).update("Shipping Routes", "Recent record of worldwide AIS traffic", val, set1, cur == val, set1_changed);
                 }
                 else if(SettingsLib.next(ref row, cur, ref val)) {
-                    cell = SelectCell.GetCell(tv).update(" + Add Other", "", "", foo_selected);
+                    cell = SelectCell.GetCell(tv).update(" + Add Other", "", "", add_other_selected);
                 }
             }
 
@@ -162,7 +162,7 @@ namespace LordaRel.IOSLib {
         void foo_changed(int val) {
             OBLADOR.Log.imsg("{0} SELECTED", val);
         }
-        void foo_selected() {
+        void add_other_selected() {
             OBLADOR.Log.imsg("SELECTED");
         }
 

@@ -84,7 +84,7 @@ namespace LordaRel.IOSLib
 				else if (SettingsLib.next (ref row, cur, ref val))
 					cell = TickCell.GetCell(tv).update("NZ Topographic", "New Zealand 50000:1 topo maps", val, set1, cur == val, (int obj) => set1_changed(obj));
 				else if (SettingsLib.next (ref row, cur, ref val))
-					cell = SelectCell.GetCell(tv).update(" + Add Other", "", "", () => foo_selected());
+					cell = SelectCell.GetCell(tv).update(" + Add Other", "", "", () => add_other_selected());
             }
 
 			return cell;
@@ -143,7 +143,7 @@ namespace LordaRel.IOSLib
 			Log.imsg ("{0} SELECTED", val);
 		}
 
-		void foo_selected()
+		void add_other_selected()
 		{
 			Log.imsg ("SELECTED");
 		}
