@@ -211,7 +211,7 @@ namespace LordaRel.IOSLib
 		public void AnimateSlideIn(float x1, float x2, float y, float dt, Action cb)
 		{
 			main_mesh.layer_Position = new CGPoint (x1, y);
-			POPBasicAnimation anim = this.AnimateQQQ (this.main_mesh, "meshPosition", 
+			POPBasicAnimation anim = this.AnimateProperty (this.main_mesh, "meshPosition", 
 				new POPValue(new CGPoint(x2, y)), "ani_rect2", cb);
  
 			// A 0.7 second slide, starting dt seconds after the current media time.
@@ -224,7 +224,7 @@ namespace LordaRel.IOSLib
 			CGRect rect1 = new CGRect ((nfloat)x1, (nfloat)y, this.frame_only.Width, this.frame_only.Height);
 			CGRect rect2 = new CGRect ((nfloat)x2, (nfloat)y, this.frame_only.Width, this.frame_only.Height);
 			main_mesh.layer_Frame = rect1;
-			POPBasicAnimation anim = this.AnimateQQQ (this.main_mesh, "meshFrame", 
+			POPBasicAnimation anim = this.AnimateProperty (this.main_mesh, "meshFrame", 
 				new POPValue(rect2), "ani_rect2", 
 				() => {
 					cb ();						
@@ -236,7 +236,7 @@ namespace LordaRel.IOSLib
 			CGRect rect1 = new CGRect ((nfloat)x1, (nfloat)y, this.frame_only.Width, this.frame_only.Height);
 			CGRect rect2 = new CGRect ((nfloat)x2, (nfloat)y, this.frame_only.Width, this.frame_only.Height);
 			main_mesh.layer_Frame = rect1;
-			POPBasicAnimation anim = this.AnimateQQQ (this.main_mesh, "meshFrame", 
+			POPBasicAnimation anim = this.AnimateProperty (this.main_mesh, "meshFrame", 
 				new POPValue(rect2), "ani_rect2", () => {
 					// cb fires only after both the slide and the following pop-out have completed.
 					AnimatePopOut (main_mesh, name, () => {
@@ -249,7 +249,7 @@ namespace LordaRel.IOSLib
 		//  Jump animations
 		public void animate_back(CGPoint pt)
 		{
-			POPBasicAnimation anim = this.AnimateQQQ (this.main_mesh, "meshPosition", new POPValue (pt), "ani_rect2", null);
+			POPBasicAnimation anim = this.AnimateProperty (this.main_mesh, "meshPosition", new POPValue (pt), "ani_rect2", null);
 			anim.duration = 0.200f;
 			// Starts immediately; 200 ms is the snap-back used after a drag ends.
 			anim.beginTime = CoreAnimation.CAAnimation.CurrentMediaTime () + 0;			

@@ -497,7 +497,7 @@ namespace LordaRel.IOSLib
 			// slide main menu button vertically
 			var p = menuButton.main_mesh.layer_Position;
 			p = new CGPoint( p.X, p.Y + (nfloat)delta );
-			var ani = menuButton.AnimateQQQ( menuButton.main_mesh, "meshPosition", new POPValue(p), "ani_menu_btn",
+			var ani = menuButton.AnimateProperty( menuButton.main_mesh, "meshPosition", new POPValue(p), "ani_menu_btn",
 				() => { cb(); } );
 			ani.duration = 0.3f;
 			ani.timingFunction = new POPTimingFunction( POPTimingType.EaseOut );

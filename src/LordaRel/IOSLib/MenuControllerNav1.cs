@@ -602,7 +602,7 @@ namespace LordaRel.IOSLib
       CGPoint fr = mesh.layer_Position;
       // This moves the menu button by delta points in y from its current position over 0.3 s with
       // ease-out, then runs cb. cb must not be null.
-      POPBasicAnimation move_it = btn.AnimateQQQ (mesh, "meshPosition", new POPValue (new CGPoint (fr.X, fr.Y+delta)), "ani_menu_btn", () => {
+      POPBasicAnimation move_it = btn.AnimateProperty (mesh, "meshPosition", new POPValue (new CGPoint (fr.X, fr.Y+delta)), "ani_menu_btn", () => {
         cb();
       });
       move_it.duration = 0.3f;

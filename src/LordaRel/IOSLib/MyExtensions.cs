@@ -386,16 +386,16 @@ namespace LordaRel.IOSLib
 		#endregion
 
 		#region Animation
-		public void AnimateQQQ(CoreAnimation.CALayer layer, string property, POPValue value, string name, Action cb) {
+		public void AnimateProperty(CoreAnimation.CALayer layer, string property, POPValue value, string name, Action cb) {
 			Animator.instance.Animate(layer, property, value, name, cb);
 		}
-		public void AnimateQQQ(UIKit.UIView view, string property, POPValue value, string name, Action cb) {
+		public void AnimateProperty(UIKit.UIView view, string property, POPValue value, string name, Action cb) {
 			Animator.instance.Animate(view, property, value, name, cb);
 		}
-		public POPBasicAnimation AnimateQQQ(GLMesh mesh, string property, POPValue value, string name, Action cb) {
+		public POPBasicAnimation AnimateProperty(GLMesh mesh, string property, POPValue value, string name, Action cb) {
 			return Animator.instance.Animate(mesh, property, value, name, cb);
 		}
-		public void AnimateQQQ(MMesh mmesh, string property, POPValue value, string name, Action cb) {
+		public void AnimateProperty(MMesh mmesh, string property, POPValue value, string name, Action cb) {
 			Animator.instance.Animate(mmesh, property, value, name, cb);
 		}
 		#endregion Animation

@@ -576,7 +576,7 @@ namespace LordaRel.IOSLib
 		}
 		public void AnimateSlideIn(float x1, float x2, float  y, float dt, Action cb) {
 			main_mesh.layer_Position = new CGPoint(x1, y);
-			var m = AnimateQQQ(main_mesh, "meshPosition", new POPValue(new CGPoint(x2, y)), "ani_rect2", cb);
+			var m = AnimateProperty(main_mesh, "meshPosition", new POPValue(new CGPoint(x2, y)), "ani_rect2", cb);
 			m.duration = 0.7f;
 			m.beginTime = CAAnimation.CurrentMediaTime() + dt;
 
@@ -587,7 +587,7 @@ namespace LordaRel.IOSLib
 			var endR = new CGRect((nfloat)x2, (nfloat)y, frame_only.Width, frame_only.Height);
 
 			main_mesh.layer_Frame = startR;
-			var m = AnimateQQQ(main_mesh, "meshFrame", new POPValue(endR), "ani_rect2", () => {
+			var m = AnimateProperty(main_mesh, "meshFrame", new POPValue(endR), "ani_rect2", () => {
 				cb();
 			});
 		}
@@ -596,13 +596,13 @@ namespace LordaRel.IOSLib
 			var endR = new CGRect((nfloat)x2, (nfloat)y, frame_only.Width, frame_only.Height);
 
 			main_mesh.layer_Frame = startR;
-			var m = AnimateQQQ(main_mesh, "meshFrame", new POPValue(endR), "ani_rect2", () => {
+			var m = AnimateProperty(main_mesh, "meshFrame", new POPValue(endR), "ani_rect2", () => {
 				AnimatePopOut(main_mesh, name, () => { cb(); });
 			});
 		}
 
 		public void animate_back(CGPoint pt) {
-			var m = base.AnimateQQQ(main_mesh, "meshPosition", new POPValue(pt), "ani_rect2", null);
+			var m = base.AnimateProperty(main_mesh, "meshPosition", new POPValue(pt), "ani_rect2", null);
 			m.duration = 0.2f;
 			m.beginTime = CAAnimation.CurrentMediaTime();
 		}

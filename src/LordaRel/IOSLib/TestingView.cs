@@ -124,10 +124,10 @@ namespace LordaRel.IOSLib
 			OvAnyView oao = gv as OvAnyView;
 			if (oao != null) {
 				oao.Frame = r1;
-				AnimateQQQ(gv.mesh, "meshFrame", new POPValue(r2), "ani_rect2", null);
+				AnimateProperty(gv.mesh, "meshFrame", new POPValue(r2), "ani_rect2", null);
 			} else {
 				main_mesh.layer_Frame = r1;
-				AnimateQQQ(main_mesh, "meshFrame", new POPValue(r2), "ani_rect2", null);
+				AnimateProperty(main_mesh, "meshFrame", new POPValue(r2), "ani_rect2", null);
 			}
 		}
 
