@@ -49,10 +49,8 @@ public class Param : Dictionary<string, string> {
 
 	public string AsPost() {
 		string boundary = "-----------------------------28947758029299";
-		string contentType = "multipart/form-data; boundary=" + boundary;
 		byte[] multiPartFormData = WebHelpers.GetMultipartFormData(this, boundary);
-		string postData = Encoding.UTF8.GetString(multiPartFormData);
-		return postData;
+		return Encoding.UTF8.GetString(multiPartFormData);
 	}
 
     /// <summary>

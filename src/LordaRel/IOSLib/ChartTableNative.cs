@@ -357,7 +357,7 @@ namespace LordaRel.IOSLib {
         }
         public void set_alpha(float alpha) {
             if (OBLADOR.XEnv.idiomIsPad) {
-                nv.Alpha = (float)alpha;
+                nv.Alpha = alpha;
             } else {
                 if (upBtn != null) {
                     // Alpha version

@@ -365,7 +365,7 @@ public class ExtraUI {
             // when hide_switcher animates out.
             CalipersNative.set_alpha(0);
             }
-        switch_view.Alpha = (float)alpha;
+        switch_view.Alpha = alpha;
         switch_label.Text = "TODO Show possible charts (allowing tap?)";
         }
 
@@ -643,7 +643,7 @@ public class ExtraUI {
                 }
             );
             }
-        hack_selection.selection_view.Alpha = (float)alpha;
+        hack_selection.selection_view.Alpha = alpha;
         hack_selection.selection_label.Text = String.Format("Checking for publicly available charts...");
         }
 
@@ -718,7 +718,7 @@ public class ExtraUI {
                 }
             );
             }
-        download_view.Alpha = (float)alpha;
+        download_view.Alpha = alpha;
         }
 
     /// <summary>

@@ -10,45 +10,30 @@ public static class TorsazaExtensions {
 	/// Example: 180 degrees gives pi radians.
 	/// </summary>
 	public static double deg2rad( double d ) {
-		double r;
-		r = d * Math.PI / 180.0;
-		return r;
+		return d * Math.PI / 180.0;
 	}
 	
 	public static double rad2deg( double r ) {
-		double d;
-		d = r * 180.0 / Math.PI;
-		return d;
+		return r * 180.0 / Math.PI;
 	}
 	
 	/// <summary>
 	/// 400 grads make a full turn; 90 degrees gives 100 grads.
 	/// </summary>
 	public static double deg2grad( double d ) {
-		double result;
-		result = ( d * (double)400.0 / (double)360.0 );
-		
-		return result;
+		return d * 400.0 / 360.0;
 	}
 
 	public static double grad2deg( double g ) {
-		double result;
-		result = g * (double)360.0 / (double)400.0;
-		
-		return result;
+		return g * 360.0 / 400.0;
 	}
 
 	public static double turn2deg( double t ) {
-		double result;
-		result = t * (double)360.0;
-		
-		return result;
+		return t * 360.0;
 	}
 
 	public static double deg2turn( double d ) {
-		double result;
-		result = d / 360.0;
-		return result;
+		return d / 360.0;
 	}
 	
 	/// <summary>
