@@ -33,7 +33,7 @@ namespace Mylib {
             using (StreamReader sr = new StreamReader(theResponse.GetResponseStream()))
             return sr.ReadToEnd();
             } catch (Exception ex) {
-                if (ex is WebException && ((WebException)ex).Response != null) ((WebException)ex).Response.Close();
+                (ex as WebException)?.Response?.Close();
                 stat.imsg("could not talk to server {0}", ex.ToString());
                 return "";
             }
