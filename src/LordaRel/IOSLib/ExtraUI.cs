@@ -618,7 +618,7 @@ public class ExtraUI {
             hack_selection.outline_feedback_hide();
             return;
             }
-        if(status_view == null || status_view.Superview == null || hack_selection.selection_view != status_view) {
+        if(status_view == null || hack_selection.selection_view != status_view) {
             var super = VC.View;
             int w = 400, h = 44;
             var vw = new UIView(new CGRect((super.Bounds.Width - w)/2, 33, w, h));

@@ -3,6 +3,7 @@ using System.Linq;
 using System.IO;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
+using System.Threading;
 using CoreGraphics;
 using UIKit;
 using System.Runtime.InteropServices;
@@ -494,14 +495,14 @@ namespace LordaRel.IOSLib
 				launch_download = true;
 			}
 			if (launch_download && !SceneController.offline_mode) {
-				while (!System.Threading.Volatile.Read (ref imagecontainer.download_complete)) {
+				while (!Volatile.Read (ref imagecontainer.download_complete)) {
 					if (wait_ok-- <= 0) {
 						timeout_reached = true;
 						break;
 					}
-					System.Threading.Thread.Sleep (10);
+					Thread.Sleep (10);
 				}
-				if (System.Threading.Volatile.Read (ref imagecontainer.download_complete)) {
+				if (Volatile.Read (ref imagecontainer.download_complete)) {
 					been_notified = true;
 					launch_download = false;
 				}

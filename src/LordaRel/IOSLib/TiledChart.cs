@@ -129,7 +129,8 @@ namespace LordaRel.IOSLib
                 extra_nodes.Add(node);
             }
             // Clearing the dictionary after the unwanted list is built means every tile is created
-            // fresh next pass; on a forced refresh every current tile is put in that list and hidden below.
+            // fresh next pass; on a forced refresh every current tile is put in that list and hidden
+            // below.
             if (chart.force_refresh) {
                 tiles.Clear();
                 chart.force_refresh = false;
