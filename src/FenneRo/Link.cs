@@ -8,7 +8,7 @@ using TcpLib;
 namespace FenneRo
 {
 	// A client socket read by lines, over TCP or SSL: what WebLib talks HTTP through.
-	public class Link
+	public class Link : IDisposable
 	{
 		Stream stream;
 		Connection c;
@@ -57,6 +57,22 @@ namespace FenneRo
 				got += r;
 			data = Encoding.UTF8.GetString(buf, 0, got);
 			return got == n;
+		}
+
+		// all that comes until the other side closes
+		public string read_rest()
+		{
+			var all = new MemoryStream();
+			byte[] buf = new byte[16384];
+			int r;
+			while((r = c.read(buf, 0, buf.Length)) > 0)
+				all.Write(buf, 0, r);
+			return Encoding.UTF8.GetString(all.ToArray());
+		}
+
+		public void Dispose()
+		{
+			c?.close();
 		}
 	}
 }

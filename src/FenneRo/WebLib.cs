@@ -63,8 +63,8 @@ namespace FenneRo
             String line;
             bool timedout = false;
             Uri uri;
-            /* default body len */
-            int clen = 0;
+            /* default body len: none given, the body runs to the close */
+            int clen = -1;
 
             clib.imsg("web_get: {0}", url);
             try
@@ -78,7 +78,7 @@ namespace FenneRo
                 return null;
             }
 
-            var link = new Link();
+            using var link = new Link();
             bool getting_header = true;
             StringBuilder header = new StringBuilder();
             StringBuilder body = new StringBuilder();
@@ -178,9 +178,15 @@ namespace FenneRo
                 if (!getting_header)
                 {
                     clib.imsg("End of header clen={0} ", clen);
-                    // With no Content-Length header, clen stays 0 and the body is returned empty.
                     if (clen == 0)
                     {
+                        break;
+                    }
+
+                    // With no Content-Length header the server ends the body by closing.
+                    if (clen < 0)
+                    {
+                        body.Append(link.read_rest());
                         break;
                     }
 
@@ -216,8 +222,8 @@ namespace FenneRo
             String line;
             bool timedout = false;
             Uri uri;
-            /* default body len */
-            int clen = 0;
+            /* default body len: none given, the body runs to the close */
+            int clen = -1;
 
             clib.imsg("web_post: {0}", url);
             try
@@ -231,7 +237,7 @@ namespace FenneRo
                 return null;
             }
 
-            var link = new Link();
+            using var link = new Link();
             bool getting_header = true;
             StringBuilder header = new StringBuilder();
             StringBuilder body = new StringBuilder();
@@ -334,6 +340,12 @@ namespace FenneRo
                     clib.imsg("End of header clen={0} ", clen);
                     if (clen == 0)
                     {
+                        break;
+                    }
+
+                    if (clen < 0)
+                    {
+                        body.Append(link.read_rest());
                         break;
                     }
 

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using CoreGraphics;
 using LordaRel.IOSLib;
 using SkiaSharp;
+using UIKit;
 using Xunit;
 
 namespace NavApp.Tests
@@ -84,6 +86,25 @@ namespace NavApp.Tests
 			Assert.Equal (land, pixel ("4_0_0", 37, 25));
 			// beyond the chart's edge the tile is transparent
 			Assert.Equal (0, pixel ("4_0_0", 100, 100).Alpha);
+		}
+	
+		// A grid tile cut to the chart's edge keeps its top row at the top: 4x4, its top half red,
+		// cut to 3 columns and 2 rows.
+		[Fact]
+		public void a_tile_cut_to_the_chart_edge_stays_upright ()
+		{
+			UIImage img;
+			using (var cs = CGColorSpace.CreateDeviceRGB ())
+			using (var context = new CGBitmapContext (IntPtr.Zero, 4, 4, 8, 16, cs, CGImageAlphaInfo.PremultipliedLast)) {
+				context.SetFillColor (1, 0, 0, 1);
+				context.FillRect (new CGRect (0, 2, 4, 2));	// y up: the top half
+				img = UIImage.FromImage (context.ToImage ());
+			}
+			using (var cut = SKBitmap.Decode (ImageUtil.limit_width (img, 4, 4, 3, 2).AsPNG ().ToArray ())) {
+				Assert.Equal (SKColors.Red, cut.GetPixel (0, 0));
+				Assert.Equal (0, cut.GetPixel (3, 0).Alpha);
+				Assert.Equal (0, cut.GetPixel (0, 3).Alpha);
+			}
 		}
 	}
 }

@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Specialized;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using FenneRo;
 using FenneRo.Extensions;
 using LordaRel.IOSLib;
@@ -137,6 +141,41 @@ namespace NavApp.Tests
 			Dbg.mem_log ();
 			Dbg.cb_log_memory = status_line;
 			Assert.StartsWith ("MEM=", got);
+		}
+	
+		// An HTTP/1.0 answer without a Content-Length runs to the close of the connection; the GET
+		// and the POST each read it whole, and close their side once they have it.
+		[Fact]
+		public void an_answer_without_a_length_is_read_to_the_close_and_the_link_closed ()
+		{
+			var listener = new TcpListener (IPAddress.Loopback, 0);
+			listener.Start ();
+			string url = "http://127.0.0.1:" + ((IPEndPoint) listener.LocalEndpoint).Port + "/api";
+			var closed = Task.Run (() => {
+				var seen = new bool [2];
+				for (int i = 0; i < 2; i++)
+					using (var client = listener.AcceptTcpClient ()) {
+						var s = client.GetStream ();
+						s.Write (Encoding.ASCII.GetBytes ("HTTP/1.0 200 OK\r\nContent-Type: text/plain\r\n\r\nno length\r\nat all"));
+						client.Client.Shutdown (SocketShutdown.Send);
+						s.ReadTimeout = 3000;
+						try {
+							while (s.Read (new byte [4096], 0, 4096) > 0)
+								;
+							seen [i] = true;
+						} catch (IOException) {
+						}
+					}
+				return seen;
+			});
+			string reason;
+			string got = WebLib.get_web_cmd (url, 10, out reason, false);
+			string posted = WebLib.web_post (url, new NameValueCollection { { "a", "1" } }, 10, out reason, false);
+			bool[] ends = closed.Result;
+			listener.Stop ();
+			Assert.Equal ("no length\r\nat all", got);
+			Assert.Equal ("no length\r\nat all", posted);
+			Assert.Equal (new [] { true, true }, ends);
 		}
 	}
 }

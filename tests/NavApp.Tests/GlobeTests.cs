@@ -176,7 +176,8 @@ namespace NavApp.Tests
 
 		// After the NZ Weather activity (its overlay on, no strip), Disabled in Settings →
 		// Overlay leaves the program running; two overlays chosen in a row then show one strip, and Disabled
-		// takes it away.
+		// takes it away. A strip shown there and closed by its own button leaves the menu button where it
+		// rests.
 		[Fact]
 		public void one_strip_at_most_and_disabled_always_works ()
 		{
@@ -193,10 +194,19 @@ namespace NavApp.Tests
 			tap_row (72);
 			string views = Host.Command ("views");
 			close_popover ();
+			// the weather's strip shown from Settings and closed by its own button
+			settings (OVERLAY);
+			tap_row (204);
+			close_popover ();
+			Host.Command ("drag 1000 718 24 718");
+			Host.Command ("tap 50 718");
+			Host.Command ("wait 800");
+			double button = SceneController.instance.menuController.menuButton.main_mesh.layer_Position.Y;
 			Assert.True (weather);
 			Assert.Equal (1, shown);
 			Assert.Equal (0, strips (views));
 			Assert.False (SceneController.showOverlay);
+			Assert.InRange (button, 720, 728);
 		}
 
 		// The seafarer's position scraped at start becomes a fleet mark beside the fleet feed's.

@@ -92,6 +92,28 @@ namespace NavApp.Tests
 			Assert.Contains ("\"3449nm @ ", banner);
 		}
 
+		// After a drag of the calipers' line, the lifted finger leaves both markers at their
+		// rest size.
+		[Fact]
+		public void after_a_drag_of_the_caliper_line_the_markers_rest ()
+		{
+			vessel (-36.0, 174.9);
+			main (() => TouchMove.instance.reinit (16f, new LLPointD (-36.0, 174.9)));
+			Host.Command ("wait 500");
+			Host.Command ("longpress 512 384");
+			Host.Command ("tap 732 656");	// "Calipers"
+			Host.Command ("wait 500");
+			Host.Command ("drag 512 384 812 584");	// the second point
+			Host.Command ("drag 662 484 692 504");	// the line between the two
+			Host.Command ("wait 800");
+			int[] expand = null;
+			main (() => expand = new [] { "p1_expand", "p2_expand" }.Select (n => (int) typeof (CalipersView).GetField (n, BindingFlags.NonPublic | BindingFlags.Instance).GetValue (SceneController.calipers.view)).ToArray ());
+			Host.Command (C);
+			Host.Command ("wait 800");
+			Host.Command ("tap 237 192");	// the panel's "Calipers" puts them away
+			Assert.Equal (new [] { 0, 0 }, expand);
+		}
+
 		// The point menu gives the range from the vessel in nautical miles: 0.1° of latitude
 		// is 6.0 nm.
 		[Fact]
@@ -130,6 +152,11 @@ namespace NavApp.Tests
 			RunningApp.until (() => SceneController.screen_projection == SCREEN_PROJECTION.MERCATOR && track_in_place (fixes), "the track on the flat map", 10);
 			Host.Command (ShapeTests.V);
 			RunningApp.until (() => SceneController.screen_projection == SCREEN_PROJECTION.SPHERICAL && track_in_place (fixes), "the track on the globe", 10);
+			// the point menu's "New Route" starts the track afresh, and the view draws it so
+			point_menu ();
+			int left = -1;
+			main (() => left = Navigation.the_track_controller.view.drawables.Where (m => m.gl_type == GL_TYPE.GL_LINES).Sum (m => m.vertices.Count));
+			Assert.Equal (0, left);
 		}
 
 		// After "Move Vessel" the next long press shows the point menu again.
@@ -200,7 +227,7 @@ namespace NavApp.Tests
 			chart_menu (2);
 			RunningApp.until (() => !ChartDownloader.as_multi, "the preprocessing", 300);
 			Host.Command ("tap 692 55");	// the banner's X
-			main (() => Charting.folio_set.Remove ("NZ7654.kap"));
+			main (() => Charting.folio_set.TryRemove ("NZ7654.kap", out _));
 			File.Delete (App.chartfile ("NZ", "NZ7654.kap"));
 			chart_menu (0);
 			RunningApp.until (() => !ChartDownloader.download_all_busy && File.Exists (App.chartfile ("NZ", "NZ7654.kap")), "Download All NZ", 120);

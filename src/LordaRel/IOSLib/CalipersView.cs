@@ -370,9 +370,9 @@ namespace LordaRel.IOSLib
 
         public void touch_done(MTouch touch, OpenTK.Vector3d loc_3D, LLPointD ll, bool selected, int item_touched)
             {
-            // While other fingers are still down only the released point is deselected; the last
-            // finger up clears all selection.
-            if (activeTouches.Count > 0)
+            // The released touch is still in activeTouches here. While other fingers are still down
+            // only the released point is deselected; the last finger up clears all selection.
+            if (activeTouches.Count > 1)
                 {
                 if (item_touched == 2) p2_selected = false;
                 if (item_touched == 1) p1_selected = false;

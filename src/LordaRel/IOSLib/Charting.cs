@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
@@ -27,7 +28,7 @@ namespace LordaRel.IOSLib
         {
             queue = bg; 
         }
-        public static Dictionary<string,Chart> folio_set = new Dictionary<string,Chart>();
+        public static ConcurrentDictionary<string,Chart> folio_set = new ConcurrentDictionary<string,Chart>();
         public static List<Chart>              available_charts = new List<Chart>();
         public  static List<Chart>              displayed_charts = new List<Chart>();
         private static List<TiledChartNode>    remesh_queue = new List<TiledChartNode>();
@@ -264,7 +265,7 @@ namespace LordaRel.IOSLib
             {
                 return;
             }
-            folio_set.Add(name,chart);
+            folio_set.TryAdd(name,chart);
         }
 
         public static float chart_scale()
@@ -477,15 +478,15 @@ namespace LordaRel.IOSLib
                 }
                 TiledChartNode node = retile_queue[0];
                 retile_queue.Remove(node);
-                // Nodes skipped on time or resolution are dropped without clearing image_pending
-                // and without using up the per-call budget.
+                node.image_pending = false;
+                // Nodes skipped on time or resolution are dropped without using up the per-call
+                // budget; a later retile can queue them again.
                 if(!node.time_ok())
                     continue;
                 // do not fetch images that are no longer required
                 if(!node.resolution_ok())
                     continue;
                 node.create_drawable();
-                node.image_pending = false;
                 n--;
             }
             if(retile_queue.Count > 0)

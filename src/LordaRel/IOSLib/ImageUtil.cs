@@ -187,8 +187,8 @@ public static UIImage select_image(UIImage template,string text1,string text2,st
 }
 
 /// <summary>
-/// Flips the CTM so y=0 is the top, then clears everything right of xlim and below ylim. For
-/// example, w=100 and xlim=60 clears columns 60 to 99.
+/// Draws the image upright, then flips the CTM so y=0 is the top and clears everything right of
+/// xlim and below ylim. For example, w=100 and xlim=60 clears columns 60 to 99.
 /// </summary>
 public static UIImage limit_width(UIImage img,int w,int h,int xlim,int ylim) {
 
@@ -197,10 +197,10 @@ public static UIImage limit_width(UIImage img,int w,int h,int xlim,int ylim) {
 	using (var cs = CGColorSpace.CreateDeviceRGB ())
 	using (var context = new CGBitmapContext (IntPtr.Zero, (int)bounds.Width, (int)bounds.Height, 8, (int)bounds.Width * 4, cs, CGImageAlphaInfo.PremultipliedLast)) {
 		
+		context.DrawImage(new CGRect(0,0,w,h),img.CGImage);
+
 		context.TranslateCTM(0,h);
 		context.ScaleCTM(1,-1);
-
-		context.DrawImage(new CGRect(0,0,w,h),img.CGImage);
 
 		// In Clear mode, fills erase to transparent instead of painting.
 		context.SetBlendMode(CGBlendMode.Clear);

@@ -75,10 +75,9 @@ namespace LordaRel.IOSLib {
 
 			C2D.CCPoint dx = cur_point - last_point;
 
-			// Two events with the same timestamp make dt zero, which turns velocity into infinity
-			// or NaN.
+			// Two events with the same timestamp make dt zero; the velocity then stays as it was.
 			double dt = timestamp - prev_timestamp;
-			velocity = new CGPoint(
+			if (dt > 0) velocity = new CGPoint(
 				(float) ((1-lambda) * velocity.X + lambda * dx.X / dt),
 				(float) ((1-lambda) * velocity.Y + lambda * dx.Y / dt)
 			);
@@ -173,6 +172,8 @@ namespace LordaRel.IOSLib {
 			prev_timestamp = timestamp;
 			State = MGestureState.Began;
 
+			// A timer still running from an earlier touch-down is stopped first.
+			no_touch();
 			maybe_valid = true;
 
 			// Fires 220 ms after touch-down unless a move beyond 20 or a lift cancels it first.
@@ -191,6 +192,7 @@ namespace LordaRel.IOSLib {
 			// Clearing the timer makes repeated cancels harmless.
 			if (timer != null) {
 				timer.Stop();
+				timer.Dispose();
 				timer = null;
 			}
 		}

@@ -741,7 +741,7 @@ namespace LordaRel.IOSLib
 			//  This will have to change when indices are used because those reference indices of vertices
 			if ( mesh.indices.Count == 0 )
 			{
-				for ( int i=0;i<6; i++ )
+				for ( int i=0;i<4; i++ )
 				{
 					mesh.vertices.RemoveAt( 0 );
 					mesh.texpts.RemoveAt( 0 );

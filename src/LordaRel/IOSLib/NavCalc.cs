@@ -182,6 +182,8 @@ namespace LordaRel.IOSLib
 		{
 			mesh.vertices.Add(Meshing.ll_to_xyz(p1));
 			mesh.indices.Add(icount++);
+			mesh.vertices.Add(Meshing.ll_to_xyz(p2));
+			mesh.indices.Add(icount++);
 		}
 
 		/// <summary>
@@ -222,7 +224,7 @@ namespace LordaRel.IOSLib
 						double dpsi = Math.Log(Math.Tan(new_lat / 2 + (Math.PI)/4) / Math.Tan(lat1 / 2 + (Math.PI)/4));
 						double q_ratio = dist_lat / dpsi;
 
-						double q_eff = (dpsi < 1.1e-10 || Double.IsInfinity(q_ratio) || Double.IsNaN (q_ratio)) ? Math.Cos(lat1) : q_ratio;
+						double q_eff = (Math.Abs(dpsi) < 1.1e-10 || Double.IsInfinity(q_ratio) || Double.IsNaN (q_ratio)) ? Math.Cos(lat1) : q_ratio;
 
 						double ww = ddd * (i + 1) * Math.Sin(theta) / q_eff;
 

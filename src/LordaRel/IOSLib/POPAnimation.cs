@@ -331,7 +331,7 @@ namespace LordaRel.IOSLib
 		private Boolean _active;
 		private Boolean _paused;
 		public Boolean removedOnCompletion;
-		private Boolean delegateDidStart;
+		private Boolean delegateDidStart => Delegate != null;
 		private Boolean delegateDidStop;
 		private Boolean delegateDidProgress;
 		private Boolean delegateDidApply;

@@ -869,7 +869,7 @@ namespace LordaRel.IOSLib
 
         /// <summary>
         /// Whether scrollView is null is the on/off state; the menu button slides up by 100 when
-        /// the strip opens and back down when it closes.
+        /// the strip opens and back down when it closes, if it sits above its rest.
         /// </summary>
         public void ToggleTimescale()
         {
@@ -883,7 +883,8 @@ namespace LordaRel.IOSLib
             }
             else
             {
-                mcg.AnimateMenuButton( 100, () => {});
+                if (mcg.menuButton.main_mesh.layer_Position.Y < View.Bounds.Height - mcg.menuButton.main_mesh.layer_Bounds.Height)
+                    mcg.AnimateMenuButton( 100, () => {});
                 HideTimescale();
                 SceneController.showOverlay = false;
                 showingWeather = showingRoutes = showingPublishers = false;

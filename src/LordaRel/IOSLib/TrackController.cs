@@ -48,9 +48,9 @@ namespace LordaRel.IOSLib
 				return new LLPointD(last_nearest.lat, last_nearest.lon);
 		}
 		public void refresh_display() {
-			// Clearing the list before scene_update makes the view rebuild from an empty model.
+			// Clearing the list before clean_refresh makes the view rebuild from an empty model.
 			model.pt_list = new List<TrackPoint>();
-			view.scene_update();	
+			view.clean_refresh();	
 		}
 		public void kill() {
 			view.kill();
