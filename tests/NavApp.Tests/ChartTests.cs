@@ -87,7 +87,7 @@ namespace NavApp.Tests
 			// beyond the chart's edge the tile is transparent
 			Assert.Equal (0, pixel ("4_0_0", 100, 100).Alpha);
 		}
-	
+
 		// A grid tile cut to the chart's edge keeps its top row at the top: 4x4, its top half red,
 		// cut to 3 columns and 2 rows.
 		[Fact]

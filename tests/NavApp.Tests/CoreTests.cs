@@ -142,7 +142,7 @@ namespace NavApp.Tests
 			Dbg.cb_log_memory = status_line;
 			Assert.StartsWith ("MEM=", got);
 		}
-	
+
 		// An HTTP/1.0 answer without a Content-Length runs to the close of the connection; the GET
 		// and the POST each read it whole, and close their side once they have it.
 		[Fact]

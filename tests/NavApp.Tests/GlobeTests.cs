@@ -194,10 +194,12 @@ namespace NavApp.Tests
 			tap_row (72);
 			string views = Host.Command ("views");
 			close_popover ();
+			bool overlay = SceneController.showOverlay;
 			// the weather's strip shown from Settings and closed by its own button
 			settings (OVERLAY);
 			tap_row (204);
 			close_popover ();
+			bool strip = SceneVC.scrollView != null;
 			Host.Command ("drag 1000 718 24 718");
 			Host.Command ("tap 50 718");
 			Host.Command ("wait 800");
@@ -205,7 +207,9 @@ namespace NavApp.Tests
 			Assert.True (weather);
 			Assert.Equal (1, shown);
 			Assert.Equal (0, strips (views));
-			Assert.False (SceneController.showOverlay);
+			Assert.False (overlay);
+			Assert.True (strip);
+			Assert.Null (SceneVC.scrollView);
 			Assert.InRange (button, 720, 728);
 		}
 

@@ -104,13 +104,16 @@ namespace NavApp.Tests
 			Host.Command ("tap 732 656");	// "Calipers"
 			Host.Command ("wait 500");
 			Host.Command ("drag 512 384 812 584");	// the second point
-			Host.Command ("drag 662 484 692 504");	// the line between the two
+			LLPointD before = SceneController.calipers.view.p1_location;
+			Host.Command ("drag 662 484 692 504");	// the line between the two, which moves both
 			Host.Command ("wait 800");
+			LLPointD after = SceneController.calipers.view.p1_location;
 			int[] expand = null;
 			main (() => expand = new [] { "p1_expand", "p2_expand" }.Select (n => (int) typeof (CalipersView).GetField (n, BindingFlags.NonPublic | BindingFlags.Instance).GetValue (SceneController.calipers.view)).ToArray ());
 			Host.Command (C);
 			Host.Command ("wait 800");
 			Host.Command ("tap 237 192");	// the panel's "Calipers" puts them away
+			Assert.NotEqual (before.lat, after.lat);
 			Assert.Equal (new [] { 0, 0 }, expand);
 		}
 
